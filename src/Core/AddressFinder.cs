@@ -428,7 +428,7 @@ namespace WelvaZo.Core
                         }
                         else
                         {
-                            MiscUtils.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown address match type value {0}={1}", name, aElement.mText));
+                            exc.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown address match type value {0}={1}", name, aElement.mText));
                         }                        
                     }
                     else if (String.Compare(name, "quality", true) == 0) // Appears only to apply to mapquest maps
@@ -474,7 +474,7 @@ namespace WelvaZo.Core
                         }
                         else
                         {
-                            MiscUtils.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown address match type value {0}={1}", name, aElement.mText));
+                            exc.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown address match type value {0}={1}", name, aElement.mText));
                         }
                     }
                     else if (String.Compare(name, "geocodeQuality", true) == 0)
@@ -516,7 +516,7 @@ namespace WelvaZo.Core
                         }                        
                         else
                         {
-                            MiscUtils.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown address match type value {0}={1}", name, aElement.mText));
+                            exc.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown address match type value {0}={1}", name, aElement.mText));
                         }
                     }
                     else if (String.Compare(name, "type", true) == 0 && mGeoCoder == GeoCoder.GoogleMaps)
@@ -557,7 +557,7 @@ namespace WelvaZo.Core
                         }
                         else
                         {
-                            MiscUtils.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown Google address match type value {0}={1}", name, aElement.mText));
+                            exc.LogMessage(Configuration.LogLevel.Debug, String.Format("Unknown Google address match type value {0}={1}", name, aElement.mText));
                         }
                     }
                     else if (String.Compare(name, "house", true) == 0)

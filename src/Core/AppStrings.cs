@@ -17,6 +17,10 @@ namespace WelvaZo.Core {
 			return( "www.mapvendor.example/GMM" );
 		}
 
+		public static string GetZalsaRenGeoURL() {
+			return( "www.mapvendor.example/ZalsaRen" );
+		}
+
 		public static string GetTelriRiaForumURL() {
 			return( "https://forum.mapvendor.example" );
 		}

@@ -61,6 +61,11 @@ namespace WelvaZo.Core
             return ((v & ((uint)1 << b)) != 0);
         }
 
+        public static bool IsBitSet(uint v, uint b)
+        {
+            return IsBitSet(v, (int)b);
+        }
+
 
         public static uint CopyToBuffer(byte[] aBuf, uint aOffset, short aVal)
         {

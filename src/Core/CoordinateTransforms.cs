@@ -69,7 +69,7 @@ namespace WelvaZo.Core {
 		//in which case distance needs to be adjusted as a function of latitude to
 		//get distance in same units as used for y
 		//aIsXDimension has no effect if neither aFromUnit or aToUnit are a length unit
-		public static double ConvertDistance(double aDist, Unit aFromUnit, Unit aToUnit, bool aIsXDimension, Rectangle2Dd aBoundsOverride, Projection aBoundsProjOverride = null)
+		public static double ConvertDistance(double aDist, Unit aFromUnit, Unit aToUnit, bool aIsXDimension = false, Rectangle2Dd aBoundsOverride = default(Rectangle2Dd), Projection aBoundsProjOverride = null)
 		{
 			// Returns early when both units are of the same kind; past here exactly one side is
 			// angular and the other linear.

@@ -1,4 +1,3 @@
-using WelvaZo.Services;
 
 namespace WelvaZo.Core
 {
@@ -127,6 +126,7 @@ namespace WelvaZo.Core
     public enum Orientation
     {
       Undefined,
+      Dynamic = Undefined,  // chosen from the bounds at export
       Portrait,
       Landscape
     }

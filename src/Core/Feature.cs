@@ -264,6 +264,7 @@ namespace WelvaZo.Core
             eFullProjection = 2,
             eAddIslands = 4,
             eNoIslands = 0,
+            eNoTriangles = 0, // no flag adds triangles
             eDispIslandsOnly = 8,
             eNoElevs = 16,
             eConvertElevsToMeters = 32,

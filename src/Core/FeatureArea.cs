@@ -144,7 +144,7 @@ namespace WelvaZo.Core
         /// ignored. Bounds and the native centroid are computed here, so callers must supply the
         /// points first.
         /// </summary>
-        public FeatureArea(VectorOverlay aParent, PolyPoint aPoints, FeatureClass.AreaFeatureClass aType, int aNameIdx, int aDescIdx, AttrValueIdxList aAttrValIdxList, AreaStyle aStyle, ElevList aElevList)
+        public FeatureArea(VectorOverlay aParent, PolyPoint aPoints, FeatureClass.AreaFeatureClass aType, int aNameIdx, int aDescIdx, AttrValueIdxList aAttrValIdxList = null, AreaStyle aStyle = null, ElevList aElevList = null)
             : base(aParent, aPoints, aAttrValIdxList)
         {
             this.mClassification = aType;

@@ -77,6 +77,7 @@ namespace WelvaZo.Core
             PFC_RANGE_RING_CENTER = 55,
             PFC_STRIKE_AND_DIP = 56,
             PFC_PICTURE = 57,
+            PFC_CAMERA = PFC_PICTURE,
             PFC_ADDRESS_LABEL = 58,
             PFC_WAYPOINT = 59,
             PFC_ARCH = 60,
@@ -253,7 +254,11 @@ namespace WelvaZo.Core
             /// </summary>
             LFC_MAX_LINE = LFC_BASE_S52,
             LFC_FIRST_CUSTOM = 512,
-            LFC_INVALID = 65535
+            LFC_INVALID = 65535,
+            // coordinate grid lines are drawn with the grid line classes
+            LFC_CULT_COORD_GRID_6_MINUTE_LINE = LFC_GRID_LINE, LFC_CULT_COORD_GRID_1_MINUTE_LINE = LFC_GRID_LINE_MINOR,
+            LFC_CULT_PROJ_COORD_GRID_LINE_UTM = LFC_GRID_LINE, LFC_CULT_PROJ_COORD_GRID_LINE_MGA = LFC_GRID_LINE_MAJOR,
+            LFC_CULT_MILITARY_GRID_10KM_LINE = LFC_GRID_LINE_MAJOR
         };
 
         /// <summary>

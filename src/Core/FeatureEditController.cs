@@ -486,7 +486,7 @@ public class FeatureEditController : Controller
 
         // Features whose parent is hidden cannot be selected even when they are nearest to the
         // tap.
-        Feature selFeature = Map.Instance.GetNearestFeature(aScreenPos, isInScreenPixels: true);
+        Feature selFeature = Map.Instance.GetNearestFeature(aScreenPos, aSelectableOnly: true);
         if ((selFeature != null) && !selFeature.GetParent().IsHidden())
         {
             mSelectedFeature = selFeature;
@@ -498,7 +498,7 @@ public class FeatureEditController : Controller
     {
         if (mSelectedFeature != null)
         {
-            Map.Instance.ShowFeatureEditDlg(mSelectedFeature, aParentFeature: null);
+            Map.Instance.ShowFeatureEditDlg(mSelectedFeature, aNewFeatureOverlay: null);
         }
     }
 
@@ -668,7 +668,7 @@ public class FeatureEditController : Controller
             // The guide line from the current position is drawn only for point features, when
             // distance and bearing display is on, the GPS device is enabled and the license is
             // valid.
-            if (Map.Configuration.ShowDistBearing && Map.Instance.IsGpsDeviceEnabled() && ProModule.IsLicenseValid() && (mSelectedFeature.GetFeatureType() == FeatureType.Point))
+            if (Map.Configuration.ShowDistBearing && Map.Instance.IsGpsDeviceEnabled() && ProModule.IsLicenseValid() && (mSelectedFeature.GetFeatureType() == Feature.FeatureType.ePoint))
             {
                 FeaturePoint pointFeature = mSelectedFeature as FeaturePoint;
                 GpsLocation locGps = new GpsLocation();

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Map;
 
 namespace WelvaZo.Core
 {
@@ -20,8 +20,8 @@ namespace WelvaZo.Core
 			mEditedClassification = FeatureClass.LineFeatureClass.LFC_UNKNOWN;
 		} // ~Constructor()
 		public FeatureLine(VectorOverlay aParent, PolyPoint aPoints, FeatureClass.LineFeatureClass aType,
-			int aNameIdx, int aDescIdx, AttrValueIdxList aAttrValIdxList, Pen aStyle,
-			ElevList aElevList, TimeList aTimeList, LookAtList aLookAtList)
+			int aNameIdx, int aDescIdx, AttrValueIdxList aAttrValIdxList = null, Pen aStyle = null,
+			ElevList aElevList = null, TimeList aTimeList = null, LookAtList aLookAtList = null)
 			: base(aParent, aPoints, aAttrValIdxList)
 		{
 			mClassification = aType;
@@ -189,7 +189,7 @@ namespace WelvaZo.Core
 			// rectangle. They are inflated by the tolerance in pixels and then normalized, because
 			// mapping can flip the axes.
 			Rectangle2Dd testBounds = new Rectangle2Dd(boundsInPixels);
-			Map.Map.CoordinateMapper.MapToViewport(ref testBounds);
+			Map.CoordinateMapper.MapToViewport(ref testBounds);
 			testBounds.InflateRect(aMaxDist, aMaxDist);
 			testBounds.Normalize();
 			// A cheap rejection by box before the distance to each segment is measured.
@@ -320,7 +320,7 @@ namespace WelvaZo.Core
 					if (!CoordinateTransforms.ProjectPointList(pointsGlobal,
 						CoordinateTransforms.GlobalProjection, newParentProjection))
 					{
-						Map.Map.Instance.ShowMessageDlg(Localization.GetString("core_title_error"),
+						Map.Instance.ShowMessageDlg(Localization.GetString("core_title_error"),
 							Localization.GetString("core_unable_to_preproject_feature"));
 						return;
 					}

@@ -241,8 +241,8 @@ namespace WelvaZo.Core
 
 		// constructor for shapefile point
 		public FeaturePoint(VectorOverlay aParent, Point2Dd aPoint, FeatureClass.PointFeatureClass aType,
-			int aNameIdx, int aDescIdx, AttrValueIdxList aAttrValIdxList,
-			PointSymbolType aSymbol)
+			int aNameIdx, int aDescIdx, AttrValueIdxList aAttrValIdxList = null,
+			PointSymbolType aSymbol = PointSymbolType.NotSpecified)
 			:
 			base(aParent, aAttrValIdxList)
 		{

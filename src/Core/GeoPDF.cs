@@ -2593,7 +2593,7 @@ namespace WelvaZo.Core
             new PRJFile.StringVal("AL", (ushort) ProjSys.AZIMUTHAL),
             new PRJFile.StringVal("BF", (ushort) ProjSys.BIPOLAR_OBLIQUE_CONFORMAL_CONIC),
             new PRJFile.StringVal("CS", (ushort) ProjSys.CASSINI),
-            new PRJFile.StringVal("EF", (ushort) ProjSys.EASTING_FALSE_AFRICAN),
+            new PRJFile.StringVal("EF", unchecked((ushort) ProjSys.EASTING_FALSE_AFRICAN)),
             new PRJFile.StringVal("CP", (ushort) ProjSys.EQUIRECTANGULAR),
             new PRJFile.StringVal("GEODETIC", (ushort) ProjSys.GEOGRAPHIC),
             new PRJFile.StringVal("GEOGRAPHIC", (ushort) ProjSys.GEOGRAPHIC),

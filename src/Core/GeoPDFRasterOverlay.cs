@@ -1,5 +1,3 @@
-using GeoPDF = QuickPDF.Imaging.GeoPDF;
-using QuickPDF;
 using System;
 using System.Linq;
 

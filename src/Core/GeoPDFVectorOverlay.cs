@@ -1,4 +1,3 @@
-using GeoPDF = QuickPDF.Imaging.GeoPDF;
 
 namespace WelvaZo.Core
 {

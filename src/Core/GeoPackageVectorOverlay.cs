@@ -802,7 +802,7 @@ namespace WelvaZo.Core
 
          wkbPolygon.AddRing( wkbOuterRing );
 
-         FeatureAreaList islands = aArea.GetIslands( );
+         FeatureArea.IslandList islands = aArea.GetIslands( );
          foreach( FeatureArea island in islands )
          {
             WkbPolygon.Ring wkbInnerRing = new WkbPolygon.Ring( );

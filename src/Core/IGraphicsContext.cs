@@ -194,7 +194,7 @@ namespace WelvaZo.Core
       /// </summary>
       /// <param name="aPoints">Line or shape vertices</param>
       /// <param name="aClosed">Where to connect first and last points of shape or not</param>
-      public abstract void PolyLine(PointList2Di aPoints, bool aClosed);
+      public abstract void PolyLine(PointList2Di aPoints, bool closed);
 
       /// <summary>
       /// Draws on or more polylines(or closed shapes if aClosed is true) using the specified PointList (of Point2Ds)
@@ -255,7 +255,7 @@ namespace WelvaZo.Core
       /// <param name="aSrcY">Top edge of the region of the source bitmap to copy from</param>
       /// <returns></returns>
       public abstract bool BitBlt(int aX, int aY, int aWidth, int aHeight, Bitmap aBitmap,
-         int aSrcX, int aSrcY);
+         int aSrcX = 0, int aSrcY = 0);
 
       /// <summary>
       /// Copies a row of 32-bit ARGB-encoded pixels in an integer array from that array onto the graphics context

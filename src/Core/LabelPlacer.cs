@@ -3,8 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelvaZo.UIFactory;
-using WelvaZo.UIServices;
+using static WelvaZo.Core.UIFactory;
 
 using StringPair = System.Collections.Generic.KeyValuePair<string, string>;
 

@@ -1060,7 +1060,7 @@ namespace WelvaZo.Core
             }
 
             // Add overlay to workspace
-            if (aOptions.GetBoundsType() != OnlineDataSource.DownloadBoundsType.UseInitialView)    // Bounds defined, don't use horizontal view
+            if (aOptions.GetBoundsType() != OnlineDataSource.LoadBoundsType.View)    // Bounds defined, don't use horizontal view
             {
                 if (!aOptions.IsBoundsValid())
                 {
@@ -1990,7 +1990,7 @@ namespace WelvaZo.Core
             return true;
         }
 
-        public bool AddGpsPointFeature(Point2Dd aPoint, float aElev, bool aShowEditDialog)
+        public bool AddGpsPointFeature(Point2Dd aPoint, float aElev, bool bShowDlg)
         {
             VectorOverlay overlay = GetDefaultNewFeatureOverlay(Feature.FeatureType.ePoint, true);
 
@@ -2020,7 +2020,7 @@ namespace WelvaZo.Core
 
             // Without a dialog the point is added at once under the auto save lock. Either way it
             // is recorded for GPS auto create.
-            if (aShowEditDialog)
+            if (bShowDlg)
             {
                 ShowFeatureEditDlg(feature, overlay);       // Always added to host overlay if user adds feauture
             }

@@ -22,7 +22,7 @@ namespace WelvaZo.Core
         /// aOffset becomes the base added to every read position. A missing file returns false and
         /// leaves the object closed, because Close runs first.
         /// </summary>
-        public bool OpenReadOnlyFile(string aFilename, long aOffset)
+        public bool OpenReadOnlyFile(string aFilename, long aOffset = 0)
         {
             Close();
 

@@ -250,11 +250,17 @@ namespace WelvaZo.Core
         /// </summary>
         LTI_METADATA_DATATYPE_ASCII = 0x0B,        //!< ASCII character string.
 
+        // Record types that MrSidMetadataReader names and skips, except DMS angles read as FLOAT64.
+        LTI_METADATA_DATATYPE_FLOAT64_DMS = 0x0C,  //!< double: angle in packed DMS
+        LTI_METADATA_DATATYPE_ASCII_NULL = 0x0D,   //!< zero-terminated ASCII string
+        LTI_METADATA_DATATYPE_DATE = 0x0E,         //!< date text
+        LTI_METADATA_DATATYPE_BOOL = 0x0F,         //!< boolean
+
         /// <summary>
         /// One past the highest used code, so valid types are below this value; it is a bound, not
         /// a type.
         /// </summary>
-        LTI_METADATA_TYPE_LAST = 0x0c
+        LTI_METADATA_TYPE_LAST = 0x10
     }
 
     #region Embedded Metadata

@@ -38,7 +38,7 @@ namespace WelvaZo.Core
 			{
 				// Any failure here or below is swallowed by the empty catch, so the caller only
 				// sees false.
-				if (WebUtils.DownloadFile(aUrl, tmp_file_name, 3000, "", "") != WebUtils.WebError.Success)
+				if (WebUtils.DownloadFile(aUrl, tmp_file_name, 3000, "", "") != WebUtils.DownloadResult.Success)
 					throw new Exception("Failed to download file");
 
 				// is it zip file? if so, unzip it

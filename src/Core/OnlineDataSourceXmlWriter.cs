@@ -1,6 +1,4 @@
 using System;
-using WelvaZo.SharedUtil;
-using WelvaZo.Util;
 
 
 namespace WelvaZo.Core
@@ -251,8 +249,9 @@ internal class OnlineDataSourceXmlWriter
 
 		switch ( aSource.mType )
 		{
-		case OnlineDataSource.Type.IMAGE_TILED:
-		case OnlineDataSource.Type.ELEVATION_TILED:
+		case OnlineDataSource.Type.OSM:
+		case OnlineDataSource.Type.GoogleMaps:
+		case OnlineDataSource.Type.TMS:
 			{
 				lineOut = String.Format("  <FileExt>{0}</FileExt>", aSource.mFileExt );
 				aFile.WriteLine( lineOut );
@@ -298,8 +297,8 @@ internal class OnlineDataSourceXmlWriter
 			}
 			break;
 
-		case OnlineDataSource.Type.IMAGE_QUERY:
-		case OnlineDataSource.Type.ELEVATION_QUERY:
+		case OnlineDataSource.Type.WMS:
+		case OnlineDataSource.Type.WMTS:
 			{
 				lineOut = String.Format("  <GetCapsURL>{0}</GetCapsURL>", ExportUtils.FixupXmlString(aSource.mGetCapsURL, true, false) );
 				aFile.WriteLine( lineOut );
@@ -360,7 +359,7 @@ internal class OnlineDataSourceXmlWriter
 		// An unexpected type writes no type-specific elements. The common fields and the closing
 		// </source> are still written, so the file stays well formed.
 		default:
-			GMAssert.Assert(false);
+			exc.Assert(false);
 			break;
 		}
 
@@ -384,7 +383,7 @@ internal class OnlineDataSourceXmlWriter
 			break;
 
 		default:
-			GMAssert.Assert(false);
+			exc.Assert(false);
 			break;
 		}
 		

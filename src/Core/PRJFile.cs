@@ -1,10 +1,6 @@
-using Global.Data.GlobalTopLevel.DatumData;
-using Global.Standards;
-using Global.Types;
 using System;
 using System.Linq;
 using static WelvaZo.Core.PRJFile;
-using static Global.Defines;
 
 
 namespace WelvaZo.Core

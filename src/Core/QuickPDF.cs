@@ -1689,7 +1689,12 @@ namespace WelvaZo.Core
 			LoadAphaLimit8Bit = 4,
 			LoadImageAlphaLimit8Bit = 5,
 			LoadImageAlpha = 6,
-			LoadImageICC = 7
+			LoadImageICC = 7,
+			// Flags used by GeoPDF; library values unknown, so the next free bits
+			DefaultNoColorMode = LoadImage,
+			CreateMask = 8,
+			UseAlphaChannel = 16,
+			ForceAlphaChannel = 32
 		}
 		public enum BBoxDimension : int
 		{

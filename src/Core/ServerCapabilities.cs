@@ -17,6 +17,7 @@ namespace WelvaZo.Core
         public enum LoadFromUrlResult
         {
             OK,
+            Success = OK,
             FailUnauthorized,
             FailOther
         }

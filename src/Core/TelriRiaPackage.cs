@@ -2054,7 +2054,7 @@ namespace WelvaZo.Core
                 }
 
                 Rectangle2Dd lGlobalBoundsWorld = Map.CoordinateMapper.GetWorldBounds();
-                GeographicProjection lGeographicProj = new GeographicProjection(Projection.Wgs84Datum, Unit.DegreeUnit);
+                GeographicProjection lGeographicProj = new GeographicProjection(Datum.WGS_84, Unit.DegreeUnit);
                 Rectangle2Dd lGlobalBoundsLatLong = CoordinateTransforms.ProjectRectangle(lGlobalBoundsWorld,
                     CoordinateTransforms.GlobalProjection, lGeographicProj, 4, 4, false);
 

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Media;
-using WelvaZo.Android;
 using Android.Util;
 using static WelvaZo.Core.OnlineRasterOverlay;
 

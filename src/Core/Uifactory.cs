@@ -127,7 +127,13 @@ namespace WelvaZo.Core
                 RAILROAD_WIDE = 1024,
                 RAILROAD_DOUBLE = 1025,
                 NUM_STYLES = 1026,
-                FIRST_STYLIZED = 6
+                FIRST_STYLIZED = 6,
+                // other names used for the same styles
+                PS_SOLID = SOLID, Solid = SOLID, SolidLine = SOLID, SolidPen = SOLID, eSolidLine = SOLID,
+                PS_DOT = DOT, PS_ALTERNATE = DOT, eDotLine = DOT, eDashLine = DASH, eDashDotLine = DASHDOT,
+                PS_INVISIBLE = NULL, eRRHatchLine = RAILROAD, eSolidArrowLine = ARROW_TO_END,
+                // GDI pen modifiers, no effect here
+                PS_GEOMETRIC = 0, PS_ENDCAP_FLAT = 0, PS_ENDCAP_SQUARE = 0
             }
 
             /// <summary>
@@ -525,7 +531,11 @@ namespace WelvaZo.Core
                 BLACK_DOT_PATTERN = 13,
                 MAX_PATTERN = 13,
                 NUM_STYLES = 14,
-                FIRST_CUSTOM = 256
+                FIRST_CUSTOM = 256,
+                // other names used for the same styles
+                BS_SOLID = SOLID, Solid = SOLID, BS_HOLLOW = NULL, BS_HATCHED = CROSSHATCH, Hatched = CROSSHATCH,
+                BS_DIAGONAL = FWD_DIAG_CROSSHATCH, BS_FDIAGONAL_45DEG = FWD_DIAG_CROSSHATCH,
+                BS_DIAGCROSS = DIAG_CROSSHATCH, BS_DIAGCROSS_45DEG = DIAG_CROSSHATCH, BS_VERTICAL = VERT_HATCH
            }
 
             public struct CustomStyleInfo

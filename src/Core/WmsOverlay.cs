@@ -527,7 +527,7 @@ namespace WelvaZo.Core
     /// </summary>
     public override void Reload(string aUserName, string aPassword)
     {
-      if (ResultCode.NoError == mServerCaps.LoadFromURL(mSource.mGetCapsURL, mSource.mServiceName, aUserName, aPassword))
+      if (ServerCapabilities.LoadFromUrlResult.OK == mServerCaps.LoadFromURL(mSource.mGetCapsURL, mSource.mServiceName, aUserName, aPassword))
       {
         mServerCaps.SetLoginNeeded(false);
 

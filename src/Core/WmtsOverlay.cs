@@ -85,7 +85,7 @@ namespace WelvaZo.Core
             // Find the appropriate tiled URL
             for (int i = 0; i < mTiledLayer.mTileUrlList.Count; ++i)
             {
-               TileUrl tile_url = mTiledLayer.mTileUrlList[i];
+               WmtsCapabilities.FormatTileUrl tile_url = mTiledLayer.mTileUrlList[i];
                if (mFormatName.mName == tile_url.mFormat)
                {
                   // A template that starts with the server's GetTile address wins and ends the
@@ -219,7 +219,7 @@ namespace WelvaZo.Core
       {
          // On a successful reload with new credentials, the login flag is cleared and all state is
          // reset before loading again.
-         if (WmtsCapabilities.Status.Loaded == mTiledServerCaps.LoadFromURL(mSource.mGetCapsURL, mSource.mServiceName, aUserName, aPassword))
+         if (WmtsCapabilities.LoadFromUrlResult.OK == mTiledServerCaps.LoadFromURL(mSource.mGetCapsURL, mSource.mServiceName, aUserName, aPassword))
          {
             mServerCaps.SetLoginNeeded(false);
             Initialize(true);

@@ -5,7 +5,7 @@ using Android.Bluetooth;
 using Android.Locations;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {

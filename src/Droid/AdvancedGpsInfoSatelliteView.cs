@@ -12,6 +12,7 @@ using Android.Widget;
 using Color = WelvaZo.Core.Color;
 
 using WelvaZo.Core;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {

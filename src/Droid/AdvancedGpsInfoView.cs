@@ -8,10 +8,11 @@ using Android.Widget;
 using Java.Interop;
 using Android.Graphics.Drawables;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using Color = Android.Graphics.Color;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// The AdvancedGpsInfoView shows the advanced GPS location information dialog
     /// </summary>

@@ -8,10 +8,11 @@ using Android.Widget;
 using Java.Interop;
 using Android.Graphics.Drawables;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using Configuration = WelvaZo.Core.Configuration;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// The AdvancedGpsIpDeviceListView shows a full screen dialog with a device list for selecting an advanced GPS IP device
     /// as well as buttons for adding, editing and deleting devices.

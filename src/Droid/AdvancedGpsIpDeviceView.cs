@@ -6,10 +6,10 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Graphics.Drawables;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// Popup that edits one network GPS receiver entry. Edits go to a private copy and reach the
     /// shared list only when OK passes both the name check and the position-feed check.

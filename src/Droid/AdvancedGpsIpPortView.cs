@@ -5,10 +5,10 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Android.Graphics.Drawables;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// Popup that edits one feed's protocol, host and port. OK writes straight into the IpGpsPort
     /// object it was given, and only after validation passes.
@@ -152,7 +152,7 @@ namespace WelvaZo.Droid
 
         void OnSelectProtocolComplete(GenericMenuView.ReturnCode aCode, int aItemID)
         {
-            if (aCode == GenericMenuView.ReturnCode.Select)
+            if (aCode == GenericMenuView.ReturnCode.OK)
             {
                 IpGpsDeviceConfig.Protocol newProtocol = (IpGpsDeviceConfig.Protocol)aItemID;
                 if (newProtocol != mProtocol)

@@ -7,10 +7,10 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Popup menu of external GPS actions. Each row's enabled state is fixed when the popup is
 	/// built, so the popup must be recreated to reflect a later connection or license change.

@@ -1,5 +1,4 @@
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 using global::Android.Graphics.Drawables;
 using global::Android.Text;
 using global::Android.Widget;
@@ -7,6 +6,7 @@ using global::Android.Views;
 
 namespace WelvaZo.Droid
 {
+using static WelvaZo.Core.Map;
 #region AdvancedGpsRtkConfigurationView
 
 /// <summary>

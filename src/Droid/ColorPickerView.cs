@@ -7,6 +7,7 @@ using Android.Graphics.Drawables;
 using Android.Util;
 
 using WelvaZo.Core;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {
@@ -22,7 +23,7 @@ namespace WelvaZo.Droid
         /// Core.Color and carries no choice.
         /// </summary>
         public delegate void PickComplete(ReturnCode aCode, Core.Color aColor);
-        public enum ReturnCode { eOK, eCancel }
+        public enum ReturnCode { eOK, eCancel, OK = eOK }
 
         public ColorPickerView(Core.Color aColor, PickComplete aPickComplete) : 
                 base(MainActivity.Instance)

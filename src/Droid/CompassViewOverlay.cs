@@ -6,8 +6,9 @@ using Android.Graphics;
 using Android.Hardware.Display;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Configuration;
+using static WelvaZo.Core.Configuration;
 using Math = System.Math;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {

@@ -14,7 +14,8 @@ namespace WelvaZo.Droid
         public enum ReturnCode
         {
             eOK,
-            eCancel
+            eCancel,
+            OK = eOK
         }
 
         /// <summary>

@@ -9,10 +9,10 @@ using Android.Views.InputMethods;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 using static WelvaZo.Core.FeatureTemplateMap;
 
 namespace WelvaZo.Droid {
+	using static WelvaZo.Core.Map;
 
 	/// <summary>
 	/// Pop-up for adding or editing one attribute of the feature being edited. When a template

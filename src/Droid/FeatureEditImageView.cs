@@ -7,9 +7,9 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid {
+	using static WelvaZo.Core.Map;
 
 	/// <summary>
 	/// Pop-up that shows an image attachment. The attribute value holds its file path, and the

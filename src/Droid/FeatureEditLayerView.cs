@@ -9,9 +9,9 @@ using Android.Views.InputMethods;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid {
+	using static WelvaZo.Core.Map;
 
 	/// <summary>
 	/// Pop-up for moving the feature to the default user-features layer, a new named layer, or an

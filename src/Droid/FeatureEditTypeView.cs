@@ -7,7 +7,8 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 
 using WelvaZo.Core;
-using WelvaZo.Core.FeatureClass;
+using static WelvaZo.Core.FeatureClass;
+using Color = Android.Graphics.Color;
 
 namespace WelvaZo.Droid
 {
@@ -20,7 +21,7 @@ namespace WelvaZo.Droid
 		public delegate void PickComplete(ReturnCode aCode, UInt16 aClass);
 		private TypeAdapter mTypeListAdapter;
 
-		public enum ReturnCode { eOK, eCancel };
+		public enum ReturnCode { eOK, eCancel, OK = eOK };
 		private PickComplete mPickComplete;
 
 		public FeatureEditTypeView(Feature.FeatureType aFeatureType, UInt16 aClassification, UIFactory.Font aLabelFont, PickComplete aPickComplete) : base(MainActivity.Instance) 

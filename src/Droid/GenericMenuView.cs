@@ -23,6 +23,7 @@ namespace WelvaZo.Droid
         public enum ReturnCode
         {
             OK,             // OK button pressed
+            eOK = OK,
             Cancel          // Cancel button pressed
         }
 

@@ -7,12 +7,12 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 using static Android.Widget.AdapterView;
 using static WelvaZo.Core.GeoPDF;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	public class GeoPDFImportOptionsView : ImportOptionsView
 	{
 		public GeoPDFImportOptionsView(string aFilename, Completed aCompleted) : base(aCompleted)
@@ -128,7 +128,7 @@ namespace WelvaZo.Droid
 
 		private void OnPageNumberComplete(GenericMenuView.ReturnCode aCode, int aItemID)
 		{
-			if (aCode == GenericMenuView.ReturnCode.Selected)
+			if (aCode == GenericMenuView.ReturnCode.OK)
 			{
 				// aItemID is an index into mPageInfoList, as set when the menu was built. Max
 				// keeps the stored page number at 1 or more.

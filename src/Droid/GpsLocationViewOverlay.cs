@@ -7,14 +7,15 @@ using Android.Graphics;
 using Android.OS;
 
 using WelvaZo.Core;
-using WelvaZo.Core.CoordinateTransforms;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.CoordinateTransforms;
 
 using Point = Android.Graphics.Point;
 using Color = WelvaZo.Core.Color;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Since RelativeLayouts in Android by default overlay each other in the order they were added,
 	/// this custom relative layout adds the children so that the accuracy circle is behind the

@@ -9,7 +9,7 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
@@ -22,7 +22,7 @@ namespace WelvaZo.Droid
         // Callback to the creator of this popup when OK or Cancel is pressed.
         //
         public delegate void PickComplete( ReturnCode aCode, string aFilename);
-        public enum ReturnCode { eOK, eCancel };
+        public enum ReturnCode { eOK, eCancel, OK = eOK };
 
         private PickComplete mPickComplete;
 

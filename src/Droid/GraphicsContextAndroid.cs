@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Graphics;
 
 using WelvaZo.Core;
+using Shader = Android.Graphics.Shader;
 
 namespace WelvaZo.Droid
 {

@@ -7,10 +7,10 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// Popup listing the information options; each choice opens its own full-screen view or menu,
     /// and the popup then dismisses itself.

@@ -3,7 +3,7 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Configuration;
+using static WelvaZo.Core.Configuration;
 
 namespace WelvaZo.Droid
 {

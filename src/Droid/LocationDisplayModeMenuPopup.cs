@@ -7,10 +7,10 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// Popup for choosing how the current position is shown; the current mode is ticked and a
     /// choice is applied to the main view at once.

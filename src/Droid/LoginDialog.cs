@@ -7,17 +7,18 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using Color = Android.Graphics.Color;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// Movable modal sign-in box; it reports either the entered name and password, or a cancel with
     /// empty strings, through the completion delegate.
     /// </summary>
     public class LoginDialog : DraggablePopupWindow
     {
-        public enum ReturnCode { eOK, eCancel };
+        public enum ReturnCode { eOK, eCancel, OK = eOK };
 
         /// <summary>
         /// Called at most once per button press; on cancel both strings are empty.

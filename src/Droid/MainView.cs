@@ -9,9 +9,10 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.CoordinateTransforms;
+using static WelvaZo.Core.CoordinateTransforms;
 using Color = WelvaZo.Core.Color;
 using Timer = System.Timers.Timer;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {
@@ -2872,7 +2873,7 @@ namespace WelvaZo.Droid
 
         private void OnShowPurchaseProModuleView(ProModulePopupAd.ReturnCode aCode)
         {
-            if (aCode == ProModulePopupAd.ReturnCode.OK)
+            if (aCode == ProModulePopupAd.ReturnCode.Purchase)
             {
                 ProModulePurchaseView dlg = new ProModulePurchaseView(OnShowPurchaseProModulePageComplete);
                 int topPadding = MainActivity.Instance.GetStatusBarHeight();

@@ -5,10 +5,10 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// Popup for selecting the directory where maps are stored
     /// </summary>

@@ -6,10 +6,10 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     /// <summary>
     /// popup for display and interaction with map operations
     /// </summary>

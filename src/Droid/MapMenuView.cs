@@ -18,13 +18,14 @@ using AndroidX.Core.Content;
 using AndroidX.Core.App;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 using File = System.IO.File;
 using String = System.String;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     public class MapMenuView : PopupWindow
     {
         private bool                        mUnloadCurrentBeforeLoad;

@@ -17,7 +17,8 @@ namespace WelvaZo.Droid
 		{
 			None,
 			OK,
-			YesNo
+			YesNo,
+			YesNoCancel
 		}
 
 		public enum ReturnCode
@@ -69,12 +70,13 @@ namespace WelvaZo.Droid
 					builder.SetPositiveButton( Localization.GetString( "ok" ), OnOK );
 					break;
 				case Type.YesNo:
+				case Type.YesNoCancel:
 					builder.SetPositiveButton( Localization.GetString( "yes" ), OnYes );
 					builder.SetNegativeButton( Localization.GetString( "no" ), OnNo );
 					break;
 			}
 			// Cancel uses the neutral slot so it can sit beside the Yes/No or OK buttons.
-			if( mHasCancel )
+			if( mHasCancel || mType == Type.YesNoCancel )
 				builder.SetNeutralButton( Localization.GetString( "cancel" ), OnCancel );
 			Android.App.AlertDialog dlog = builder.Create();
 			dlog.Show();

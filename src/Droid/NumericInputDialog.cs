@@ -11,6 +11,7 @@ using Android.Webkit;
 using Android.Views.InputMethods;
 using Android.Graphics;
 using WelvaZo.Core;
+using Color = Android.Graphics.Color;
 
 namespace WelvaZo.Droid
 {
@@ -23,6 +24,7 @@ namespace WelvaZo.Droid
 		{
 			OK,
 			Cancel,
+			eOK = OK,
 		}
 
 		public delegate void NumericInputComplete( ReturnCode aCode, double aValue );

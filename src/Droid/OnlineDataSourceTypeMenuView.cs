@@ -19,7 +19,8 @@ namespace WelvaZo.Droid
 		public enum ReturnCode
 		{
 			eOK,
-			eCancel
+			eCancel,
+			OK = eOK
 		}
 
 		public delegate void PickComplete( ReturnCode aCode, Core.OnlineDataSource.Type aType );

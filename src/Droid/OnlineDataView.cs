@@ -374,12 +374,12 @@ namespace WelvaZo.Droid
 
         private void OnlineDataSourceTypeSelectComplete(OnlineDataSourceTypeMenuView.ReturnCode aCode, OnlineDataSource.Type aType)
         {
-            if (aCode == OnlineDataSourceTypeMenuView.ReturnCode.OK)
+            if (aCode == OnlineDataSourceTypeMenuView.ReturnCode.eOK)
             {
                 switch (aType)
                 {
-                    case OnlineDataSource.Type.OSM_XYZ:
-                    case OnlineDataSource.Type.OSM_TMS:
+                    case OnlineDataSource.Type.OSM:
+                    case OnlineDataSource.Type.GoogleMaps:
                         OnAddOsmSource(aType);
                         break;
 

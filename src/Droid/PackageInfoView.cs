@@ -6,10 +6,10 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	//
 	// Popup window used to show information about the specified package file such as its
 	// filename, size, and list of contained layers along with layer information including

@@ -4,10 +4,10 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	public class PermissionsView : PopupWindow
 	{
 		readonly Button mBtnStorage;

@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid {
 

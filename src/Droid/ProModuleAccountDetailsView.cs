@@ -5,11 +5,11 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 using System;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     public class ProModuleAccountDetailsView : PopupWindow
     {
         public delegate void RegistrationComplete();

@@ -8,10 +8,10 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Modal offer for the pro add-on, built once in the constructor and shown with Show; every
 	/// button dismisses it after reporting its choice.

@@ -5,11 +5,11 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Configuration;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Configuration;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Popup with sales contact details; its Register button opens ProModuleRegisterView on top of
 	/// it, and this window closes when registration ends or Done is pressed.

@@ -8,11 +8,11 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Configuration;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Configuration;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Registration flow: log in to the vendor account, or open account creation, then enter a code
 	/// and confirm it. UpdateControls keeps the controls in step with the login and registration

@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
+using Color = Android.Graphics.Color;
 
 namespace WelvaZo.Droid {
 

@@ -20,7 +20,8 @@ namespace WelvaZo.Droid
 		public enum ReturnCode
 		{
 			eOK = 0,
-			eCancel = 1
+			eCancel = 1,
+			OK = eOK
 		};
 
 		// declare the callback delegate

@@ -3,17 +3,18 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
+using Android.App;
 using Android.OS;
 using Android.Widget;
 using Android.Views;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 using MapDatum = WelvaZo.Core.Datum;
 using static WelvaZo.Core.ProjectionViewData;
 using String = System.String;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     // Implements the editing view for projection parameters
     public class ProjectionView : PopupWindow
     {

@@ -10,11 +10,12 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using WelvaZo.Core;
-using WelvaZo.Core.Configuration;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Configuration;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Image view that draws a scale bar with a rounded label and positions itself at one of six
 	/// screen spots relative to the toolbar. It starts invisible and draws nothing until Update

@@ -10,10 +10,11 @@ using Android.Widget;
 using Android.Graphics;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Vertical bar of image buttons for the external GPS, zoom and pan. Which groups appear is
 	/// read from configuration each time Update runs.

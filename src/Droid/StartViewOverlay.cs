@@ -8,7 +8,8 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
+using static WelvaZo.Core.Map;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Droid
 {

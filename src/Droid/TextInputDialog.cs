@@ -20,6 +20,7 @@ namespace WelvaZo.Droid
 		public enum ReturnCode
 		{
 			OK,
+			eOK = OK,
 			Cancel
 		}
 

@@ -10,10 +10,10 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+	using static WelvaZo.Core.Map;
 	/// <summary>
 	/// Tools menu listing the map tools with enabled and active state; premium tools show a message
 	/// instead when there is no valid license.

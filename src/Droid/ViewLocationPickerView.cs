@@ -9,7 +9,7 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Configuration;
+using static WelvaZo.Core.Configuration;
 
 
 namespace WelvaZo.Droid
@@ -26,6 +26,7 @@ namespace WelvaZo.Droid
             {
             eOK = 0,
             eCancel = 1,
+            OK = eOK,
             }
 
 		#endregion

@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Views.InputMethods;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.GlobalMobileSingleDef;
 
 namespace WelvaZo.Droid
 {

@@ -1,7 +1,6 @@
 using Android.Webkit;
 using Android.Widget;
 using WelvaZo.Core;
-using WelvaZo.GlobalMobileSingleDef;
 
 namespace WelvaZo.Droid
 {

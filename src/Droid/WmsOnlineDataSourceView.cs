@@ -13,10 +13,10 @@ using Android.Views;
 using Android.Widget;
 
 using WelvaZo.Core;
-using WelvaZo.Core.Map;
 
 namespace WelvaZo.Droid
 {
+    using static WelvaZo.Core.Map;
     public class WmsOnlineDataSourceView : PopupWindow
     {
         public enum ReturnCode
@@ -905,7 +905,7 @@ namespace WelvaZo.Droid
 
                 if(mWmsCapabilities != null)
                 {
-                    ListSet<WmsCapabilities.Layer> layerList = mWmsCapabilities.GetLayerList();
+                    WmsCapabilities.LayerList layerList = mWmsCapabilities.GetLayerList();
 
                     for(int i = 0; i < layerList.Count; i++)
                         AddWmsLayer(layerList[i], "");
@@ -962,7 +962,7 @@ namespace WelvaZo.Droid
 
                 if(mWmtsCapabilities != null)
                 {
-                    ListSet<WmtsCapabilities.Layer> layerList = mWmtsCapabilities.GetLayerList();
+                    WmtsCapabilities.LayerList layerList = mWmtsCapabilities.GetLayerList();
 
                     for(int i = 0; i < layerList.Count; i++)
                         AddWmtsLayer(layerList[i]);

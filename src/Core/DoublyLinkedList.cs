@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace WelvaZo.Core
+{
+	/// <summary>
+	/// Doubly linked list of items.
+	/// </summary>
+	public class DoublyLinkedList<T> : LinkedList<T>
+	{
+	}
+}

@@ -1,0 +1,102 @@
+// Stand-in for Android.App.AlertDialog: a dialog of title, message, custom view, list items and up to three
+// buttons (Buttons with their text; ids as Android's button1/2/3). A button or item click calls the app's
+// handler with its "which" and closes the dialog.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.App
+{
+	public class AlertDialog : Dialog
+	{
+		const int cPositive = -1, cNegative = -2, cNeutral = -3;
+		static readonly Dictionary<int, int> sButtonIds = new Dictionary<int, int> { { cPositive, 0x01020019 }, { cNegative, 0x0102001a }, { cNeutral, 0x0102001b } };
+
+		readonly Context mContext;
+		View mView;
+
+		AlertDialog(Context aContext) : base(aContext)
+		{
+			mContext = aContext;
+		}
+
+		public void SetView(View aView)
+		{
+			if (mView != null)
+				mRoot.Children.Remove(mView);
+			mView = aView;
+			mRoot.AddView(aView);
+		}
+
+		void AddText(string aText)
+		{
+			if (aText != null)
+				mRoot.AddView(new TextView(mContext) { Text = aText });
+		}
+
+		void AddClickable(TextView aView, int aWhich, EventHandler<DialogClickEventArgs> aHandler)
+		{
+			aView.Click += (aSender, aArgs) =>
+			{
+				Dismiss();
+				aHandler?.Invoke(this, new DialogClickEventArgs(aWhich));
+			};
+			mRoot.AddView(aView);
+		}
+
+		public class Builder : Java.Lang.Object
+		{
+			readonly Context mContext;
+			bool mCancelable = true;
+			string mTitle, mMessage;
+			View mView;
+			string[] mItems;
+			EventHandler<DialogClickEventArgs> mItemHandler;
+			readonly SortedDictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> mButtons = new SortedDictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
+
+			public Builder(Context aContext)
+			{
+				mContext = aContext;
+			}
+
+			public Builder SetCancelable(bool aCancelable) { mCancelable = aCancelable; return this; }
+			public Builder SetTitle(string aTitle) { mTitle = aTitle; return this; }
+			public Builder SetMessage(string aMessage) { mMessage = aMessage; return this; }
+			public Builder SetView(View aView) { mView = aView; return this; }
+
+			public Builder SetItems(string[] aItems, EventHandler<DialogClickEventArgs> aHandler)
+			{
+				mItems = aItems;
+				mItemHandler = aHandler;
+				return this;
+			}
+
+			public Builder SetPositiveButton(string aText, EventHandler<DialogClickEventArgs> aHandler) { return SetButton(cPositive, aText, aHandler); }
+			public Builder SetNegativeButton(string aText, EventHandler<DialogClickEventArgs> aHandler) { return SetButton(cNegative, aText, aHandler); }
+			public Builder SetNeutralButton(string aText, EventHandler<DialogClickEventArgs> aHandler) { return SetButton(cNeutral, aText, aHandler); }
+
+			Builder SetButton(int aWhich, string aText, EventHandler<DialogClickEventArgs> aHandler)
+			{
+				mButtons[aWhich] = new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(aText, aHandler);
+				return this;
+			}
+
+			public AlertDialog Create()
+			{
+				AlertDialog lDialog = new AlertDialog(mContext);
+				lDialog.SetCancelable(mCancelable);
+				lDialog.AddText(mTitle);
+				lDialog.AddText(mMessage);
+				if (mView != null)
+					lDialog.SetView(mView);
+				for (int i = 0; mItems != null && i < mItems.Length; i++)
+					lDialog.AddClickable(new TextView(mContext) { Text = mItems[i] }, i, mItemHandler);
+				foreach (KeyValuePair<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> lButton in mButtons)
+					lDialog.AddClickable(new Button(mContext) { Text = lButton.Value.Key, Id = sButtonIds[lButton.Key] }, lButton.Key, lButton.Value.Value);
+				return lDialog;
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+// Stand-in for Android.Graphics.Rect: an integer rectangle (left, top, right, bottom).
+namespace Android.Graphics
+{
+	public class Rect : Java.Lang.Object
+	{
+		public int Left { get; set; }
+		public int Top { get; set; }
+		public int Right { get; set; }
+		public int Bottom { get; set; }
+
+		public int Width() { return Right - Left; }
+		public int Height() { return Bottom - Top; }
+	}
+}

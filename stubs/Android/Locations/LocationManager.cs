@@ -1,0 +1,161 @@
+// Stand-in for Android.Locations.LocationManager: the phone's location service. The host program plays the
+// GNSS receiver through HostReportLocation, HostReportNmea and HostSetProviderEnabled; listeners are called
+// on the thread that calls those hooks (the host calls them on the UI thread, as Android would).
+using System.Collections.Generic;
+using Android.Content;
+using Android.OS;
+
+namespace Android.Locations
+{
+	public class LocationManager : Java.Lang.Object
+	{
+		public const string GpsProvider = "gps";
+		public const string NetworkProvider = "network";
+
+		// What Context.GetSystemService(Context.LocationService) gives.
+		internal static readonly LocationManager Instance = new LocationManager();
+		private readonly Dictionary<string, bool> mProviders = new Dictionary<string, bool> { { GpsProvider, true }, { NetworkProvider, true } };
+		private readonly List<KeyValuePair<ILocationListener, string>> mListeners = new List<KeyValuePair<ILocationListener, string>>();
+		private readonly List<IOnNmeaMessageListener> mNmeaListeners = new List<IOnNmeaMessageListener>();
+
+		public static LocationManager FromContext(Context aContext)
+		{
+			return Instance;
+		}
+
+		public IList<string> GetProviders(bool aEnabledOnly)
+		{
+			List<string> lProviders = new List<string>();
+			lock (mProviders)
+			{
+				foreach (KeyValuePair<string, bool> lProvider in mProviders)
+				{
+					if (lProvider.Value || !aEnabledOnly)
+					{
+						lProviders.Add(lProvider.Key);
+					}
+				}
+			}
+			return lProviders;
+		}
+
+		public bool IsProviderEnabled(string aProvider)
+		{
+			lock (mProviders)
+			{
+				return mProviders.TryGetValue(aProvider, out bool lEnabled) && lEnabled;
+			}
+		}
+
+		public void RequestLocationUpdates(string aProvider, long aMinTimeMs, float aMinDistanceM, ILocationListener aListener)
+		{
+			if (!mProviders.ContainsKey(aProvider))
+			{
+				throw new System.ArgumentException("unknown provider " + aProvider);
+			}
+			lock (mListeners)
+			{
+				mListeners.Add(new KeyValuePair<ILocationListener, string>(aListener, aProvider));
+			}
+		}
+
+		public void RemoveUpdates(ILocationListener aListener)
+		{
+			lock (mListeners)
+			{
+				mListeners.RemoveAll(l => l.Key == aListener);
+			}
+		}
+
+		public bool AddNmeaListener(IOnNmeaMessageListener aListener, Handler aHandler)
+		{
+			lock (mNmeaListeners)
+			{
+				if (!mNmeaListeners.Contains(aListener))
+				{
+					mNmeaListeners.Add(aListener);
+				}
+			}
+			return true;
+		}
+
+		public void RemoveNmeaListener(IOnNmeaMessageListener aListener)
+		{
+			lock (mNmeaListeners)
+			{
+				mNmeaListeners.Remove(aListener);
+			}
+		}
+
+		private List<ILocationListener> ListenersFor(string aProvider)
+		{
+			lock (mListeners)
+			{
+				return mListeners.FindAll(l => l.Value == aProvider).ConvertAll(l => l.Key);
+			}
+		}
+
+		/// <summary>
+		/// Host hook: the GPS receiver reports a fix (NaN altitude or accuracy = not known).
+		/// </summary>
+		public static void HostReportLocation(double aLatitude, double aLongitude, double aAltitude = double.NaN, float aAccuracy = float.NaN)
+		{
+			if (!Instance.IsProviderEnabled(GpsProvider))
+			{
+				return;
+			}
+			Location lLocation = new Location(GpsProvider) { Latitude = aLatitude, Longitude = aLongitude, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+			if (!double.IsNaN(aAltitude))
+			{
+				lLocation.Altitude = aAltitude;
+			}
+			if (!float.IsNaN(aAccuracy))
+			{
+				lLocation.Accuracy = aAccuracy;
+			}
+			foreach (ILocationListener lListener in Instance.ListenersFor(GpsProvider))
+			{
+				lListener.OnLocationChanged(lLocation);
+			}
+		}
+
+		/// <summary>
+		/// Host hook: the GPS receiver outputs one NMEA sentence.
+		/// </summary>
+		public static void HostReportNmea(string aSentence)
+		{
+			List<IOnNmeaMessageListener> lListeners;
+			lock (Instance.mNmeaListeners)
+			{
+				lListeners = new List<IOnNmeaMessageListener>(Instance.mNmeaListeners);
+			}
+			long lTime = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			foreach (IOnNmeaMessageListener lListener in lListeners)
+			{
+				lListener.OnNmeaMessage(aSentence, lTime);
+			}
+		}
+
+		/// <summary>
+		/// Host hook: the user switches a location provider on or off in the phone's settings.
+		/// </summary>
+		public static void HostSetProviderEnabled(string aProvider, bool aEnabled)
+		{
+			lock (Instance.mProviders)
+			{
+				Instance.mProviders[aProvider] = aEnabled;
+			}
+			foreach (ILocationListener lListener in Instance.ListenersFor(aProvider))
+			{
+				if (aEnabled)
+				{
+					lListener.OnProviderEnabled(aProvider);
+				}
+				else
+				{
+					lListener.OnProviderDisabled(aProvider);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,32 @@
+// Stand-in for Android.Net.Uri: a file:// address of a file, or an opaque scheme:part address.
+namespace Android.Net
+{
+	public class Uri : Java.Lang.Object
+	{
+		private readonly string mString;
+
+		private Uri(string aString, string aPath)
+		{
+			mString = aString;
+			Path = aPath;
+		}
+
+		// The file path of a file:// address; null for an opaque one.
+		public string Path { get; }
+
+		public static Uri FromFile(Java.IO.File aFile)
+		{
+			return new Uri("file://" + aFile.AbsolutePath, aFile.AbsolutePath);
+		}
+
+		public static Uri FromParts(string aScheme, string aSsp, string aFragment)
+		{
+			return new Uri(aScheme + ":" + System.Uri.EscapeDataString(aSsp) + (aFragment == null ? "" : "#" + System.Uri.EscapeDataString(aFragment)), null);
+		}
+
+		public override string ToString()
+		{
+			return mString;
+		}
+	}
+}

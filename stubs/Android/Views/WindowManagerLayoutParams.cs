@@ -1,0 +1,10 @@
+// Stand-in for Android.Views.WindowManagerLayoutParams: the layout params of a window (its size constants).
+namespace Android.Views
+{
+	public class WindowManagerLayoutParams : ViewGroup.LayoutParams
+	{
+		public WindowManagerLayoutParams() : base(MatchParent, MatchParent)
+		{
+		}
+	}
+}

@@ -1,0 +1,37 @@
+// The start command: dotnet run --project stubs/AndroidHost -- [--data DIR] [--size WxH]
+using System;
+using System.IO;
+
+namespace WelvaZo.AndroidHost
+{
+    public static class Program
+    {
+        public static int Main(string[] aArgs)
+        {
+            string lDataDir = Path.Combine(Path.GetTempPath(), "welvazo-data");
+            int lWidth = 1080, lHeight = 1920;
+            for (int i = 0; i + 1 < aArgs.Length; i += 2)
+            {
+                if (aArgs[i] == "--data")
+                {
+                    lDataDir = Path.GetFullPath(aArgs[i + 1]);
+                }
+                else if (aArgs[i] == "--size")
+                {
+                    string[] lSize = aArgs[i + 1].Split('x');
+                    lWidth = int.Parse(lSize[0]);
+                    lHeight = int.Parse(lSize[1]);
+                }
+                else
+                {
+                    Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--size WxH]");
+                    return 2;
+                }
+            }
+            PhoneHost lHost = new PhoneHost(lDataDir, lWidth, lHeight, Console.Out);
+            lHost.Launch();
+            lHost.Run(Console.In);
+            return 0;
+        }
+    }
+}
