@@ -352,7 +352,8 @@ namespace WelvaZo.Core
                 }
                 else
                 {
-                    if (String.Compare(name, "Address", true) == 0 || String.Compare(name, "AddressLine", true) == 0)
+                    // Bing's Address only wraps AddressLine and the rest: its empty text must not clear the street
+                    if ((String.Compare(name, "Address", true) == 0 && !String.IsNullOrWhiteSpace(aElement.mText)) || String.Compare(name, "AddressLine", true) == 0)
                     {
                         mCurResult.mAddress = aElement.mText;
                     }

@@ -57,6 +57,20 @@ namespace WelvaZo.Core
 				}
 				SetNativeProjection(lProj);
 				lBounds.Normalize();
+				// the layer covers only the tiles over the content bounds, not the whole tile grid
+				Rectangle2Dd lData = lLayerInfo.mBounds;
+				lData.Normalize();
+				if (lData.IntersectRect(lData, lBounds) && !lData.IsEmpty())
+				{
+					double lSpanX = lBounds.Width() / mMatrixWidth, lSpanY = lBounds.Height() / mMatrixHeight;
+					int lEndCol = Math.Min(mMatrixWidth, (int)Math.Ceiling((lData.Right - lBounds.Left) / lSpanX));
+					int lEndRow = Math.Min(mMatrixHeight, (int)Math.Ceiling((lBounds.Top - lData.Bottom) / lSpanY));
+					mFirstCol = (int)Math.Floor((lData.Left - lBounds.Left) / lSpanX);
+					mFirstRow = (int)Math.Floor((lBounds.Top - lData.Top) / lSpanY);
+					mMatrixWidth = lEndCol - mFirstCol;
+					mMatrixHeight = lEndRow - mFirstRow;
+					lBounds = new Rectangle2Dd(lBounds.Left + mFirstCol * lSpanX, lBounds.Top - lEndRow * lSpanY, lBounds.Left + lEndCol * lSpanX, lBounds.Top - mFirstRow * lSpanY);
+				}
 				SetNativeBoundingRect(lBounds);
 				lLoaded = !IsEmpty() && CompleteLoad();
 			}
@@ -213,7 +227,7 @@ namespace WelvaZo.Core
 					return lTile;
 			}
 
-			byte[] lData = mDatabase.GetTile(mTableName, mZoomLevel, aTileCol, aTileRow);
+			byte[] lData = mDatabase.GetTile(mTableName, mZoomLevel, mFirstCol + aTileCol, mFirstRow + aTileRow);
 			if (lData != null)
 			{
 				string lTempFile = FileSysUtils.CreateTempFile("img");
@@ -243,6 +257,8 @@ namespace WelvaZo.Core
 		private GeoPackageDatabase mDatabase;
 		private string mTableName;
 		private int mZoomLevel;
+		private int mFirstCol;
+		private int mFirstRow;
 		private int mMatrixWidth;
 		private int mMatrixHeight;
 		private int mTileWidth;

@@ -1176,6 +1176,10 @@ namespace WelvaZo.Core
                                 aAttrs.Add(new ProjAttrValueType(ProjAttr.ORIGIN_LATITUDE, (double)aProjInfo.LatitudeOfOrigin));
                             }
 
+                            // TM keeps its scale factor (UTM-style 0.9996); it was dropped, reading back as 1
+                            if (ProjSys.TM == aProjSys && aProjInfo.ScaleFactor != null)
+                                aAttrs.Add(new ProjAttrValueType(ProjAttr.CENTRAL_MERIDIAN_SCALE_FACTOR, (double)aProjInfo.ScaleFactor));
+
                             if (aProjInfo.FalseEasting != null)
                             {
                                 aAttrs.Add(new ProjAttrValueType(ProjAttr.FALSE_EASTING, (double)aProjInfo.FalseEasting));

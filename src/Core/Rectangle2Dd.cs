@@ -15,19 +15,18 @@ namespace WelvaZo.Core
 
 		#region Constructor
 
-		// callers pass the edges as (left, top, right, bottom) or as (west, south, east, north):
-		// either way the rectangle is normalized
-		public Rectangle2Dd(double aLeft, double aTop, double aRight, double aBottom)
+		// the edges in the order west, south, east, north; a screen rectangle passed as (0, height,
+		// width, 0) keeps Top 0 and Bottom the height, so its Height() is negative
+		public Rectangle2Dd(double aLeft, double aBottom, double aRight, double aTop)
 		{
 			Left = aLeft;
-			Top = aTop;
-			Right = aRight;
 			Bottom = aBottom;
-			Normalize();
+			Right = aRight;
+			Top = aTop;
 		}
 
 		public Rectangle2Dd(Rectangle2Dd aRect)
-			: this(aRect.Left, aRect.Top, aRect.Right, aRect.Bottom)
+			: this(aRect.Left, aRect.Bottom, aRect.Right, aRect.Top)
 		{
 		}
 
@@ -109,9 +108,9 @@ namespace WelvaZo.Core
 			}
 		}
 
-		public void SetPoints(double aLeft, double aTop, double aRight, double aBottom)
+		public void SetPoints(double aLeft, double aBottom, double aRight, double aTop)
 		{
-			this = new Rectangle2Dd(aLeft, aTop, aRight, aBottom);
+			this = new Rectangle2Dd(aLeft, aBottom, aRight, aTop);
 		}
 
 		// rectangle spanned by two corner points
@@ -120,17 +119,17 @@ namespace WelvaZo.Core
 			this = new Rectangle2Dd(aPt1, aPt2);
 		}
 
-		public void GetPoints(ref double aLeft, ref double aTop, ref double aRight, ref double aBottom)
+		public void GetPoints(ref double aLeft, ref double aBottom, ref double aRight, ref double aTop)
 		{
 			aLeft = Left;
-			aTop = Top;
-			aRight = Right;
 			aBottom = Bottom;
+			aRight = Right;
+			aTop = Top;
 		}
 
 		public void SetRect(Rectangle2Dd aRect)
 		{
-			SetPoints(aRect.Left, aRect.Top, aRect.Right, aRect.Bottom);
+			SetPoints(aRect.Left, aRect.Bottom, aRect.Right, aRect.Top);
 		}
 
 		// inclusive test; works whichever way the rectangle is oriented
@@ -173,8 +172,8 @@ namespace WelvaZo.Core
 		// set to the overlap of two normalized rectangles; false when they do not overlap
 		public bool IntersectRect(Rectangle2Dd aRect1, Rectangle2Dd aRect2)
 		{
-			SetPoints(Math.Max(aRect1.Left, aRect2.Left), Math.Min(aRect1.Top, aRect2.Top),
-				Math.Min(aRect1.Right, aRect2.Right), Math.Max(aRect1.Bottom, aRect2.Bottom));
+			SetPoints(Math.Max(aRect1.Left, aRect2.Left), Math.Max(aRect1.Bottom, aRect2.Bottom),
+				Math.Min(aRect1.Right, aRect2.Right), Math.Min(aRect1.Top, aRect2.Top));
 			if (Left > Right || Bottom > Top)
 			{
 				SetPoints(0.0, 0.0, 0.0, 0.0);
@@ -193,12 +192,14 @@ namespace WelvaZo.Core
 			return aRect.Left >= Left && aRect.Right <= Right && aRect.Bottom >= Bottom && aRect.Top <= Top;
 		}
 
+		// about the centre, as CoordinateMapper.ZoomBy expects
 		public void Scale(double aScaleX, double aScaleY)
 		{
-			Left *= aScaleX;
-			Right *= aScaleX;
-			Top *= aScaleY;
-			Bottom *= aScaleY;
+			Point2Dd lCenter = Center();
+			Left = lCenter.X + (Left - lCenter.X) * aScaleX;
+			Right = lCenter.X + (Right - lCenter.X) * aScaleX;
+			Top = lCenter.Y + (Top - lCenter.Y) * aScaleY;
+			Bottom = lCenter.Y + (Bottom - lCenter.Y) * aScaleY;
 		}
 
 		public void Translate(double aDX, double aDY)

@@ -3,7 +3,8 @@ using System;
 namespace WelvaZo.Core
 {
 	/// <summary>
-	/// 2D rectangle struct with integer edges; same conventions as Rectangle2Dd.
+	/// 2D rectangle struct with integer edges in pixels: y grows downwards, so normalized means
+	/// Left &lt;= Right and Top &lt;= Bottom, as callers (clipping, labels, image buffers) use it.
 	/// </summary>
 	public struct Rectangle2Di
 	{
@@ -12,8 +13,7 @@ namespace WelvaZo.Core
 		public int Right;
 		public int Bottom;
 
-		// callers pass the edges in screen order (top above bottom) or in map order: either way the
-		// rectangle is normalized
+		// callers pass the edges in screen order or in map order: either way the rectangle is normalized
 		public Rectangle2Di(int aLeft, int aTop, int aRight, int aBottom)
 		{
 			Left = aLeft;
@@ -35,7 +35,7 @@ namespace WelvaZo.Core
 
 		public int Height()
 		{
-			return Top - Bottom;
+			return Bottom - Top;
 		}
 
 		public Point2Di Center()
@@ -49,7 +49,7 @@ namespace WelvaZo.Core
 			{
 				int lTmp = Left; Left = Right; Right = lTmp;
 			}
-			if (Bottom > Top)
+			if (Top > Bottom)
 			{
 				int lTmp = Bottom; Bottom = Top; Top = lTmp;
 			}
@@ -64,12 +64,12 @@ namespace WelvaZo.Core
 
 		public bool Intersects(Rectangle2Di aRect)
 		{
-			return Left <= aRect.Right && aRect.Left <= Right && Bottom <= aRect.Top && aRect.Bottom <= Top;
+			return Left <= aRect.Right && aRect.Left <= Right && Top <= aRect.Bottom && aRect.Top <= Bottom;
 		}
 
 		public bool Contains(Rectangle2Di aRect)
 		{
-			return aRect.Left >= Left && aRect.Right <= Right && aRect.Bottom >= Bottom && aRect.Top <= Top;
+			return aRect.Left >= Left && aRect.Right <= Right && aRect.Top >= Top && aRect.Bottom <= Bottom;
 		}
 	}
 }

@@ -1703,10 +1703,7 @@ namespace WelvaZo.Core
             {
               for (aSampleIdx = 0; aSampleIdx < mTileSamples; aSampleIdx++)
               {
-                aDataBuf[aSampleIdx] = (uint)(aTileData[aCurByte]
-                  | aTileData[aCurByte + 1] << 8
-                  | aTileData[aCurByte + 2] << 16
-                  | aTileData[aCurByte + 3] << 24);
+                aDataBuf[aSampleIdx] = BitConverter.ToSingle(aTileData, aCurByte);
                 aCurByte += 4;
               }
               break;

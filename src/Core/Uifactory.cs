@@ -131,7 +131,7 @@ namespace WelvaZo.Core
                 // other names used for the same styles
                 PS_SOLID = SOLID, Solid = SOLID, SolidLine = SOLID, SolidPen = SOLID, eSolidLine = SOLID,
                 PS_DOT = DOT, PS_ALTERNATE = DOT, eDotLine = DOT, eDashLine = DASH, eDashDotLine = DASHDOT,
-                PS_INVISIBLE = NULL, eRRHatchLine = RAILROAD, eSolidArrowLine = ARROW_TO_END,
+                PS_INVISIBLE = SOLID, eRRHatchLine = RAILROAD, eSolidArrowLine = ARROW_TO_END, // the area types give it widths and colours: a drawn outline
                 // GDI pen modifiers, no effect here
                 PS_GEOMETRIC = 0, PS_ENDCAP_FLAT = 0, PS_ENDCAP_SQUARE = 0
             }

@@ -112,7 +112,8 @@ namespace WelvaZo.Core
 		}
 
 		/// <summary>
-		/// Appends the pairs as an escaped query, with '?' or '&amp;' as the URL needs.
+		/// Appends the pairs as a query, with '?' or '&amp;' as the URL needs. Values go in as given,
+		/// so a service name such as "WMS&amp;map=x" carries its extra parameters along.
 		/// </summary>
 		public static string BuildURL(string aURL, AttrValueList aParams)
 		{
@@ -124,7 +125,7 @@ namespace WelvaZo.Core
 			{
 				if (lSep != '\0')
 					lURL.Append(lSep);
-				lURL.Append(Uri.EscapeDataString(lParam.Name)).Append('=').Append(Uri.EscapeDataString(lParam.Value ?? ""));
+				lURL.Append(lParam.Name).Append('=').Append(lParam.Value ?? "");
 				lSep = '&';
 			}
 			return lURL.ToString();

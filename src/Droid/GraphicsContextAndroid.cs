@@ -446,7 +446,7 @@ namespace WelvaZo.Droid
 						r2 = (byte)(p * r + (1 - p) * r2);
 						g2 = (byte)(p * g + (1 - p) * g2);
 						b2 = (byte)(p * b + (1 - p) * b2);
-						a2 = (byte)(p * a + (1 - p) * a2);
+						a2 = (byte)(a + (1 - p) * a2);
 						destValue = a2;
 						destValue <<= 8;
 						destValue |= r2;
@@ -526,7 +526,7 @@ namespace WelvaZo.Droid
 						r2 = (byte)(p * r + (1 - p) * r2);
 						g2 = (byte)(p * g + (1 - p) * g2);
 						b2 = (byte)(p * b + (1 - p) * b2);
-						a2 = (byte)(p * a + (1 - p) * a2);
+						a2 = (byte)(a + (1 - p) * a2);
 						destValue = a2;
 						destValue <<= 8;
 						destValue |= r2;

@@ -23,7 +23,7 @@ namespace WelvaZo.Droid
     /// </summary>
     public class MainActivity : Activity, ILocationListener, ISensorEventListener
     {
-        private enum Request { CameraAttach = 1, CameraQuickPicture, ImportFile }
+        private enum Request { CameraAttach = 1, CameraQuickPicture, ImportFile, UploadFile }
 
         public static MainActivity Instance { get; private set; }
 
@@ -95,8 +95,28 @@ namespace WelvaZo.Droid
             if (aIntent != null && aIntent.Action == Intent.ActionView && aIntent.Data != null)
             {
                 Map.UsageTracker.ReportEmailPackageRecieve();
-                MainView.LoadFile(aIntent.Data.Path);
+                string lPath = aIntent.Data.Path;
+                // As "Open map file" (not "Add layers", a Pro job): the map is replaced, asking first when it has changes.
+                if (MainView.BlockOnExpiredVersion())
+                    return;
+                else if (IsGpsTrackRecordingActive())
+                    new MessageDialog("", Localization.GetString("cannot_load_while_tracking"), MessageDialog.Type.OK).Show();
+                // As the manifest's filter: only the formats Map.LoadFile imports are passed on.
+                else if (!FormatUtils.SupportsImport(FormatUtils.GetFormat(lPath)))
+                    new MessageDialog(Localization.GetString("core_title_error"), Localization.GetString("failed_to_load_map_file"), MessageDialog.Type.OK, false).Show();
+                else if (MainView.IsModified() && !MainView.IsReadOnly())
+                    new MessageDialog("", Localization.GetString("load_map_and_lose_changes"), MessageDialog.Type.YesNo, false, 0,
+                        (aCode, aInstance) => { if (aCode == MessageDialog.ReturnCode.Yes) OpenFile(lPath); }).Show();
+                else
+                    OpenFile(lPath);
             }
+        }
+
+        private void OpenFile(string aPath)
+        {
+            if (MainView.IsDataLoaded())
+                MainView.UnloadFile();
+            MainView.LoadFile(aPath);
         }
 
         protected override void OnResume()
@@ -118,6 +138,7 @@ namespace WelvaZo.Droid
         protected override void OnDestroy()
         {
             DisconnectAdvancedGpsDevice();
+            MainView.Dispose();
             FileSysUtils.DeleteTempFiles();
             base.OnDestroy();
         }
@@ -178,11 +199,17 @@ namespace WelvaZo.Droid
         public void SetKeepAwake(bool aKeepAwake)
         {
             mKeepAwake = aKeepAwake;
+            if (aKeepAwake)
+                Window.AddFlags(WindowManagerFlags.KeepScreenOn);
+            else
+                Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
         }
 
         public void SetMapOrientation(Configuration.Orientation aOrientation)
         {
             mMapOrientation = aOrientation;
+            RequestedOrientation = aOrientation == Configuration.Orientation.Landscape ? Android.Content.PM.ScreenOrientation.Landscape :
+                aOrientation == Configuration.Orientation.Portrait ? Android.Content.PM.ScreenOrientation.Portrait : Android.Content.PM.ScreenOrientation.Unspecified;
         }
 
         public bool IsDarkMode()
@@ -231,9 +258,28 @@ namespace WelvaZo.Droid
             new OverlayControlView(() => MainView.RedrawNeeded(true, false, true)).ShowAutoCentered(GetLayoutRoot());
         }
 
+        // With search results selected, they can be unselected or deleted before a new search.
         private void OnFeatureSearch(object aSender, EventArgs aArgs)
         {
-            ShowFullScreen(new FeatureSearchView());
+            int lCount = MainView.SearchController_GetNumSelectedFeatures();
+            if (lCount == 0)
+            {
+                ShowFullScreen(new FeatureSearchView());
+                return;
+            }
+            string[] lItems = { Localization.GetString("search_features"), Localization.GetString("unselect_features"), Localization.GetString("delete") };
+            AlertDialog.Builder lBuilder = new AlertDialog.Builder(this);
+            lBuilder.SetTitle(string.Format(Localization.GetString("fmt_selected"), lCount));
+            lBuilder.SetItems(lItems, (aDlg, aClick) =>
+            {
+                if (aClick.Which == 0)
+                    ShowFullScreen(new FeatureSearchView());
+                else if (aClick.Which == 1)
+                    MainView.SearchController_UnselectFeatures();
+                else
+                    MainView.SearchController_DeleteSelectedFeatures();
+            });
+            lBuilder.Create().Show();
         }
 
         public void EnableSearchAddressTool()
@@ -305,7 +351,7 @@ namespace WelvaZo.Droid
         public void EnablePicturesCreateMode()
         {
             MainView.FeatureEditController_DisableActiveTool();
-            PhotoPickerView lPicker = new PhotoPickerView(Map.CoordinateMapper.GetViewportBounds(), true, true, (aCode, aPhotos) =>
+            PhotoPickerView lPicker = new PhotoPickerView(CoordinateTransforms.GetLatLonBounds(Map.CoordinateMapper.GetWorldBounds()), true, true, (aCode, aPhotos) =>
             {
                 if (aCode == PhotoPickerView.ReturnCode.OK && aPhotos != null)
                 {
@@ -459,7 +505,7 @@ namespace WelvaZo.Droid
                 MainView.FeatureEditController_AddGpsAutoLocation(aLocation);
             }
             MainView.UpdateLocationDisplay();
-            if (MainView.IsCenterOnGpsLocationNeeded())
+            if (MainView.GetLocationDisplayMode() == MainView.LocationDisplayMode.GpsCentered && MainView.IsCenterOnGpsLocationNeeded())
             {
                 MainView.CenterOnGpsLocation();
             }
@@ -584,6 +630,9 @@ namespace WelvaZo.Droid
         {
             RunOnUiThread(() =>
             {
+                // A closing activity (its OnDestroy disconnects the device) must not ask for locations again.
+                if (IsFinishing)
+                    return;
                 UpdateLocationManagerEnable();
                 MainView.SetGpsDeviceEnabled(mLocationUpdatesEnabled || aState != AdvancedGpsDevice.ConnectionState.Disconnected);
                 MainView.UpdateShortcutBar();
@@ -736,8 +785,12 @@ namespace WelvaZo.Droid
             lIntent.SetType(aMimeType);
             lIntent.PutExtra(Intent.ExtraTitle, FileSysUtils.GetFileName(aFilename, true));
             lIntent.PutExtra(Intent.ExtraStream, Uri.FromFile(new Java.IO.File(aFilename)));
-            StartActivity(lIntent);
+            // the document picker answers with the place chosen; the app writes the file there
+            mUploadFilename = aFilename;
+            StartActivityForResult(lIntent, (int)Request.UploadFile);
         }
+
+        private string mUploadFilename;
 
         public void ShowSettingsApp()
         {
@@ -779,7 +832,10 @@ namespace WelvaZo.Droid
             {
                 if (aCode == PhotoPickerView.ReturnCode.OK && aPhotos != null && aPhotos.Count > 0)
                 {
-                    aFeatureEditView.AddAttachedImage(aPhotos[0].GetImageFilename());
+                    // Attachments live in the temp folder (as camera photos and picture points do).
+                    string lTemp = FileSysUtils.CreateTempFile("jpg");
+                    FileSysUtils.CopyFile(aPhotos[0].GetImageFilename(), lTemp);
+                    aFeatureEditView.AddAttachedImage(lTemp);
                     Map.UsageTracker.ReportFeatureAttachImage(UsageTracker.ImageSource.Library);
                 }
             }));
@@ -807,6 +863,10 @@ namespace WelvaZo.Droid
                     string lMapDir = FileSysUtils.GetMapDirectory();
                     FileSysUtils.CopyFile(lSource, System.IO.Path.Combine(lMapDir, FileSysUtils.MakeFilenameUnique(lMapDir, FileSysUtils.GetFileName(lSource, true))));
                     Map.UsageTracker.ReportCloudDownload();
+                    break;
+
+                case Request.UploadFile:
+                    FileSysUtils.CopyFile(mUploadFilename, aData.Data.Path);
                     break;
 
                 case Request.CameraAttach:

@@ -2298,6 +2298,13 @@ namespace WelvaZo.Droid
 
         }
 
+        // The render timer would otherwise outlive the activity and keep rendering the map.
+        protected override void Dispose(bool aDisposing)
+        {
+            mRenderTimer.Dispose();
+            base.Dispose(aDisposing);
+        }
+
         /// <summary>
         /// Resets gesture state to no offset and scale 1, so DrawMap and the zoom math start clean.
         /// </summary>

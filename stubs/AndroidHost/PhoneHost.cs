@@ -30,9 +30,15 @@ namespace WelvaZo.AndroidHost
             // Android's app data folder (Environment.SpecialFolder.ApplicationData) is the app's internal files folder.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(aDataDir, "internal", "files"));
             Directory.CreateDirectory(System.IO.Path.Combine(aDataDir, "internal", "files"));
+            mSavedTemp = Environment.GetEnvironmentVariable("TMPDIR"); // put back on Quit
+            // Path.GetTempPath() is the app's own cache folder on Android, not a folder shared with other apps.
+            Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(System.IO.Path.Combine(aDataDir, "internal", "cache")).FullName + "/");
             Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels = aWidth;
             Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels = aHeight;
             Looper.PrepareMainLooper();
+            // On Android a failed Debug.Assert is only logged; .NET's default listener (or a test host's) would end the process or throw.
+            System.Diagnostics.Trace.Listeners.Clear();
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener(true));
             Host.ActivityStarted += OnActivityStarted;
         }
 
@@ -117,6 +123,8 @@ namespace WelvaZo.AndroidHost
 
         public void Quit()
         {
+            Environment.SetEnvironmentVariable("TMPDIR", mSavedTemp);
+            Host.ActivityStarted -= OnActivityStarted;
             if (Activity != null)
             {
                 Host.Close(Activity);
@@ -303,6 +311,10 @@ namespace WelvaZo.AndroidHost
             foreach (object lWindow in Host.Windows)
             {
                 View lRoot = Host.GetWindowView(lWindow);
+                if (lRoot == null)
+                {
+                    continue; // dismissed while an earlier window drew (the map hides the start view)
+                }
                 int[] lLocation = new int[2];
                 lRoot.GetLocationOnScreen(lLocation);
                 lCanvas.Save();
@@ -370,5 +382,6 @@ namespace WelvaZo.AndroidHost
 
         private readonly TextWriter mOut;
         private int mRequestCode = -1;
+        private readonly string mSavedTemp;
     }
 }

@@ -1,6 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using WelvaZo.AndroidHost;
+using WelvaZo.Core;
 using Xunit;
 
 // The app keeps its state in singletons (MainActivity.Instance, Map.Instance, the UI looper), as on a phone:
@@ -16,11 +21,37 @@ namespace WelvaZo.Tests
 	{
 		private readonly StringWriter mOut = new StringWriter();
 
-		public AppSession(string aOpenFile = null)
+		// No test reaches past this machine: requests to any other host go to a closed port on 127.0.0.1,
+		// unless a test points them at its own server.
+		[ModuleInitializer]
+		internal static void KeepRequestsOnThisMachine()
 		{
-			DataDir = Path.Combine(Path.GetTempPath(), "wz-test-" + Guid.NewGuid().ToString("N"));
+			WebRequest.DefaultWebProxy = HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9", true);
+		}
+
+		public AppSession(string aOpenFile = null, string aDataDir = null)
+		{
+			// Each session is a new process of the app: its singletons (the map, its settings, the licence
+			// cache, the global projection) start afresh.
+			SetStatic(typeof(Map), "mInstance", null);
+			SetStatic(typeof(Map), "smConfiguration", new Configuration());
+			SetStatic(typeof(Map), "smCoordinateMapper", new CoordinateMapper());
+			SetStatic(typeof(Map), "smUsageTracker", new UsageTracker());
+			FieldInfo lCache = SetStatic(typeof(ProModule), "mLicenseInfoCache", null);
+			lCache.SetValue(null, Activator.CreateInstance(lCache.FieldType, true));
+			SetStatic(typeof(CoordinateTransforms), "mGlobalProjection", null);
+			SetStatic(typeof(CoordinateTransforms), "mGlobalProjectionSetByOverlayLoad", false);
+			SetStatic(typeof(LicenseUtils), "mCurrentVersion", "");
+			DataDir = aDataDir ?? Path.Combine(Path.GetTempPath(), "wz-test-" + Guid.NewGuid().ToString("N"));
 			Host = new PhoneHost(DataDir, 720, 1280, mOut);
 			Host.Launch(aOpenFile);
+		}
+
+		private static FieldInfo SetStatic(Type aType, string aName, object aValue)
+		{
+			FieldInfo lField = aType.GetField(aName, BindingFlags.NonPublic | BindingFlags.Static);
+			lField.SetValue(null, aValue);
+			return lField;
 		}
 
 		public string DataDir { get; }
@@ -41,6 +72,11 @@ namespace WelvaZo.Tests
 		public void Dispose()
 		{
 			Host.Quit();
+			// The process ends with its threads: the map's auto save thread stops (its backup file stays).
+			if (Map.Instance != null)
+			{
+				typeof(Map).GetField("mIsAutoSaveEnabled", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Map.Instance, false);
+			}
 			try
 			{
 				Directory.Delete(DataDir, true);

@@ -1,6 +1,6 @@
 // Stand-in for Android.App.AlertDialog: a dialog of title, message, custom view, list items and up to three
-// buttons (Buttons with their text; ids as Android's button1/2/3). A button or item click calls the app's
-// handler with its "which" and closes the dialog.
+// buttons (Buttons with their text; ids as Android's button1/2/3; items in a ListView select_dialog_listview).
+// A button or item click calls the app's handler with its "which" and closes the dialog.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -44,6 +44,19 @@ namespace Android.App
 				aHandler?.Invoke(this, new DialogClickEventArgs(aWhich));
 			};
 			mRoot.AddView(aView);
+		}
+
+		public const int cListId = 0x0102044e;
+
+		class ItemAdapter : BaseAdapter<string>
+		{
+			readonly Context mContext;
+			readonly string[] mItems;
+			public ItemAdapter(Context aContext, string[] aItems) { mContext = aContext; mItems = aItems; }
+			public override int Count { get { return mItems.Length; } }
+			public override string this[int aPosition] { get { return mItems[aPosition]; } }
+			public override long GetItemId(int aPosition) { return aPosition; }
+			public override View GetView(int aPosition, View aConvertView, ViewGroup aParent) { return new TextView(mContext) { Text = mItems[aPosition] }; }
 		}
 
 		public class Builder : Java.Lang.Object
@@ -91,8 +104,17 @@ namespace Android.App
 				lDialog.AddText(mMessage);
 				if (mView != null)
 					lDialog.SetView(mView);
-				for (int i = 0; mItems != null && i < mItems.Length; i++)
-					lDialog.AddClickable(new TextView(mContext) { Text = mItems[i] }, i, mItemHandler);
+				if (mItems != null)
+				{
+					// As on Android, the items are the rows of a ListView (android:id/select_dialog_listview).
+					ListView lList = new ListView(mContext) { Id = cListId, Adapter = new ItemAdapter(mContext, mItems) };
+					lList.ItemClick += (aSender, aArgs) =>
+					{
+						lDialog.Dismiss();
+						mItemHandler?.Invoke(lDialog, new DialogClickEventArgs(aArgs.Position));
+					};
+					lDialog.mRoot.AddView(lList);
+				}
 				foreach (KeyValuePair<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> lButton in mButtons)
 					lDialog.AddClickable(new Button(mContext) { Text = lButton.Value.Key, Id = sButtonIds[lButton.Key] }, lButton.Key, lButton.Value.Value);
 				return lDialog;

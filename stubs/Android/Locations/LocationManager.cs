@@ -132,7 +132,8 @@ namespace Android.Locations
 			long lTime = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 			foreach (IOnNmeaMessageListener lListener in lListeners)
 			{
-				lListener.OnNmeaMessage(aSentence, lTime);
+				// As on Android, each message is one sentence with its CR LF line end.
+				lListener.OnNmeaMessage(aSentence.TrimEnd() + "\r\n", lTime);
 			}
 		}
 

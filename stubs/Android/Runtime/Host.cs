@@ -88,6 +88,8 @@ namespace Android.Runtime
 		public static void Close(Activity aActivity)
 		{
 			aActivity.PerformClose();
+			// the windows go with the activity, as the window manager removes a destroyed activity's windows
+			lock (sWindows) sWindows.Clear();
 		}
 
 		// The activity that aActivity started with StartActivityForResult answers.

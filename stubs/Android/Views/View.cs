@@ -282,7 +282,7 @@ namespace Android.Views
 				if (lRoot.mFrame == null || lRoot.mFrame.Width != lRoot.mWidth || lRoot.mFrame.Height != lRoot.mHeight)
 					lRoot.mFrame = Bitmap.CreateBitmap(lRoot.mWidth, lRoot.mHeight, Bitmap.Config.Argb8888);
 				lRoot.Draw(new Canvas(lRoot.mFrame));
-			}, 0);
+			}, 16); // at the next frame, as Android's vsync does: a view invalidated while it draws draws again later, not at once
 		}
 
 		// Draws the view and its children (each at its position) onto aCanvas.

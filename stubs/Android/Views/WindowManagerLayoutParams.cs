@@ -6,5 +6,7 @@ namespace Android.Views
 		public WindowManagerLayoutParams() : base(MatchParent, MatchParent)
 		{
 		}
+
+		public WindowManagerFlags Flags;
 	}
 }

@@ -73,6 +73,7 @@ namespace Android.Content.Res
 			Add("id", "button1", 0x01020019);
 			Add("id", "button2", 0x0102001a);
 			Add("id", "button3", 0x0102001b);
+			Add("id", "select_dialog_listview", global::Android.App.AlertDialog.cListId);
 			string lFile = Path.Combine(sBaseDir, "Resources", "values", "strings.xml");
 			if (!File.Exists(lFile))
 				return;

@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using Mono.Data.Sqlite;
+using WelvaZo.Core;
+using Xunit;
+
+namespace WelvaZo.Tests
+{
+	public class FeatureTests
+	{
+		// Loads a GeoPackage of two points (at 10,50 and 10.02,50.02) and starts the digitizer for the given tool
+		// (0 point, 1 line, 2 area) in manual tap mode.
+		private static void StartDigitizer(AppSession aApp, int aTool)
+		{
+			string lFile = Path.Combine(aApp.DataDir, "base.gpkg");
+			if (!File.Exists(lFile))
+			{
+				MakeGeoPackage(lFile);
+				aApp.Run("open " + lFile, "wait 500");
+			}
+			aApp.Run("tap feature_create_button", "item select_dialog_listview " + aTool, "item list 0");
+		}
+
+		private static Feature FindFeature(string aLabel)
+		{
+			foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
+			{
+				if (lFeature.GetLabel() == aLabel)
+				{
+					return lFeature;
+				}
+			}
+			return null;
+		}
+
+		// Saves the map as a package through Save map as, and opens the saved file again.
+		private static void SaveAndReopen(AppSession aApp, string aName)
+		{
+			string lOut = aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
+				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK", "wait 500", "dump");
+			Assert.Contains("The map was saved.", lOut);
+			lOut = aApp.Run("tap button1", "wait 500");
+			Assert.Equal(aName + ".gmmp", MainActivityTitle());
+		}
+
+		private static string MainActivityTitle()
+		{
+			return ((Android.Widget.TextView)WelvaZo.Droid.MainActivity.Instance.FindViewById(WelvaZo.Droid.Resource.Id.main_title)).Text;
+		}
+
+		[Fact]
+		public void DigitizedNamedPointSurvivesSaveAndReopenAndOpensItsEditor()
+		{
+			using (AppSession lApp = new AppSession())
+			{
+				StartDigitizer(lApp, 0);
+				string lOut = lApp.Run("touch 360 640", "wait 400", "item list_popup_feature_edit 2", "text TextEditValue Well A", "tap OK", "tap fe_button_ok");
+				Assert.Contains("window opened: FeatureEditView", lOut);
+				Assert.Contains("window closed: FeatureEditView", lOut);
+				SaveAndReopen(lApp, "wells");
+
+				FeaturePoint lPoint = (FeaturePoint)FindFeature("Well A");
+				Assert.Equal("User created features", lPoint.GetParent().GetDescription());
+				Point2Dd lScreen = lPoint.GetPositionGlobal();
+				Map.CoordinateMapper.MapToViewport(ref lScreen);
+				// the map view starts below the toolbar
+				Assert.Equal(360, lScreen.X, 0);
+				Assert.Equal(640 - WelvaZo.Droid.MainActivity.Instance.GetTopToolbarHeight(), lScreen.Y, 0);
+
+				// the first tap selects the point, the second opens its editor
+				lOut = lApp.Run("touch 360 640", "wait 400", "touch 360 640", "wait 400", "dump");
+				Assert.Contains("\"Edit feature\"", lOut);
+				Assert.Contains("row 2: \"Well A\" \"Name\"", lOut);
+
+				// deleting it asks first, then marks it deleted
+				lOut = lApp.Run("tap fe_button_delete", "dump", "tap button1");
+				Assert.Contains("Delete this feature?", lOut);
+				Assert.True(lPoint.IsDeleted());
+				Assert.Null(FindFeature("Well A"));
+			}
+		}
+
+		[Fact]
+		public void LineKeepsItsVerticesAfterUndoAndAreaCompletesOnDoubleTap()
+		{
+			using (AppSession lApp = new AppSession())
+			{
+				StartDigitizer(lApp, 1);
+				string lOut = lApp.Run("touch 100 300", "wait 400", "touch 300 300", "wait 400", "touch 500 900", "wait 400", "tap feature_undo_button", "tap feature_complete_button",
+					"item list_popup_feature_edit 2", "text TextEditValue Fence", "tap OK", "tap fe_button_ok");
+				Assert.Contains("window opened: FeatureEditView", lOut);
+				Assert.Equal(2, ((FeatureLine)FindFeature("Fence")).GetPointsNative().Count);
+
+				StartDigitizer(lApp, 2);
+				lOut = lApp.Run("touch 100 300", "wait 400", "touch 600 300", "wait 400", "touch 600 900", "wait 400", "touch 100 900", "touch 100 900", "wait 400", "dump");
+				Assert.Contains("window opened: FeatureEditView", lOut);
+				lApp.Run("item list_popup_feature_edit 2", "text TextEditValue Field", "tap OK", "tap fe_button_ok");
+				SaveAndReopen(lApp, "shapes");
+				Assert.Equal(2, ((FeatureLine)FindFeature("Fence")).GetPointsNative().Count);
+				Assert.True(((FeatureArea)FindFeature("Field")).GetPointsNative().Count >= 3);
+			}
+		}
+
+		// A GeoPackage with one point layer "wells" of two points in WGS 84.
+		internal static void MakeGeoPackage(string aFile)
+		{
+			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + aFile))
+			{
+				lDb.Open();
+				Exec(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
+					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
+					"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" +
+					"CREATE TABLE wells (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT);" +
+					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]', '');" +
+					"INSERT INTO gpkg_contents VALUES ('wells', 'features', 'wells', '', NULL, 10, 50, 10.02, 50.02, 4326);" +
+					"INSERT INTO gpkg_geometry_columns VALUES ('wells', 'geom', 'POINT', 4326, 0, 0);");
+				for (int i = 0; i < 2; i++)
+				{
+					using (SqliteCommand lCmd = new SqliteCommand("INSERT INTO wells (geom, name) VALUES (@g, @n)", lDb))
+					{
+						MemoryStream lGeom = new MemoryStream();
+						BinaryWriter lW = new BinaryWriter(lGeom);
+						lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
+						lW.Write(4326);
+						lW.Write((byte)1);
+						lW.Write(1);
+						lW.Write(10.0 + 0.02 * i);
+						lW.Write(50.0 + 0.02 * i);
+						lCmd.Parameters.AddWithValue("@g", lGeom.ToArray());
+						lCmd.Parameters.AddWithValue("@n", "well" + i);
+						lCmd.ExecuteNonQuery();
+					}
+				}
+			}
+		}
+
+		private static void Exec(SqliteConnection aDb, string aSql)
+		{
+			using (SqliteCommand lCmd = new SqliteCommand(aSql, aDb))
+			{
+				lCmd.ExecuteNonQuery();
+			}
+		}
+	}
+}

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using WelvaZo.Core;
+using Xunit;
+
+namespace WelvaZo.Tests
+{
+	// The app on a fresh data folder with no map: the map and its settings outlive the activity, as
+	// in an Android process, so the map is closed and the coordinate format set back before and after.
+	internal sealed class RulesSession : IDisposable
+	{
+		public RulesSession()
+		{
+			Reset();
+			App = new AppSession();
+		}
+
+		public AppSession App { get; }
+
+		private static void Reset()
+		{
+			Map.Instance?.UnloadAll();
+			if (Map.Instance != null)
+				Map.Configuration.LatLonFormat = Configuration.DegreeFormat.DegreeHemishpere;
+		}
+
+		public void Dispose()
+		{
+			Reset();
+			App.Dispose();
+		}
+	}
+
+	public class FormatRulesTests
+	{
+		// A GeoPackage with two points at aLon, aLat +/- 0.01 (EPSG:4326), written through the app's GeoPackage code.
+		private static string MakeMap(AppSession aApp, double aLon, double aLat)
+		{
+			string lFile = Path.Combine(aApp.DataDir, "santiago.gpkg");
+			Assert.True(GeoPackageDatabase.CreateDatabase(lFile));
+			GeoPackageDatabase lDB = new GeoPackageDatabase();
+			Assert.True(lDB.Open(lFile));
+			Assert.True(lDB.CreateFeatureTable("pts", WkbGeometry.GeometryType.Point, new GeoPackageDatabase.AttributeTypeList()));
+			Assert.True(lDB.AddUserDataTable("pts", GeoPackageDatabase.TableGeometryType.Vector, 4326, new Rectangle2Dd(aLon - 0.01, aLat - 0.01, aLon + 0.01, aLat + 0.01)));
+			Assert.True(lDB.RegisterGeometry("pts", "geometry", "POINT", 4326));
+			foreach (double lD in new double[] { -0.01, 0.01 })
+			{
+				MemoryStream lBlob = new MemoryStream();
+				BinaryWriter lW = new BinaryWriter(lBlob);
+				lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
+				lW.Write(4326);
+				lW.Write((byte)1);
+				lW.Write(1);
+				lW.Write(aLon + lD);
+				lW.Write(aLat + lD);
+				Assert.True(lDB.AddFeatureData("pts", new AttrValueList(), lBlob.ToArray()));
+			}
+			lDB.Close();
+			return lFile;
+		}
+
+		[Fact]
+		public void MapListShowsOnlyTheFormatsTheAppOpens()
+		{
+			using (RulesSession lSession = new RulesSession())
+			{
+				AppSession lApp = lSession.App;
+				string lMaps = Path.Combine(lApp.DataDir, "internal", "files");
+				foreach (string lName in new string[] { "Hike.GMMP", "Parks.gpkg", "Scan.Pdf", "Ortho.jp2", "Old.gmmp.bak", "Photo.jpg", "notes" })
+				{
+					File.WriteAllText(Path.Combine(lMaps, lName), "x");
+				}
+				string lList = lApp.Run("tap OpenMapButton", "dump");
+				Assert.Contains("row 1: \"Hike.GMMP\"", lList);
+				Assert.Contains("row 2: \"Parks.gpkg\"", lList);
+				Assert.Contains("row 3: \"Scan.Pdf\"", lList);
+				Assert.DoesNotContain("row 4:", lList);
+			}
+		}
+
+		[Fact]
+		public void OpeningAFileOfAnotherFormatEndsInTheAppsMessage()
+		{
+			using (RulesSession lSession = new RulesSession())
+			{
+				AppSession lApp = lSession.App;
+				string lFile = Path.Combine(lApp.DataDir, "scan.tif");
+				File.WriteAllText(lFile, "II*");
+				string lOut = lApp.Run("open " + lFile, "wait 500", "dump");
+				Assert.Contains("\"Failed to load the map file.\"", lOut);
+				Assert.Equal(0, Map.Instance.GetOverlayCount());
+			}
+		}
+
+		[Fact]
+		public void CrosshairPositionShowsInTheChosenCoordinateFormat()
+		{
+			using (RulesSession lSession = new RulesSession())
+			{
+				AppSession lApp = lSession.App;
+				lApp.Run("open " + MakeMap(lApp, -70.65, -33.9), "wait 500", "tap location_mode_button", "item PopupList 2", "wait 300");
+				Assert.Contains("\"Cross:33.90000 S, 70.65000 W\"", lApp.Run("dump"));
+
+				// Settings: coordinate format d° mm' ss.ss"
+				lApp.Run("tap MainMenu", "item MainMenuListView 8", "item list 9", "item DialogList 2", "tap DialogOK", "tap back_button", "wait 300");
+				Assert.Contains("\"Cross:33\u00B0 54' 00.00\" S, 70\u00B0 39' 00.00\" W\"", lApp.Run("dump"));
+			}
+		}
+
+		[Fact]
+		public void CoordinateTextIsReadInEveryFormAndBadTextIsRefused()
+		{
+			// The Bing geocoder's answers (AddressFinder) and GeoPDF attributes are read with this
+			// rule; both sources are out of reach here (no network, QuickPDF locked).
+			double lVal = 0;
+			Assert.True(StringUtils.ParseCoordinateString("45.5", ref lVal, true, true, false));
+			Assert.Equal(45.5, lVal);
+			Assert.True(StringUtils.ParseCoordinateString("45\u00B030'15.5\"S", ref lVal, true, true, false));
+			Assert.Equal(-(45 + 30 / 60.0 + 15.5 / 3600.0), lVal, 12);
+			Assert.True(StringUtils.ParseCoordinateString("W 122 15", ref lVal, true, false, true));
+			Assert.Equal(-122.25, lVal, 12);
+			Assert.True(StringUtils.ParseCoordinateString("-179.5", ref lVal, false, false, false));
+			Assert.Equal(-179.5, lVal);
+
+			lVal = 7;
+			foreach (string lBad in new string[] { "N -45", "45 60", "45.5 30", "91", "45 30 10 5", "", "abc" })
+			{
+				Assert.False(StringUtils.ParseCoordinateString(lBad, ref lVal, true, true, false), lBad);
+			}
+			Assert.False(StringUtils.ParseCoordinateString("45 30", ref lVal, false, true, false));
+			Assert.False(StringUtils.ParseCoordinateString("45.5", ref lVal, true, true, true));
+			Assert.False(StringUtils.ParseCoordinateString("181", ref lVal, true, false, false));
+			Assert.Equal(7, lVal);
+		}
+	}
+}
