@@ -228,8 +228,9 @@ namespace WelvaZo.Droid
                             || (MainView.MeasureController_IsActive() && MainView.MeasureController_GetNumberVertices() > 0);
             SetButtonVisible(Resource.Id.overlay_control_button, lDataLoaded);
             SetButtonVisible(Resource.Id.feature_create_button, lDataLoaded && MainView.FeatureEditController_IsActive());
-            SetButtonVisible(Resource.Id.feature_complete_button, lDataLoaded && (lPending || IsGpsTrackRecordingActive()));
-            SetButtonVisible(Resource.Id.feature_undo_button, lDataLoaded && lPending && !IsGpsTrackRecordingActive());
+            bool lAveraging = lDataLoaded && MainView.GpsAverageController_IsActive();
+            SetButtonVisible(Resource.Id.feature_complete_button, lDataLoaded && (lPending || IsGpsTrackRecordingActive()) || lAveraging);
+            SetButtonVisible(Resource.Id.feature_undo_button, lDataLoaded && lPending && !IsGpsTrackRecordingActive() || lAveraging);
             SetButtonVisible(Resource.Id.location_mode_button, lDataLoaded);
             SetButtonVisible(Resource.Id.feature_search_button, lDataLoaded && MainView.SearchController_IsActive());
             SetButtonVisible(Resource.Id.toolbox_button, lDataLoaded);
@@ -389,6 +390,20 @@ namespace WelvaZo.Droid
             {
                 MainView.MeasureController_CompleteMeasurement();
             }
+            else if (MainView.GpsAverageController_IsActive())
+            {
+                // GPS averaging: the first press starts collecting, the next one makes the point.
+                if (!MainView.GpsAverageController_IsCollecting())
+                {
+                    MainView.GpsAverageController_EnableCollecting(true);
+                }
+                else
+                {
+                    MainView.GpsAverageController_EnableCollecting(false);
+                    MainView.GpsAverageController_CreatePoint();
+                    MainView.GpsAverageController_Reset();
+                }
+            }
             else
             {
                 MainView.FeatureEditController_CompleteFeature();
@@ -402,6 +417,10 @@ namespace WelvaZo.Droid
             if (MainView.MeasureController_IsActive())
             {
                 MainView.MeasureController_UndoVertex();
+            }
+            else if (MainView.GpsAverageController_IsActive())
+            {
+                MainView.GpsAverageController_Reset();
             }
             else
             {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using WelvaZo.Core;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -25,28 +26,6 @@ namespace WelvaZo.Tests
 				return aApp.Run("touch 360 640", "wait 400", "dump");
 			}
 			return aApp.Run("touch 100 300", "wait 400", "touch 300 300", "wait 400", "touch 500 900", "wait 400", "tap feature_complete_button", "dump");
-		}
-
-		private static Feature FindFeature(string aLabel)
-		{
-			foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
-			{
-				if (lFeature.GetLabel() == aLabel)
-				{
-					return lFeature;
-				}
-			}
-			return null;
-		}
-
-		// Saves the map as a package (images and audio embedded, the default) and opens the saved file.
-		private static void SaveAndReopen(AppSession aApp, string aName)
-		{
-			string lOut = aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
-				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK", "wait 500", "dump");
-			Assert.Contains("The map was saved.", lOut);
-			aApp.Run("tap button1", "wait 500");
-			Assert.Equal(aName + ".gmmp", ((Android.Widget.TextView)WelvaZo.Droid.MainActivity.Instance.FindViewById(WelvaZo.Droid.Resource.Id.main_title)).Text);
 		}
 
 		[Fact]

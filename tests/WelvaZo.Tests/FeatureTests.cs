@@ -3,6 +3,7 @@ using System.IO;
 using Mono.Data.Sqlite;
 using WelvaZo.Core;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -19,33 +20,6 @@ namespace WelvaZo.Tests
 				aApp.Run("open " + lFile, "wait 500");
 			}
 			aApp.Run("tap feature_create_button", "item select_dialog_listview " + aTool, "item list 0");
-		}
-
-		private static Feature FindFeature(string aLabel)
-		{
-			foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
-			{
-				if (lFeature.GetLabel() == aLabel)
-				{
-					return lFeature;
-				}
-			}
-			return null;
-		}
-
-		// Saves the map as a package through Save map as, and opens the saved file again.
-		private static void SaveAndReopen(AppSession aApp, string aName)
-		{
-			string lOut = aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
-				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK", "wait 500", "dump");
-			Assert.Contains("The map was saved.", lOut);
-			lOut = aApp.Run("tap button1", "wait 500");
-			Assert.Equal(aName + ".gmmp", MainActivityTitle());
-		}
-
-		private static string MainActivityTitle()
-		{
-			return ((Android.Widget.TextView)WelvaZo.Droid.MainActivity.Instance.FindViewById(WelvaZo.Droid.Resource.Id.main_title)).Text;
 		}
 
 		[Fact]
@@ -107,7 +81,7 @@ namespace WelvaZo.Tests
 			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + aFile))
 			{
 				lDb.Open();
-				Exec(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
+				ToolTests.Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
 					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
 					"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" +
 					"CREATE TABLE wells (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT);" +
@@ -116,29 +90,8 @@ namespace WelvaZo.Tests
 					"INSERT INTO gpkg_geometry_columns VALUES ('wells', 'geom', 'POINT', 4326, 0, 0);");
 				for (int i = 0; i < 2; i++)
 				{
-					using (SqliteCommand lCmd = new SqliteCommand("INSERT INTO wells (geom, name) VALUES (@g, @n)", lDb))
-					{
-						MemoryStream lGeom = new MemoryStream();
-						BinaryWriter lW = new BinaryWriter(lGeom);
-						lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
-						lW.Write(4326);
-						lW.Write((byte)1);
-						lW.Write(1);
-						lW.Write(10.0 + 0.02 * i);
-						lW.Write(50.0 + 0.02 * i);
-						lCmd.Parameters.AddWithValue("@g", lGeom.ToArray());
-						lCmd.Parameters.AddWithValue("@n", "well" + i);
-						lCmd.ExecuteNonQuery();
-					}
+					ToolTests.Sql(lDb, "INSERT INTO wells (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, 10.0 + 0.02 * i, 50.0 + 0.02 * i), "well" + i);
 				}
-			}
-		}
-
-		private static void Exec(SqliteConnection aDb, string aSql)
-		{
-			using (SqliteCommand lCmd = new SqliteCommand(aSql, aDb))
-			{
-				lCmd.ExecuteNonQuery();
 			}
 		}
 	}

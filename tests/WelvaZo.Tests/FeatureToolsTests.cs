@@ -4,6 +4,7 @@ using SkiaSharp;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -25,43 +26,13 @@ namespace WelvaZo.Tests
 			foreach (string lSite in new string[] { "14.08 46.35 well", "14.10 46.37 well", "14.09 46.36 spring" })
 			{
 				string[] lParts = lSite.Split(' ');
-				MemoryStream lBlob = new MemoryStream();
-				BinaryWriter lW = new BinaryWriter(lBlob);
-				lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
-				lW.Write(4326);
-				lW.Write((byte)1);
-				lW.Write(1);
-				lW.Write(double.Parse(lParts[0], System.Globalization.CultureInfo.InvariantCulture));
-				lW.Write(double.Parse(lParts[1], System.Globalization.CultureInfo.InvariantCulture));
 				AttrValueList lAttrs = new AttrValueList();
 				lAttrs.Add("KIND", lParts[2]);
-				Assert.True(lDB.AddFeatureData("sites", lAttrs, lBlob.ToArray()));
+				Assert.True(lDB.AddFeatureData("sites", lAttrs, ToolTests.Geometry(1, double.Parse(lParts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(lParts[1], System.Globalization.CultureInfo.InvariantCulture))));
 			}
 			lDB.Close();
 			aApp.Run("open " + lFile, "wait 500");
 			Assert.True(MainActivity.Instance.MainView.IsDataLoaded());
-		}
-
-		// Saves the map as a package through Save map as, and opens the saved file again.
-		private static void SaveAndReopen(AppSession aApp, string aName)
-		{
-			string lOut = aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
-				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK", "wait 500", "dump");
-			Assert.Contains("The map was saved.", lOut);
-			aApp.Run("tap button1", "wait 500");
-			Assert.Equal(aName + ".gmmp", ((Android.Widget.TextView)MainActivity.Instance.FindViewById(Resource.Id.main_title)).Text);
-		}
-
-		private static Feature FindFeature(string aLabel)
-		{
-			foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
-			{
-				if (lFeature.GetLabel() == aLabel)
-				{
-					return lFeature;
-				}
-			}
-			return null;
 		}
 
 		// A JPEG photo with an EXIF block giving the time it was taken and its GPS position (north-east).

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using WelvaZo.Core;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -33,32 +34,6 @@ namespace WelvaZo.Tests
 
 	public class FormatRulesTests
 	{
-		// A GeoPackage with two points at aLon, aLat +/- 0.01 (EPSG:4326), written through the app's GeoPackage code.
-		private static string MakeMap(AppSession aApp, double aLon, double aLat)
-		{
-			string lFile = Path.Combine(aApp.DataDir, "santiago.gpkg");
-			Assert.True(GeoPackageDatabase.CreateDatabase(lFile));
-			GeoPackageDatabase lDB = new GeoPackageDatabase();
-			Assert.True(lDB.Open(lFile));
-			Assert.True(lDB.CreateFeatureTable("pts", WkbGeometry.GeometryType.Point, new GeoPackageDatabase.AttributeTypeList()));
-			Assert.True(lDB.AddUserDataTable("pts", GeoPackageDatabase.TableGeometryType.Vector, 4326, new Rectangle2Dd(aLon - 0.01, aLat - 0.01, aLon + 0.01, aLat + 0.01)));
-			Assert.True(lDB.RegisterGeometry("pts", "geometry", "POINT", 4326));
-			foreach (double lD in new double[] { -0.01, 0.01 })
-			{
-				MemoryStream lBlob = new MemoryStream();
-				BinaryWriter lW = new BinaryWriter(lBlob);
-				lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
-				lW.Write(4326);
-				lW.Write((byte)1);
-				lW.Write(1);
-				lW.Write(aLon + lD);
-				lW.Write(aLat + lD);
-				Assert.True(lDB.AddFeatureData("pts", new AttrValueList(), lBlob.ToArray()));
-			}
-			lDB.Close();
-			return lFile;
-		}
-
 		[Fact]
 		public void MapListShowsOnlyTheFormatsTheAppOpens()
 		{
@@ -98,7 +73,7 @@ namespace WelvaZo.Tests
 			using (RulesSession lSession = new RulesSession())
 			{
 				AppSession lApp = lSession.App;
-				lApp.Run("open " + MakeMap(lApp, -70.65, -33.9), "wait 500", "tap location_mode_button", "item PopupList 2", "wait 300");
+				lApp.Run("open " + MakePoints(lApp, "santiago.gpkg", -70.65, -33.9), "wait 500", "tap location_mode_button", "item PopupList 2", "wait 300");
 				Assert.Contains("\"Cross:33.90000 S, 70.65000 W\"", lApp.Run("dump"));
 
 				// Settings: coordinate format d° mm' ss.ss"

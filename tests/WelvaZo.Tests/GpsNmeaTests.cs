@@ -2,6 +2,7 @@ using System;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -9,17 +10,6 @@ namespace WelvaZo.Tests
 	// app, and the NTRIP caster's source table.
 	public class GpsNmeaTests
 	{
-		// The sentence with its "$" and "*hh" checksum.
-		private static string Nmea(string aBody)
-		{
-			int lSum = 0;
-			foreach (char lC in aBody)
-			{
-				lSum ^= lC;
-			}
-			return "$" + aBody + "*" + lSum.ToString("X2");
-		}
-
 		// Hands aText to the app as a device does, in chunks of aChunk characters that split sentences anywhere.
 		private static void Feed(string aText, int aChunk = 1000)
 		{

@@ -7,6 +7,7 @@ using System.Threading;
 using WelvaZo.Droid;
 using WelvaZo.Core;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 using Xunit.Abstractions;
 
 namespace WelvaZo.Tests
@@ -18,43 +19,6 @@ namespace WelvaZo.Tests
 		public GpsTests(ITestOutputHelper aLog)
 		{
 			mLog = aLog;
-		}
-
-		// A GeoPackage with one point layer around (aLon, aLat), written through the app's own GeoPackage code.
-		public static string MakeMap(AppSession aApp, double aLon, double aLat)
-		{
-			string lFile = Path.Combine(aApp.DataDir, "gps.gpkg");
-			Assert.True(GeoPackageDatabase.CreateDatabase(lFile));
-			GeoPackageDatabase lDB = new GeoPackageDatabase();
-			Assert.True(lDB.Open(lFile));
-			Assert.True(lDB.CreateFeatureTable("pts", WkbGeometry.GeometryType.Point, new GeoPackageDatabase.AttributeTypeList()));
-			Assert.True(lDB.AddUserDataTable("pts", GeoPackageDatabase.TableGeometryType.Vector, 4326, new Rectangle2Dd(aLon - 0.01, aLat - 0.01, aLon + 0.01, aLat + 0.01)));
-			Assert.True(lDB.RegisterGeometry("pts", "geometry", "POINT", 4326));
-			foreach (double lD in new double[] { -0.01, 0.01 })
-			{
-				MemoryStream lBlob = new MemoryStream();
-				BinaryWriter lW = new BinaryWriter(lBlob);
-				lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
-				lW.Write(4326);
-				lW.Write((byte)1);
-				lW.Write(1);
-				lW.Write(aLon + lD);
-				lW.Write(aLat + lD);
-				Assert.True(lDB.AddFeatureData("pts", new AttrValueList(), lBlob.ToArray()));
-			}
-			lDB.Close();
-			return lFile;
-		}
-
-		// The sentence with its "$" and "*hh" checksum.
-		public static string Nmea(string aBody)
-		{
-			int lSum = 0;
-			foreach (char lC in aBody)
-			{
-				lSum ^= lC;
-			}
-			return "$" + aBody + "*" + lSum.ToString("X2");
 		}
 
 		// A receiver at 47.4 N 8.5 E, RTK fixed, 8 satellites in use, two GPS satellites in view.
@@ -194,7 +158,7 @@ namespace WelvaZo.Tests
 		private static AppSession OpenMap()
 		{
 			AppSession lApp = new AppSession();
-			lApp.Run("open " + MakeMap(lApp, 8.5, 47.4), "wait 300");
+			lApp.Run("open " + MakePoints(lApp, "gps.gpkg", 8.5, 47.4), "wait 300");
 			// The Map and its settings outlive the activity, as in a phone's process: start from the digitizer, no receivers.
 			Map.Configuration.SetIpGpsDeviceList(new IpGpsDeviceConfigList());
 			Map.Instance.SetAdvancedGpsDataValid(false);
@@ -303,7 +267,7 @@ namespace WelvaZo.Tests
 				lView.GpsAverageController_SetActive();
 				uint lSaved = Map.Configuration.GpsAveMinHorzAccMeter;
 				Map.Configuration.GpsAveMinHorzAccMeter = 5;
-				lView.GpsAverageController_EnableCollecting(true);
+				lApp.Run("tap feature_complete_button");
 				// 1 m and 2 m fixes weigh 4:1; the 8 m fix is dropped.
 				lApp.Run("tap location_mode_button", "item PopupList 1", "gps 47.4 8.5 400 1", "gps 47.4005 8.5 400 2", "gps 47.5 8.6 400 8", "wait 100");
 				GpsAverageController.Statistics lStats = lView.GpsAverageController_GetStatistics();
@@ -313,8 +277,7 @@ namespace WelvaZo.Tests
 				Assert.Equal(47.4001, lStats.mAveLocation.mLatitude, 6);
 				Assert.Equal(Math.Sqrt(1 / 1.25), lStats.mAveLocation.mHorzAccuracy, 4);
 				Assert.Contains("Ave GPS: 47.40010 N", lApp.Run("dump"));
-				Assert.True(lView.GpsAverageController_CreatePoint());
-				string lOut = lApp.Run("dump");
+				string lOut = lApp.Run("tap feature_complete_button", "dump");
 				mLog.WriteLine(lOut);
 				Assert.Contains("\"3\" \"AVEGPS_NUM_POINTS\"", lOut);
 				Assert.Contains("\"0.89 m\" \"AVEGPS_HORZ_ACC\"", lOut);

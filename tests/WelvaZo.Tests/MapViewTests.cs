@@ -8,77 +8,12 @@ using Microsoft.Data.Sqlite;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
 	public class MapViewTests
 	{
-		// A GeoPackage (EPSG:4326, lon 10..10.1, lat 50..50.1) with a one-tile raster table "photo".
-		private static string MakeMap(AppSession aApp)
-		{
-			string lFile = System.IO.Path.Combine(aApp.DataDir, "test.gpkg");
-			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile + ";Pooling=False"))
-			{
-				lDb.Open();
-				Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
-					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
-					"CREATE TABLE gpkg_tile_matrix_set (table_name TEXT PRIMARY KEY, srs_id INTEGER, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE);" +
-					"CREATE TABLE gpkg_tile_matrix (table_name TEXT, zoom_level INTEGER, matrix_width INTEGER, matrix_height INTEGER, tile_width INTEGER, tile_height INTEGER, pixel_x_size DOUBLE, pixel_y_size DOUBLE);" +
-					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\"]', NULL);" +
-					"CREATE TABLE photo (id INTEGER PRIMARY KEY, zoom_level INTEGER, tile_column INTEGER, tile_row INTEGER, tile_data BLOB);" +
-					"INSERT INTO gpkg_contents VALUES ('photo', 'tiles', 'photo', '', NULL, 10, 50, 10.1, 50.1, 4326);" +
-					"INSERT INTO gpkg_tile_matrix_set VALUES ('photo', 4326, 10, 50, 10.1, 50.1);" +
-					"INSERT INTO gpkg_tile_matrix VALUES ('photo', 0, 1, 1, 64, 64, 0.0015625, 0.0015625);");
-				Bitmap lTile = Bitmap.CreateBitmap(64, 64, Bitmap.Config.Argb8888);
-				int[] lPixels = new int[64 * 64];
-				Array.Fill(lPixels, unchecked((int)0xFF2060C0));
-				lTile.SetPixels(lPixels, 0, 64, 0, 0, 64, 64);
-				MemoryStream lPng = new MemoryStream();
-				lTile.Compress(Bitmap.CompressFormat.Png, 100, lPng);
-				Sql(lDb, "INSERT INTO photo (zoom_level, tile_column, tile_row, tile_data) VALUES (0, 0, 0, @p0)", lPng.ToArray());
-			}
-			return lFile;
-		}
-
-		private static void Sql(SqliteConnection aDb, string aSql, params object[] aValues)
-		{
-			using (SqliteCommand lCmd = aDb.CreateCommand())
-			{
-				lCmd.CommandText = aSql;
-				for (int i = 0; i < aValues.Length; ++i)
-				{
-					lCmd.Parameters.AddWithValue("@p" + i, aValues[i]);
-				}
-				lCmd.ExecuteNonQuery();
-			}
-		}
-
-		private static AppSession OpenMap()
-		{
-			AppSession lApp = new AppSession();
-			lApp.Run("open " + MakeMap(lApp));
-			Settle(lApp);
-			return lApp;
-		}
-
-		// Lets the render timer take the pending request and the UI thread draw it.
-		private static void Settle(AppSession aApp)
-		{
-			const System.Reflection.BindingFlags lPrivate = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			MainView lView = MainActivity.Instance.MainView;
-			object lRequest = typeof(MainView).GetField("mRenderRequest", lPrivate).GetValue(lView);
-			System.Reflection.FieldInfo lRedraw = lRequest.GetType().GetField("mRedraw");
-			for (int i = 0; i < 100; ++i)
-			{
-				aApp.Run("wait 100");
-				if (!lView.IsTaskInProgress() && !(bool)lRedraw.GetValue(lRequest))
-				{
-					break;
-				}
-			}
-			aApp.Run("wait 50");
-		}
-
 		private static T Field<T>(object aObject, string aName)
 		{
 			return (T)aObject.GetType().GetField(aName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(aObject);
@@ -100,7 +35,7 @@ namespace WelvaZo.Tests
 				lApp.Run("tap ConfigurationButton", "item list 15", "tap back_button");
 				Assert.True(Map.Configuration.ShowShortcutBar);
 				Assert.False(lBar.IsShowing());
-				lApp.Run("open " + MakeMap(lApp));
+				lApp.Run("open " + MakeMap(lApp, false));
 				Settle(lApp);
 				Assert.True(lBar.IsShowing());
 				Assert.Equal(10, lBar.ChildCount); // GPS, zoom and pan groups
@@ -136,15 +71,6 @@ namespace WelvaZo.Tests
 			}
 		}
 
-		private static string ShotPixel(AppSession aApp, int aX, int aY)
-		{
-			string lFile = System.IO.Path.Combine(aApp.DataDir, "shot.png");
-			aApp.Run("shot " + lFile);
-			int[] lPx = new int[1];
-			BitmapFactory.DecodeFile(lFile).GetPixels(lPx, 0, 1, aX, aY, 1, 1);
-			return lPx[0].ToString("X8");
-		}
-
 		private static Point2Di OnScreen(Point2Dd aPoint)
 		{
 			Map.CoordinateMapper.MapToViewport(ref aPoint);
@@ -154,7 +80,7 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void AreasPointsAndTranslucentRastersAreDrawn()
 		{
-			using (AppSession lApp = OpenMap())
+			using (AppSession lApp = OpenMap(false))
 			{
 				// half translucent: half the tile and half the background
 				lApp.Run("tap overlay_control_button");
@@ -197,7 +123,7 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void LocationDisplayModesShowCrosshairAndGps()
 		{
-			using (AppSession lApp = OpenMap())
+			using (AppSession lApp = OpenMap(false))
 			{
 				string lOut = lApp.Run("tap location_mode_button", "dump");
 				Assert.Contains("row 0: \"Off\" checked", lOut);

@@ -12,6 +12,7 @@ using Color = Android.Graphics.Color;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -110,13 +111,6 @@ namespace WelvaZo.Tests
 				aResponse.ContentType = "image/png";
 				return int.Parse(lParts[3]) < (1 << int.Parse(lParts[1])) / 2 ? lNorth : lSouth;
 			});
-		}
-
-		private static int Pixel(Bitmap aBitmap, int aX, int aY)
-		{
-			int[] lPixel = new int[1];
-			aBitmap.GetPixels(lPixel, 0, 1, aX, aY, 1, 1);
-			return lPixel[0];
 		}
 
 		private static void WriteSources(string aFile, string aName, string aBaseUrl)

@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using Android.Graphics;
+using Bitmap = Android.Graphics.Bitmap;
+using Microsoft.Data.Sqlite;
+using WelvaZo.Core;
+using WelvaZo.Droid;
+using Xunit;
+
+namespace WelvaZo.Tests
+{
+	// Helpers the test files share: test maps written by the test, waiting for the map to draw, reading shots.
+	internal static class TestMaps
+	{
+		// A GeoPackage (EPSG:4326, lon 10..10.1, lat 50..50.1) with a one-tile raster table "photo" and, with aPoints,
+		// a point table "places" of three points, written with plain SQL.
+		internal static string MakeMap(AppSession aApp, bool aPoints)
+		{
+			string lFile = System.IO.Path.Combine(aApp.DataDir, "test.gpkg");
+			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile + ";Pooling=False"))
+			{
+				lDb.Open();
+				Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
+					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
+					(aPoints ? "CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" : "") +
+					"CREATE TABLE gpkg_tile_matrix_set (table_name TEXT PRIMARY KEY, srs_id INTEGER, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE);" +
+					"CREATE TABLE gpkg_tile_matrix (table_name TEXT, zoom_level INTEGER, matrix_width INTEGER, matrix_height INTEGER, tile_width INTEGER, tile_height INTEGER, pixel_x_size DOUBLE, pixel_y_size DOUBLE);" +
+					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\"]', NULL);" +
+					(aPoints ? "CREATE TABLE places (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT);" +
+					"INSERT INTO gpkg_contents VALUES ('places', 'features', 'places', '', NULL, 10, 50, 10.1, 50.1, 4326);" +
+					"INSERT INTO gpkg_geometry_columns VALUES ('places', 'geom', 'POINT', 4326, 0, 0);" : "") +
+					"CREATE TABLE photo (id INTEGER PRIMARY KEY, zoom_level INTEGER, tile_column INTEGER, tile_row INTEGER, tile_data BLOB);" +
+					"INSERT INTO gpkg_contents VALUES ('photo', 'tiles', 'photo', '', NULL, 10, 50, 10.1, 50.1, 4326);" +
+					"INSERT INTO gpkg_tile_matrix_set VALUES ('photo', 4326, 10, 50, 10.1, 50.1);" +
+					"INSERT INTO gpkg_tile_matrix VALUES ('photo', 0, 1, 1, 64, 64, 0.0015625, 0.0015625);");
+				for (int i = 1; aPoints && i <= 3; ++i)
+				{
+					Sql(lDb, "INSERT INTO places (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, 10.0 + 0.025 * i, 50.0 + 0.025 * i), "P" + i);
+				}
+				Bitmap lTile = Bitmap.CreateBitmap(64, 64, Bitmap.Config.Argb8888);
+				int[] lPixels = new int[64 * 64];
+				Array.Fill(lPixels, unchecked((int)0xFF2060C0));
+				lTile.SetPixels(lPixels, 0, 64, 0, 0, 64, 64);
+				MemoryStream lPng = new MemoryStream();
+				lTile.Compress(Bitmap.CompressFormat.Png, 100, lPng);
+				Sql(lDb, "INSERT INTO photo (zoom_level, tile_column, tile_row, tile_data) VALUES (0, 0, 0, @p0)", lPng.ToArray());
+			}
+			return lFile;
+		}
+
+		// A GeoPackage aName with a point layer "pts" of two points at aLon, aLat +/- 0.01 (EPSG:4326),
+		// written through the app's own GeoPackage code.
+		internal static string MakePoints(AppSession aApp, string aName, double aLon, double aLat)
+		{
+			string lFile = System.IO.Path.Combine(aApp.DataDir, aName);
+			Assert.True(GeoPackageDatabase.CreateDatabase(lFile));
+			GeoPackageDatabase lDB = new GeoPackageDatabase();
+			Assert.True(lDB.Open(lFile));
+			Assert.True(lDB.CreateFeatureTable("pts", WkbGeometry.GeometryType.Point, new GeoPackageDatabase.AttributeTypeList()));
+			Assert.True(lDB.AddUserDataTable("pts", GeoPackageDatabase.TableGeometryType.Vector, 4326, new Rectangle2Dd(aLon - 0.01, aLat - 0.01, aLon + 0.01, aLat + 0.01)));
+			Assert.True(lDB.RegisterGeometry("pts", "geometry", "POINT", 4326));
+			foreach (double lD in new double[] { -0.01, 0.01 })
+			{
+				Assert.True(lDB.AddFeatureData("pts", new AttrValueList(), ToolTests.Geometry(1, aLon + lD, aLat + lD)));
+			}
+			lDB.Close();
+			return lFile;
+		}
+
+		internal static void Sql(SqliteConnection aDb, string aSql, params object[] aValues)
+		{
+			using (SqliteCommand lCmd = aDb.CreateCommand())
+			{
+				lCmd.CommandText = aSql;
+				for (int i = 0; i < aValues.Length; ++i)
+				{
+					lCmd.Parameters.AddWithValue("@p" + i, aValues[i]);
+				}
+				lCmd.ExecuteNonQuery();
+			}
+		}
+
+		// The app with the test map (MakeMap) opened and drawn.
+		internal static AppSession OpenMap(bool aPoints)
+		{
+			AppSession lApp = new AppSession();
+			lApp.Run("open " + MakeMap(lApp, aPoints));
+			Settle(lApp);
+			return lApp;
+		}
+
+		// Lets the render timer take the pending request and the UI thread draw it.
+		internal static void Settle(AppSession aApp)
+		{
+			const System.Reflection.BindingFlags lPrivate = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			MainView lView = MainActivity.Instance.MainView;
+			object lRequest = typeof(MainView).GetField("mRenderRequest", lPrivate).GetValue(lView);
+			System.Reflection.FieldInfo lRedraw = lRequest.GetType().GetField("mRedraw");
+			for (int i = 0; i < 100; ++i)
+			{
+				aApp.Run("wait 100");
+				if (!lView.IsTaskInProgress() && !(bool)lRedraw.GetValue(lRequest))
+				{
+					break;
+				}
+			}
+			aApp.Run("wait 50");
+		}
+
+		// The colour (ARGB hex) of the screen pixel in a shot of the map.
+		internal static string ShotPixel(AppSession aApp, int aX, int aY)
+		{
+			string lFile = System.IO.Path.Combine(aApp.DataDir, "shot.png");
+			aApp.Run("shot " + lFile);
+			return Pixel(BitmapFactory.DecodeFile(lFile), aX, aY).ToString("X8");
+		}
+
+		internal static int Pixel(Bitmap aBitmap, int aX, int aY)
+		{
+			int[] lPixel = new int[1];
+			aBitmap.GetPixels(lPixel, 0, 1, aX, aY, 1, 1);
+			return lPixel[0];
+		}
+
+		internal static Feature FindFeature(string aLabel)
+		{
+			foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
+			{
+				if (lFeature.GetLabel() == aLabel)
+				{
+					return lFeature;
+				}
+			}
+			return null;
+		}
+
+		// Saves the map as a package through Save map as (images and audio embedded, the default), and opens the saved file again.
+		internal static void SaveAndReopen(AppSession aApp, string aName)
+		{
+			string lOut = aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
+				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK", "wait 500", "dump");
+			Assert.Contains("The map was saved.", lOut);
+			aApp.Run("tap button1", "wait 500");
+			Assert.Equal(aName + ".gmmp", ((Android.Widget.TextView)MainActivity.Instance.FindViewById(Resource.Id.main_title)).Text);
+		}
+
+		// The NMEA sentence with its "$" and "*hh" checksum.
+		internal static string Nmea(string aBody)
+		{
+			int lSum = 0;
+			foreach (char lC in aBody)
+			{
+				lSum ^= lC;
+			}
+			return "$" + aBody + "*" + lSum.ToString("X2");
+		}
+	}
+}
