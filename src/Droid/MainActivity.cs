@@ -562,6 +562,7 @@ namespace WelvaZo.Droid
                 if (!IsAdvancedGpsDeviceConnected())
                 {
                     MainView.UpdateGpsHeading(mHeadingDeg);
+                    MainView.UpdateLocationDisplay(); // turns the compass
                 }
             }
             else if (aEvent.Sensor.Type == SensorType.Gravity && MainView.IsGravitySensorEnabled())
