@@ -189,6 +189,72 @@ namespace WelvaZo.Tests
 			}
 		}
 
+		// A point template layer "Trees" (required HEIGHT, an integer, and STATE, one of "alive,dead") added to the
+		// map, written as a package holds it: four offsets and sizes, the layer's data, then the template XML.
+		private static void AddTemplateLayer(AppSession aApp)
+		{
+			string lData = Path.Combine(aApp.DataDir, "trees.tmp"), lXml = Path.Combine(aApp.DataDir, "trees.xml"), lFile = Path.Combine(aApp.DataDir, "trees.lyr");
+			VectorOverlayList lOverlays = new VectorOverlayList();
+			lOverlays.Add(new UserFeaturesOverlay("Trees", CoordinateTransforms.GlobalProjection));
+			FeaturePoint lOak = new FeaturePoint(lOverlays[0]);
+			lOak.SetPosition(new Point2Dd(10.03, 50.03));
+			lOak.SetLabel("Old oak");
+			lOverlays[0].AddFeature(lOak);
+			Assert.True(TelriRiaOverlay.Export(lOverlays, lData, new Rectangle2Dd(-180, -90, 180, 90), 0, 0, "Trees"));
+			FeatureTemplateMap.Template lTemplate = new FeatureTemplateMap.Template();
+			lTemplate.mName = "Trees";
+			lTemplate.mType = FeatureTemplateMap.TemplateType.Point;
+			lTemplate.mFeatureAttributes.Add(new FeatureTemplateMap.Attribute());
+			lTemplate.mFeatureAttributes[0].mName = "HEIGHT";
+			lTemplate.mFeatureAttributes[0].mDataType = FeatureTemplateMap.AttributeDataType.Int32;
+			lTemplate.mFeatureAttributes.Add(new FeatureTemplateMap.Attribute());
+			lTemplate.mFeatureAttributes[1].mName = "STATE";
+			lTemplate.mFeatureAttributes[1].mAllowedValues.Add("alive");
+			lTemplate.mFeatureAttributes[1].mAllowedValues.Add("dead");
+			FeatureTemplateMap.TemplateList lTemplates = new FeatureTemplateMap.TemplateList();
+			lTemplates.Add(lTemplate);
+			Assert.True(FeatureTemplateMap.SaveTemplatesToXmlFile(lXml, lTemplates));
+			byte[] lDataBytes = File.ReadAllBytes(lData), lXmlBytes = File.ReadAllBytes(lXml);
+			using (BinaryWriter lWriter = new BinaryWriter(File.Create(lFile)))
+			{
+				lWriter.Write(32UL);
+				lWriter.Write((ulong)lDataBytes.Length);
+				lWriter.Write(32UL + (ulong)lDataBytes.Length);
+				lWriter.Write((ulong)lXmlBytes.Length);
+				lWriter.Write(lDataBytes);
+				lWriter.Write(lXmlBytes);
+			}
+			FeatureTemplateOverlay lLayer = new FeatureTemplateOverlay(lFile, Map.Instance.GetFeatureTemplateMap());
+			Assert.True(lLayer.Load());
+			lLayer.SetDescription("Trees");
+			Map.Instance.AddOverlay(lLayer);
+		}
+
+		[Fact]
+		public void TemplateLayerAsksForItsRequiredValuesAndRejectsAValueOfTheWrongType()
+		{
+			using (AppSession lApp = new AppSession())
+			{
+				Digitize(lApp, 0);
+				lApp.Run("tap fe_button_cancel");
+				AddTemplateLayer(lApp);
+				// the new point goes to the template layer, which adds its attributes
+				string lOut = Digitize(lApp, 0);
+				Assert.Contains("row 6: \"HEIGHT\"", lOut);
+				lOut = lApp.Run("item list_popup_feature_edit 2", "text TextEditValue Young oak", "tap OK", "tap fe_button_ok",
+					"text value tall", "tap ok_btn", "dump", "tap button1", "text value 12", "tap ok_btn", "item value_list 1", "tap ok_btn");
+				Assert.Contains("Value tall is not a valid Integer.", lOut);
+				Assert.Contains("window closed: FeatureEditView", lOut);
+				SaveAndReopen(lApp, "trees");
+
+				Feature lTree = FindFeature("Young oak");
+				Assert.True(lTree.GetParent().IsFeatureTemplateOverlay());
+				Assert.Equal("Trees", lTree.GetParent().GetDescription());
+				Assert.Equal("12", lTree.GetAttributeValue("HEIGHT"));
+				Assert.Equal("dead", lTree.GetAttributeValue("STATE"));
+			}
+		}
+
 		[Fact]
 		public void BadVertexNumbersEmptyLayerNameAndEmptyAttributeNameGiveTheirMessagesAndChangeNothing()
 		{
