@@ -32,11 +32,5 @@ namespace Android.Content
 			mExtras[aName] = aValue;
 			return this;
 		}
-
-		// An extra as the receiving app reads it (null when absent).
-		public object GetExtra(string aName)
-		{
-			return mExtras.TryGetValue(aName, out object lValue) ? lValue : null;
-		}
 	}
 }

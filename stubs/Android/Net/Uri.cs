@@ -19,11 +19,6 @@ namespace Android.Net
 			return new Uri("file://" + aFile.AbsolutePath, aFile.AbsolutePath);
 		}
 
-		public static Uri FromParts(string aScheme, string aSsp, string aFragment)
-		{
-			return new Uri(aScheme + ":" + System.Uri.EscapeDataString(aSsp) + (aFragment == null ? "" : "#" + System.Uri.EscapeDataString(aFragment)), null);
-		}
-
 		public override string ToString()
 		{
 			return mString;

@@ -19,11 +19,5 @@ namespace Android.OS
 			mLooper.Post(aAction, 0);
 			return true;
 		}
-
-		public bool PostDelayed(Action aAction, long aDelayMillis)
-		{
-			mLooper.Post(aAction, aDelayMillis);
-			return true;
-		}
 	}
 }

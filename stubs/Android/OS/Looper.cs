@@ -29,11 +29,6 @@ namespace Android.OS
 			sMain.mThread = Thread.CurrentThread;
 		}
 
-		public static Looper MyLooper()
-		{
-			return sMain.IsCurrentThread ? sMain : null;
-		}
-
 		// The first thread that builds an Activity is the UI thread unless the host chose one.
 		internal void EnsureThread()
 		{

@@ -1,6 +1,6 @@
 // Part of the Android stand-in with no Android counterpart: what the host program (the phone) reads and
 // drives. The windows on screen (Activity, Dialog/AlertDialog, PopupWindow, Toast; last = top), the intents
-// the app started, the app's data folder, launching/closing an activity, activity results, the Back key
+// the app starts (ActivityStarted), the app's data folder, launching/closing an activity, activity results, the Back key
 // and touches on the screen. The UI thread is Looper.MainLooper (RunPending/RunFor).
 using System;
 using System.Collections.Generic;
@@ -25,7 +25,6 @@ namespace Android.Runtime
 	public static class Host
 	{
 		static readonly List<object> sWindows = new List<object>();
-		static readonly List<KeyValuePair<Intent, int>> sIntents = new List<KeyValuePair<Intent, int>>();
 		static string sPackageName;
 
 		// Folder under which the app's internal and external storage live (the host's --data).
@@ -40,11 +39,6 @@ namespace Android.Runtime
 		// Raised (on the caller's thread) for each intent the app starts; the int is the request code, -1 when
 		// no result is wanted.
 		public static event Action<Intent, int> ActivityStarted;
-
-		public static IReadOnlyList<KeyValuePair<Intent, int>> StartedIntents
-		{
-			get { lock (sIntents) return sIntents.ToArray(); }
-		}
 
 		// Windows on screen, bottom first.
 		public static IReadOnlyList<object> Windows
@@ -74,7 +68,6 @@ namespace Android.Runtime
 
 		internal static void OnStartActivity(Intent aIntent, int aRequestCode)
 		{
-			lock (sIntents) sIntents.Add(new KeyValuePair<Intent, int>(aIntent, aRequestCode));
 			ActivityStarted?.Invoke(aIntent, aRequestCode);
 		}
 

@@ -10,7 +10,6 @@ namespace Android.Util
 		public float Density { get; set; } = 2f;
 		public DisplayMetricsDensity DensityDpi { get; set; } = DisplayMetricsDensity.Xhigh;
 		public float Xdpi { get; set; } = 320f;
-		public float Ydpi { get; set; } = 320f;
 
 		// A dimension as layouts write it ("12dp", "14sp", "3pt", "5px") in pixels.
 		internal float ToPixels(string aDimension)
