@@ -14,13 +14,7 @@ namespace WelvaZo.Tests
 		// through three taps, which opens the editor of the new feature.
 		private static string Digitize(AppSession aApp, int aTool)
 		{
-			string lFile = Path.Combine(aApp.DataDir, "base.gpkg");
-			if (!File.Exists(lFile))
-			{
-				FeatureTests.MakeGeoPackage(lFile);
-				aApp.Run("open " + lFile, "wait 500");
-			}
-			aApp.Run("tap feature_create_button", "item select_dialog_listview " + aTool, "item list 0");
+			FeatureTests.StartDigitizer(aApp, aTool);
 			if (aTool == 0)
 			{
 				return aApp.Run("touch 360 640", "wait 400", "dump");

@@ -11,7 +11,7 @@ namespace WelvaZo.Tests
 	{
 		// Loads a GeoPackage of two points (at 10,50 and 10.02,50.02) and starts the digitizer for the given tool
 		// (0 point, 1 line, 2 area) in manual tap mode.
-		private static void StartDigitizer(AppSession aApp, int aTool)
+		internal static void StartDigitizer(AppSession aApp, int aTool)
 		{
 			string lFile = Path.Combine(aApp.DataDir, "base.gpkg");
 			if (!File.Exists(lFile))
@@ -76,21 +76,18 @@ namespace WelvaZo.Tests
 		}
 
 		// A GeoPackage with one point layer "wells" of two points in WGS 84.
-		internal static void MakeGeoPackage(string aFile)
+		private static void MakeGeoPackage(string aFile)
 		{
 			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + aFile))
 			{
 				lDb.Open();
-				ToolTests.Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
-					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
-					"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" +
+				Sql(lDb, GeoPackageTables + ";" +
 					"CREATE TABLE wells (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT);" +
-					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]', '');" +
 					"INSERT INTO gpkg_contents VALUES ('wells', 'features', 'wells', '', NULL, 10, 50, 10.02, 50.02, 4326);" +
 					"INSERT INTO gpkg_geometry_columns VALUES ('wells', 'geom', 'POINT', 4326, 0, 0);");
 				for (int i = 0; i < 2; i++)
 				{
-					ToolTests.Sql(lDb, "INSERT INTO wells (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, 10.0 + 0.02 * i, 50.0 + 0.02 * i), "well" + i);
+					Sql(lDb, "INSERT INTO wells (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, 10.0 + 0.02 * i, 50.0 + 0.02 * i), "well" + i);
 				}
 			}
 		}

@@ -4,6 +4,7 @@ using Mono.Data.Sqlite;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -16,22 +17,18 @@ namespace WelvaZo.Tests
 			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile))
 			{
 				lDb.Open();
-				ToolTests.Sql(lDb, "PRAGMA application_id=1196444487;" +
-					"CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
-					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
-					"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" +
-					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]', '')");
+				Sql(lDb, "PRAGMA application_id=1196444487;" + GeoPackageTables);
 				string[] lTypes = { "POINT", "LINESTRING", "POLYGON" };
 				string[] lTables = { "wells", "roads", "fields" };
 				for (int i = 0; i < 3; i++)
 				{
-					ToolTests.Sql(lDb, "CREATE TABLE " + lTables[i] + " (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT, size REAL)");
-					ToolTests.Sql(lDb, "INSERT INTO gpkg_contents VALUES (@p0, 'features', @p0, '', NULL, 10, 50, 10.01, 50.01, 4326)", lTables[i]);
-					ToolTests.Sql(lDb, "INSERT INTO gpkg_geometry_columns VALUES (@p0, 'geom', @p1, 4326, 0, 0)", lTables[i], lTypes[i]);
+					Sql(lDb, "CREATE TABLE " + lTables[i] + " (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT, size REAL)");
+					Sql(lDb, "INSERT INTO gpkg_contents VALUES (@p0, 'features', @p0, '', NULL, 10, 50, 10.01, 50.01, 4326)", lTables[i]);
+					Sql(lDb, "INSERT INTO gpkg_geometry_columns VALUES (@p0, 'geom', @p1, 4326, 0, 0)", lTables[i], lTypes[i]);
 				}
-				ToolTests.Sql(lDb, "INSERT INTO wells (geom, name, size) VALUES (@p0, 'north well', 12.5)", ToolTests.Geometry(1, 10.002, 50.008));
-				ToolTests.Sql(lDb, "INSERT INTO roads (geom, name, size) VALUES (@p0, 'farm road', 4)", ToolTests.Geometry(2, 10.0, 50.0, 10.005, 50.004, 10.01, 50.005));
-				ToolTests.Sql(lDb, "INSERT INTO fields (geom, name, size) VALUES (@p0, 'barley', 3.75)", ToolTests.Geometry(3, 10.001, 50.001, 10.009, 50.001, 10.009, 50.006, 10.001, 50.001));
+				Sql(lDb, "INSERT INTO wells (geom, name, size) VALUES (@p0, 'north well', 12.5)", ToolTests.Geometry(1, 10.002, 50.008));
+				Sql(lDb, "INSERT INTO roads (geom, name, size) VALUES (@p0, 'farm road', 4)", ToolTests.Geometry(2, 10.0, 50.0, 10.005, 50.004, 10.01, 50.005));
+				Sql(lDb, "INSERT INTO fields (geom, name, size) VALUES (@p0, 'barley', 3.75)", ToolTests.Geometry(3, 10.001, 50.001, 10.009, 50.001, 10.009, 50.006, 10.001, 50.001));
 			}
 			return lFile;
 		}
@@ -90,22 +87,17 @@ namespace WelvaZo.Tests
 			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile))
 			{
 				lDb.Open();
-				ToolTests.Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
-					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
-					"CREATE TABLE gpkg_tile_matrix_set (table_name TEXT PRIMARY KEY, srs_id INTEGER, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE);" +
-					"CREATE TABLE gpkg_tile_matrix (table_name TEXT, zoom_level INTEGER, matrix_width INTEGER, matrix_height INTEGER, tile_width INTEGER, tile_height INTEGER, pixel_x_size DOUBLE, pixel_y_size DOUBLE);" +
-					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\"]', NULL);" +
+				Sql(lDb, GeoPackageTables + ";" +
 					"CREATE TABLE scan (id INTEGER PRIMARY KEY, zoom_level INTEGER, tile_column INTEGER, tile_row INTEGER, tile_data BLOB);" +
 					"INSERT INTO gpkg_contents VALUES ('scan', 'tiles', 'scan', '', NULL, 10, 50, 10.01, 50.01, 4326);" +
 					"INSERT INTO gpkg_tile_matrix_set VALUES ('scan', 4326, 10, 50, 10.01, 50.01);" +
-					"INSERT INTO gpkg_tile_matrix VALUES ('scan', 0, 1, 1, 64, 64, 0.00015625, 0.00015625);" +
-					"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);");
+					"INSERT INTO gpkg_tile_matrix VALUES ('scan', 0, 1, 1, 64, 64, 0.00015625, 0.00015625);");
 				foreach (string lTable in new[] { "wells", "posts" })
 				{
-					ToolTests.Sql(lDb, "CREATE TABLE " + lTable + " (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT)");
-					ToolTests.Sql(lDb, "INSERT INTO gpkg_contents VALUES (@p0, 'features', @p0, '', NULL, 10, 50, 10.01, 50.01, 4326)", lTable);
-					ToolTests.Sql(lDb, "INSERT INTO gpkg_geometry_columns VALUES (@p0, 'geom', 'POINT', 4326, 0, 0)", lTable);
-					ToolTests.Sql(lDb, "INSERT INTO " + lTable + " (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, lTable == "wells" ? 10.001 : 10.009, 50.009), lTable);
+					Sql(lDb, "CREATE TABLE " + lTable + " (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT)");
+					Sql(lDb, "INSERT INTO gpkg_contents VALUES (@p0, 'features', @p0, '', NULL, 10, 50, 10.01, 50.01, 4326)", lTable);
+					Sql(lDb, "INSERT INTO gpkg_geometry_columns VALUES (@p0, 'geom', 'POINT', 4326, 0, 0)", lTable);
+					Sql(lDb, "INSERT INTO " + lTable + " (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, lTable == "wells" ? 10.001 : 10.009, 50.009), lTable);
 				}
 				Android.Graphics.Bitmap lTile = Android.Graphics.Bitmap.CreateBitmap(64, 64, Android.Graphics.Bitmap.Config.Argb8888);
 				int[] lPixels = new int[64 * 64];
@@ -116,7 +108,7 @@ namespace WelvaZo.Tests
 				lTile.SetPixels(lPixels, 0, 64, 0, 0, 64, 64);
 				MemoryStream lPng = new MemoryStream();
 				lTile.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, lPng);
-				ToolTests.Sql(lDb, "INSERT INTO scan (zoom_level, tile_column, tile_row, tile_data) VALUES (0, 0, 0, @p0)", lPng.ToArray());
+				Sql(lDb, "INSERT INTO scan (zoom_level, tile_column, tile_row, tile_data) VALUES (0, 0, 0, @p0)", lPng.ToArray());
 			}
 			return lFile;
 		}

@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Bitmap = Android.Graphics.Bitmap;
-using Microsoft.Data.Sqlite;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;

@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using WelvaZo.Core;
 using WelvaZo.Droid;
@@ -13,47 +10,6 @@ namespace WelvaZo.Tests
 {
 	public class ProModuleTests
 	{
-		// Web requests go to a proxy on 127.0.0.1 that notes the host asked for and refuses: nothing leaves the machine.
-		private sealed class RefusingProxy : IDisposable
-		{
-			private readonly TcpListener mListener = new TcpListener(IPAddress.Loopback, 0);
-			private readonly IWebProxy mSaved = WebRequest.DefaultWebProxy;
-			public string mRequests = "";
-
-			public RefusingProxy()
-			{
-				mListener.Start();
-				WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)mListener.LocalEndpoint).Port);
-				Task.Run(() =>
-				{
-					try
-					{
-						while (true)
-						{
-							using (TcpClient lClient = mListener.AcceptTcpClient())
-							{
-								NetworkStream lStream = lClient.GetStream();
-								byte[] lBuf = new byte[4096];
-								int lLen = lStream.Read(lBuf, 0, lBuf.Length);
-								lock (this) mRequests += System.Text.Encoding.ASCII.GetString(lBuf, 0, lLen).Split('\r')[0] + "\n";
-								byte[] lNo = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-								lStream.Write(lNo, 0, lNo.Length);
-							}
-						}
-					}
-					catch (Exception)
-					{
-					}
-				});
-			}
-
-			public void Dispose()
-			{
-				WebRequest.DefaultWebProxy = mSaved;
-				mListener.Stop();
-			}
-		}
-
 		// The licence is read once and cached, as for the life of the app's process: a new process reads the file again.
 		private static void ForgetCachedLicence()
 		{
@@ -112,7 +68,7 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void RegistrationFailsCleanlyAndMakesNoLicence()
 		{
-			using (RefusingProxy lProxy = new RefusingProxy())
+			using (ToolTests.LoopbackProxy lProxy = new ToolTests.LoopbackProxy())
 			using (AppSession lApp = new AppSession())
 			{
 				string lLic = FileSysUtils.GetProModuleLicenseFilename();

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Android.Graphics;
 using Bitmap = Android.Graphics.Bitmap;
-using Microsoft.Data.Sqlite;
+using Mono.Data.Sqlite;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
@@ -17,15 +17,10 @@ namespace WelvaZo.Tests
 		internal static string MakeMap(AppSession aApp, bool aPoints)
 		{
 			string lFile = System.IO.Path.Combine(aApp.DataDir, "test.gpkg");
-			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile + ";Pooling=False"))
+			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile))
 			{
 				lDb.Open();
-				Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
-					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
-					(aPoints ? "CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" : "") +
-					"CREATE TABLE gpkg_tile_matrix_set (table_name TEXT PRIMARY KEY, srs_id INTEGER, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE);" +
-					"CREATE TABLE gpkg_tile_matrix (table_name TEXT, zoom_level INTEGER, matrix_width INTEGER, matrix_height INTEGER, tile_width INTEGER, tile_height INTEGER, pixel_x_size DOUBLE, pixel_y_size DOUBLE);" +
-					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\"]', NULL);" +
+				Sql(lDb, GeoPackageTables + ";" +
 					(aPoints ? "CREATE TABLE places (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT);" +
 					"INSERT INTO gpkg_contents VALUES ('places', 'features', 'places', '', NULL, 10, 50, 10.1, 50.1, 4326);" +
 					"INSERT INTO gpkg_geometry_columns VALUES ('places', 'geom', 'POINT', 4326, 0, 0);" : "") +
@@ -67,12 +62,19 @@ namespace WelvaZo.Tests
 			return lFile;
 		}
 
+		// The tables of a GeoPackage that the app reads, with WGS 84 (EPSG:4326) as its spatial reference system.
+		internal const string GeoPackageTables = "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
+			"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
+			"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" +
+			"CREATE TABLE gpkg_tile_matrix_set (table_name TEXT PRIMARY KEY, srs_id INTEGER, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE);" +
+			"CREATE TABLE gpkg_tile_matrix (table_name TEXT, zoom_level INTEGER, matrix_width INTEGER, matrix_height INTEGER, tile_width INTEGER, tile_height INTEGER, pixel_x_size DOUBLE, pixel_y_size DOUBLE);" +
+			"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]', '')";
+
 		internal static void Sql(SqliteConnection aDb, string aSql, params object[] aValues)
 		{
-			using (SqliteCommand lCmd = aDb.CreateCommand())
+			using (SqliteCommand lCmd = new SqliteCommand(aSql, aDb))
 			{
-				lCmd.CommandText = aSql;
-				for (int i = 0; i < aValues.Length; ++i)
+				for (int i = 0; i < aValues.Length; i++)
 				{
 					lCmd.Parameters.AddWithValue("@p" + i, aValues[i]);
 				}

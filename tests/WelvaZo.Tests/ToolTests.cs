@@ -10,6 +10,7 @@ using Mono.Data.Sqlite;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -27,10 +28,7 @@ namespace WelvaZo.Tests
 			using (SqliteConnection lDb = new SqliteConnection("Data Source=" + lFile))
 			{
 				lDb.Open();
-				Sql(lDb, "CREATE TABLE gpkg_spatial_ref_sys (srs_name TEXT, srs_id INTEGER PRIMARY KEY, organization TEXT, organization_coordsys_id INTEGER, definition TEXT, description TEXT);" +
-					"CREATE TABLE gpkg_contents (table_name TEXT PRIMARY KEY, data_type TEXT, identifier TEXT, description TEXT, last_change DATETIME, min_x DOUBLE, min_y DOUBLE, max_x DOUBLE, max_y DOUBLE, srs_id INTEGER);" +
-					"CREATE TABLE gpkg_geometry_columns (table_name TEXT, column_name TEXT, geometry_type_name TEXT, srs_id INTEGER, z TINYINT, m TINYINT);" +
-					"INSERT INTO gpkg_spatial_ref_sys VALUES ('WGS 84', 4326, 'EPSG', 4326, 'GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]]', '')");
+				Sql(lDb, GeoPackageTables);
 				foreach (string lTable in new[] { "pad", "mast" })
 				{
 					Sql(lDb, "CREATE TABLE " + lTable + " (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT)");
@@ -66,18 +64,6 @@ namespace WelvaZo.Tests
 				lW.Write(lV);
 			}
 			return lStream.ToArray();
-		}
-
-		internal static void Sql(SqliteConnection aDb, string aSql, params object[] aValues)
-		{
-			using (SqliteCommand lCmd = new SqliteCommand(aSql, aDb))
-			{
-				for (int i = 0; i < aValues.Length; i++)
-				{
-					lCmd.Parameters.AddWithValue("@p" + i, aValues[i]);
-				}
-				lCmd.ExecuteNonQuery();
-			}
 		}
 
 		// Writes the app's packed elevation grid (.gmg) over the test grid: one resolution layer of 2 x 2 tiles
@@ -311,18 +297,20 @@ namespace WelvaZo.Tests
 			}
 		}
 
-		// A web proxy on 127.0.0.1 that answers every request with aBody (403 when null), so nothing leaves the machine.
-		private sealed class LoopbackProxy : IDisposable
+		// A web proxy on 127.0.0.1 for HttpClient and WebRequest that notes the first line of each request and answers
+		// it with mBody (403 when null), so nothing leaves the machine.
+		internal sealed class LoopbackProxy : IDisposable
 		{
 			private readonly TcpListener mListener = new TcpListener(IPAddress.Loopback, 0);
 			private readonly IWebProxy mSaved = HttpClient.DefaultProxy;
+			private readonly IWebProxy mSavedWebRequest = WebRequest.DefaultWebProxy;
 			public string mBody;
 			public string mRequests = "";
 
 			public LoopbackProxy()
 			{
 				mListener.Start();
-				HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)mListener.LocalEndpoint).Port);
+				HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)mListener.LocalEndpoint).Port);
 				Task.Run(() =>
 				{
 					try
@@ -351,6 +339,7 @@ namespace WelvaZo.Tests
 			public void Dispose()
 			{
 				HttpClient.DefaultProxy = mSaved;
+				WebRequest.DefaultWebProxy = mSavedWebRequest;
 				mListener.Stop();
 			}
 		}
