@@ -69,7 +69,7 @@ namespace WelvaZo.Droid
             {
                 if (locationFilename == GpsLocationViewOverlay.mSymbolTypes[i].mLocationFilename)
                 {
-                    mSymbolListAdapter.mSelSymbol = i;
+                    mSymbolListAdapter.SetSelSymbol(i);
                     break;
                 }
             }
@@ -82,7 +82,17 @@ namespace WelvaZo.Droid
         /// </summary>
         private class SymbolAdapter : BaseAdapter<string>
         {
-            public int mSelSymbol;
+            private int mSelSymbol;
+
+            public int GetSelSymbol()
+            {
+                return mSelSymbol;
+            }
+
+            public void SetSelSymbol(int aSel)
+            {
+                mSelSymbol = aSel;
+            }
 
             public override long GetItemId(int aPosition)
             {
@@ -124,19 +134,25 @@ namespace WelvaZo.Droid
 
         void OnSymbolClicked(object aSender, ListView.ItemClickEventArgs aArgs)
         {
-            mSymbolListAdapter.mSelSymbol = aArgs.Position;
+            mSymbolListAdapter.SetSelSymbol(aArgs.Position);
             mSymbolListAdapter.NotifyDataSetChanged();
         }
 
         void OnOK(object aSender, System.EventArgs aArgs)
         {
-            mPickComplete?.Invoke(ReturnCode.OK, mSymbolListAdapter[mSymbolListAdapter.mSelSymbol]);
+            if (mPickComplete != null)
+            {
+                mPickComplete(ReturnCode.OK, mSymbolListAdapter[mSymbolListAdapter.GetSelSymbol()]);
+            }
             Dismiss();
         }
 
         void OnCancel(object aSender, System.EventArgs aArgs)
         {
-            mPickComplete?.Invoke(ReturnCode.Cancel, System.String.Empty);
+            if (mPickComplete != null)
+            {
+                mPickComplete(ReturnCode.Cancel, System.String.Empty);
+            }
             Dismiss();
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 
 using Android.App;
 using Android.Content;
@@ -198,7 +197,6 @@ namespace WelvaZo.Droid
 
         public void SetKeepAwake(bool aKeepAwake)
         {
-            mKeepAwake = aKeepAwake;
             if (aKeepAwake)
                 Window.AddFlags(WindowManagerFlags.KeepScreenOn);
             else
@@ -207,7 +205,6 @@ namespace WelvaZo.Droid
 
         public void SetMapOrientation(Configuration.Orientation aOrientation)
         {
-            mMapOrientation = aOrientation;
             RequestedOrientation = aOrientation == Configuration.Orientation.Landscape ? Android.Content.PM.ScreenOrientation.Landscape :
                 aOrientation == Configuration.Orientation.Portrait ? Android.Content.PM.ScreenOrientation.Portrait : Android.Content.PM.ScreenOrientation.Unspecified;
         }
@@ -540,10 +537,8 @@ namespace WelvaZo.Droid
             {
                 return (aLocation.mTimestamp - mLastTrackLocation.mTimestamp).TotalSeconds >= Map.Configuration.GpsAutoTimeSec;
             }
-            double lLat = (aLocation.mLatitude + mLastTrackLocation.mLatitude) / 2.0 * Math.PI / 180.0;
-            double lDy = (aLocation.mLatitude - mLastTrackLocation.mLatitude) * 111320.0;
-            double lDx = (aLocation.mLongitude - mLastTrackLocation.mLongitude) * 111320.0 * Math.Cos(lLat);
-            return Math.Sqrt(lDx * lDx + lDy * lDy) >= Map.Configuration.GpsAutoDistanceMeter;
+            return CoordinateTransforms.CalculateGreatCircleDistance(mLastTrackLocation.mLatitude, mLastTrackLocation.mLongitude,
+                                                                     aLocation.mLatitude, aLocation.mLongitude) >= Map.Configuration.GpsAutoDistanceMeter;
         }
 
         public void OnAccuracyChanged(Sensor aSensor, SensorStatus aAccuracy)
@@ -810,12 +805,9 @@ namespace WelvaZo.Droid
             StartActivityForResult(lIntent, (int)Request.UploadFile);
         }
 
-        private string mUploadFilename;
-
         public void ShowSettingsApp()
         {
-            // Settings.ActionApplicationDetailsSettings for this package.
-            Intent lIntent = new Intent("android.settings.APPLICATION_DETAILS_SETTINGS");
+            Intent lIntent = new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings);
             lIntent.PutExtra("package", PackageName);
             StartActivity(lIntent);
         }
@@ -994,7 +986,6 @@ namespace WelvaZo.Droid
         private FeatureEditView mPendingFeatureEditView;
         private string mCameraImageFilename;
         private bool mSaveCameraImageToGallery;
-        private bool mKeepAwake;
-        private Configuration.Orientation mMapOrientation;
+        private string mUploadFilename;
     }
 }

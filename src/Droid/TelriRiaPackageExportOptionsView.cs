@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 using Android.Content;
 using Android.Graphics.Drawables;
@@ -59,13 +58,10 @@ namespace WelvaZo.Droid
 
         private void OnSettingClicked(object aSender, AdapterView.ItemClickEventArgs aArgs)
         {
-            // Header rows have no state to flip.
+            // Header rows are not enabled (IsEnabled), so they raise no ItemClick.
             RowContent row = mOptionsAdapter[aArgs.Position];
-            if (row != RowContent.GeneralHeader && row != RowContent.VectorHeader)
-            {
-                mOptionsAdapter.SetState(row, !mOptionsAdapter.GetState(row));
-                mOptionsAdapter.NotifyDataSetChanged();
-            }
+            mOptionsAdapter.SetState(row, !mOptionsAdapter.GetState(row));
+            mOptionsAdapter.NotifyDataSetChanged();
         }
 
         private void OnOK(object aSender, EventArgs aArgs)

@@ -228,7 +228,7 @@ namespace WelvaZo.AndroidHost
             {
                 mRequestCode = aRequestCode;
             }
-            mOut.WriteLine("intent: " + aIntent + (aIntent.Data != null ? " dat=" + aIntent.Data : "") + (aRequestCode >= 0 ? " (waiting for result or cancel)" : ""));
+            mOut.WriteLine("intent: " + aIntent + (aRequestCode >= 0 ? " (waiting for result or cancel)" : ""));
         }
 
         public void Dump()

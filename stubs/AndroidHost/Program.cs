@@ -10,8 +10,12 @@ namespace WelvaZo.AndroidHost
         {
             string lDataDir = Path.Combine(Path.GetTempPath(), "welvazo-data");
             int lWidth = 1080, lHeight = 1920;
-            for (int i = 0; i + 1 < aArgs.Length; i += 2)
+            for (int i = 0; i < aArgs.Length; i += 2)
             {
+                if (i + 1 == aArgs.Length)
+                {
+                    return Usage();
+                }
                 if (aArgs[i] == "--data")
                 {
                     lDataDir = Path.GetFullPath(aArgs[i + 1]);
@@ -24,14 +28,19 @@ namespace WelvaZo.AndroidHost
                 }
                 else
                 {
-                    Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--size WxH]");
-                    return 2;
+                    return Usage();
                 }
             }
             PhoneHost lHost = new PhoneHost(lDataDir, lWidth, lHeight, Console.Out);
             lHost.Launch();
             lHost.Run(Console.In);
             return 0;
+        }
+
+        private static int Usage()
+        {
+            Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--size WxH]");
+            return 2;
         }
     }
 }

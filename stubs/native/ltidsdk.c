@@ -173,6 +173,14 @@ static int ReadGeoJP2(Image *aImage)
 	return 1;
 }
 
+static void FreeImage(Image *aImage)
+{
+	if (aImage->mHeader)
+		opj_image_destroy(aImage->mHeader);
+	free(aImage->mFilename);
+	free(aImage);
+}
+
 EXPORT uint32_t ltic_openJP2ImageFile(void **aImageHandle, const char *aFilename)
 {
 	*aImageHandle = NULL;
@@ -195,9 +203,8 @@ EXPORT uint32_t ltic_openJP2ImageFile(void **aImageHandle, const char *aFilename
 		*aImageHandle = lImage;
 		return STATUS_OK;
 	}
-	CloseCodec(lCodec, lStream, lImage->mHeader);
-	free(lImage->mFilename);
-	free(lImage);
+	CloseCodec(lCodec, lStream, NULL);
+	FreeImage(lImage);
 	return STATUS_FAIL;
 }
 
@@ -206,9 +213,7 @@ EXPORT uint32_t ltic_closeImage(void *aImageHandle)
 	Image *lImage = aImageHandle;
 	if (!lImage || lImage == (void *)-1)
 		return STATUS_OK;
-	opj_image_destroy(lImage->mHeader);
-	free(lImage->mFilename);
-	free(lImage);
+	FreeImage(lImage);
 	return STATUS_OK;
 }
 
@@ -252,6 +257,17 @@ EXPORT double ltic_getGeoXResolution(void *h) { return h ? ((Image *)h)->mGeo[2]
 EXPORT double ltic_getGeoYResolution(void *h) { return h ? ((Image *)h)->mGeo[3] : 0.0; }
 EXPORT double ltic_getGeoXRotation(void *h) { return h ? ((Image *)h)->mGeo[4] : 0.0; }
 EXPORT double ltic_getGeoYRotation(void *h) { return h ? ((Image *)h)->mGeo[5] : 0.0; }
+
+/* Index of the sample of a component (aCompOrigin and aCount on its reduced grid, aStep apart at
+   full resolution) that covers full-resolution position aPos from the image origin aOrigin,
+   clamped to the component. */
+static long SampleIndex(double aPos, OPJ_UINT32 aOrigin, OPJ_UINT32 aStep, double aDiv, long aCompOrigin, OPJ_UINT32 aCount)
+{
+	long lIndex = (long)floor((aOrigin + aPos) / (aStep * aDiv)) - aCompOrigin;
+	if (lIndex < 0) lIndex = 0;
+	if (lIndex >= (long)aCount) lIndex = aCount - 1;
+	return lIndex;
+}
 
 /*
  * Decodes the region whose upper left is (aX, aY) and whose size is aWidth x aHeight, all in
@@ -301,17 +317,13 @@ EXPORT uint32_t ltic_decode(void *aImageHandle, double aX, double aY, double aWi
 				double lFy = (aY + r + 0.5) / aMag;
 				if (lFy < lY0 || lFy >= lY1)
 					continue;
-				long lCy = (long)floor((h->y0 + lFy) / (c->dy * lDiv)) - lOy;
-				if (lCy < 0) lCy = 0;
-				if (lCy >= (long)c->h) lCy = c->h - 1;
+				long lCy = SampleIndex(lFy, h->y0, c->dy, lDiv, lOy, c->h);
 				for (int col = 0; col < lW; col++)
 				{
 					double lFx = (aX + col + 0.5) / aMag;
 					if (lFx < lX0 || lFx >= lX1)
 						continue;
-					long lCx = (long)floor((h->x0 + lFx) / (c->dx * lDiv)) - lOx;
-					if (lCx < 0) lCx = 0;
-					if (lCx >= (long)c->w) lCx = c->w - 1;
+					long lCx = SampleIndex(lFx, h->x0, c->dx, lDiv, lOx, c->w);
 					OPJ_INT32 v = c->data[lCy * c->w + lCx];
 					size_t i = (size_t)r * lW + col;
 					if (lSize == 1) ((uint8_t *)aBuffers[b])[i] = (uint8_t)v;

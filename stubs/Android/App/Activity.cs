@@ -29,12 +29,6 @@ namespace Android.App
 			LayoutInflater.Inflate(aLayoutResId, mContent);
 		}
 
-		public void SetContentView(View aView)
-		{
-			mContent.RemoveAllViews();
-			mContent.AddView(aView);
-		}
-
 		public View FindViewById(int aId)
 		{
 			return mContent.FindViewById(aId);
@@ -74,10 +68,8 @@ namespace Android.App
 		}
 
 		protected virtual void OnCreate(Bundle aSavedInstanceState) { }
-		protected virtual void OnStart() { }
 		protected virtual void OnResume() { }
 		protected virtual void OnPause() { }
-		protected virtual void OnStop() { }
 		protected virtual void OnDestroy() { }
 		protected virtual void OnActivityResult(int aRequestCode, Result aResultCode, Intent aData) { }
 
@@ -86,7 +78,6 @@ namespace Android.App
 			DisplayMetrics lMetrics = Resources.DisplayMetrics;
 			Host.AddWindow(this);
 			OnCreate(aSavedInstanceState);
-			OnStart();
 			OnResume();
 			mContent.Attach(0, 0, lMetrics.WidthPixels, lMetrics.HeightPixels);
 		}
@@ -97,7 +88,6 @@ namespace Android.App
 				return;
 			IsFinishing = true;
 			OnPause();
-			OnStop();
 			OnDestroy();
 			Host.RemoveWindow(this);
 			mContent.Detach();

@@ -12,7 +12,9 @@ namespace Android.App
 	public class AlertDialog : Dialog
 	{
 		const int cPositive = -1, cNegative = -2, cNeutral = -3;
-		static readonly Dictionary<int, int> sButtonIds = new Dictionary<int, int> { { cPositive, 0x01020019 }, { cNegative, 0x0102001a }, { cNeutral, 0x0102001b } };
+		// Android's android:id/button1/2/3 (ResourceTable gives them their names).
+		internal const int cButton1Id = 0x01020019, cButton2Id = 0x0102001a, cButton3Id = 0x0102001b;
+		static readonly Dictionary<int, int> sButtonIds = new Dictionary<int, int> { { cPositive, cButton1Id }, { cNegative, cButton2Id }, { cNeutral, cButton3Id } };
 
 		readonly Context mContext;
 		View mView;
@@ -38,12 +40,15 @@ namespace Android.App
 
 		void AddClickable(TextView aView, int aWhich, EventHandler<DialogClickEventArgs> aHandler)
 		{
-			aView.Click += (aSender, aArgs) =>
-			{
-				Dismiss();
-				aHandler?.Invoke(this, new DialogClickEventArgs(aWhich));
-			};
+			aView.Click += (aSender, aArgs) => Answer(aWhich, aHandler);
 			mRoot.AddView(aView);
+		}
+
+		// A button or item was clicked: the dialog closes, then the app's handler hears aWhich.
+		void Answer(int aWhich, EventHandler<DialogClickEventArgs> aHandler)
+		{
+			Dismiss();
+			aHandler?.Invoke(this, new DialogClickEventArgs(aWhich));
 		}
 
 		public const int cListId = 0x0102044e;
@@ -108,11 +113,7 @@ namespace Android.App
 				{
 					// As on Android, the items are the rows of a ListView (android:id/select_dialog_listview).
 					ListView lList = new ListView(mContext) { Id = cListId, Adapter = new ItemAdapter(mContext, mItems) };
-					lList.ItemClick += (aSender, aArgs) =>
-					{
-						lDialog.Dismiss();
-						mItemHandler?.Invoke(lDialog, new DialogClickEventArgs(aArgs.Position));
-					};
+					lList.ItemClick += (aSender, aArgs) => lDialog.Answer(aArgs.Position, mItemHandler);
 					lDialog.mRoot.AddView(lList);
 				}
 				foreach (KeyValuePair<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> lButton in mButtons)

@@ -1,4 +1,4 @@
-// Stand-in for Android.App.Dialog: a window shown over the activity, centred, as wide as the display.
+// Stand-in for Android.App.Dialog: a window shown over the activity, covering the whole display from its top left.
 using Android.Content;
 using Android.Runtime;
 using Android.Util;

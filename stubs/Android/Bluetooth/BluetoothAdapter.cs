@@ -6,10 +6,10 @@ namespace Android.Bluetooth
 {
 	public sealed class BluetoothAdapter : Java.Lang.Object
 	{
-		private static readonly BluetoothAdapter smDefault = new BluetoothAdapter();
+		private static readonly BluetoothAdapter sDefault = new BluetoothAdapter();
 		private readonly List<BluetoothDevice> mBonded = new List<BluetoothDevice>();
 
-		public static BluetoothAdapter DefaultAdapter { get { return smDefault; } }
+		public static BluetoothAdapter DefaultAdapter { get { return sDefault; } }
 
 		public string Name { get { return "WelvaZo host"; } }
 
@@ -26,14 +26,14 @@ namespace Android.Bluetooth
 
 		/// <summary>
 		/// Host hook: pairs a device named aName that, once connected, sends the lines of aNmeaFile, one line
-		/// every aLineIntervalMs. aClassOfDevice holds its service bits (default: a positioning device).
+		/// every aLineIntervalMs. Its class of device is a positioning device.
 		/// </summary>
-		public static BluetoothDevice HostAddPairedDevice(string aName, string aNmeaFile, int aLineIntervalMs = 100, int aClassOfDevice = (int)ServiceClass.Positioning)
+		public static BluetoothDevice HostAddPairedDevice(string aName, string aNmeaFile, int aLineIntervalMs = 100)
 		{
-			BluetoothDevice lDevice = new BluetoothDevice(aName, aNmeaFile, aLineIntervalMs, new BluetoothClass(aClassOfDevice));
-			lock (smDefault.mBonded)
+			BluetoothDevice lDevice = new BluetoothDevice(aName, aNmeaFile, aLineIntervalMs, new BluetoothClass((int)ServiceClass.Positioning));
+			lock (sDefault.mBonded)
 			{
-				smDefault.mBonded.Add(lDevice);
+				sDefault.mBonded.Add(lDevice);
 			}
 			return lDevice;
 		}

@@ -12,7 +12,6 @@ namespace Android.Content
 	{
 		public const string InputMethodService = "input_method";
 		public const string LayoutInflaterService = "layout_inflater";
-		public const string LocationService = "location";
 		public const string SensorService = "sensor";
 
 		static readonly AssetManager sAssets = new AssetManager();
@@ -33,8 +32,6 @@ namespace Android.Content
 					return mInflater ?? (mInflater = new LayoutInflater(this));
 				case InputMethodService:
 					return sInputMethodManager;
-				case LocationService:
-					return Android.Locations.LocationManager.Instance;
 				case SensorService:
 					return Android.Hardware.SensorManager.Instance;
 				default:

@@ -14,10 +14,6 @@ namespace Android.Content
 
 		readonly Dictionary<string, object> mExtras = new Dictionary<string, object>();
 
-		public Intent()
-		{
-		}
-
 		public Intent(string aAction)
 		{
 			Action = aAction;

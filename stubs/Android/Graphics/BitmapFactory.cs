@@ -61,15 +61,18 @@ namespace Android.Graphics
 					return null;
 				}
 				int lWidth = lCodec.Info.Width, lHeight = lCodec.Info.Height;
+				// As on Android, bounds only are the image's own size; a decoded bitmap's size is after sampling.
+				if (aOptions != null && aOptions.InJustDecodeBounds)
+				{
+					aOptions.OutWidth = lWidth;
+					aOptions.OutHeight = lHeight;
+					return null;
+				}
 				int lSample = aOptions == null ? 1 : System.Math.Max(1, aOptions.InSampleSize);
 				if (aOptions != null)
 				{
 					aOptions.OutWidth = lWidth / lSample;
 					aOptions.OutHeight = lHeight / lSample;
-					if (aOptions.InJustDecodeBounds)
-					{
-						return null;
-					}
 				}
 				SKBitmap lBitmap = SKBitmap.Decode(lCodec, Bitmap.Info(lWidth, lHeight));
 				if (lBitmap == null)

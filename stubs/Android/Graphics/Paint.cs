@@ -9,10 +9,10 @@ namespace Android.Graphics
 		public enum Cap { Butt, Round, Square }
 		public enum Style { Fill, Stroke, FillAndStroke }
 
-		private static readonly SKTypeface smTypeface = SKTypeface.FromFamilyName("sans-serif") ?? SKTypeface.Default;
+		private static readonly SKTypeface sTypeface = SKTypeface.FromFamilyName("sans-serif") ?? SKTypeface.Default;
 
 		internal SKPaint mPaint = new SKPaint { Color = SKColors.Black };
-		internal SKFont mFont = new SKFont(smTypeface, 12);
+		internal SKFont mFont = new SKFont(sTypeface, 12);
 		private Style mStyle = Style.Fill;
 
 		public bool AntiAlias { get { return mPaint.IsAntialias; } set { mPaint.IsAntialias = value; } }

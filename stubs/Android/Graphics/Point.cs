@@ -1,9 +1,8 @@
-// Stand-in for Android.Graphics.Point: an integer x/y pair.
+// Stand-in for Android.Graphics.Point: an integer x/y pair on Android; here only named by a using alias
+// in the app (GpsLocationViewOverlay.cs), so it has no members.
 namespace Android.Graphics
 {
 	public class Point : Java.Lang.Object
 	{
-		public int X { get; set; }
-		public int Y { get; set; }
 	}
 }

@@ -9,6 +9,5 @@ namespace Android.Hardware
 		}
 
 		public SensorType Type { get; }
-		public string Name { get { return "Host " + Type; } }
 	}
 }

@@ -9,13 +9,9 @@ namespace Android.Hardware
 		{
 			Sensor = aSensor;
 			Values = aValues;
-			Timestamp = System.Diagnostics.Stopwatch.GetTimestamp() * (1000000000L / System.Diagnostics.Stopwatch.Frequency);
 		}
 
 		public Sensor Sensor { get; }
 		public IList<float> Values { get; }
-		public SensorStatus Accuracy { get { return SensorStatus.AccuracyHigh; } }
-		// Nanoseconds of a monotonic clock.
-		public long Timestamp { get; }
 	}
 }

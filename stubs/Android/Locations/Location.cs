@@ -6,12 +6,11 @@ namespace Android.Locations
 		private double mAltitude;
 		private float mAccuracy;
 
-		public Location(string aProvider)
+		// Only the location service makes fixes.
+		internal Location()
 		{
-			Provider = aProvider;
 		}
 
-		public string Provider { get; set; }
 		public double Latitude { get; set; }
 		public double Longitude { get; set; }
 		// Milliseconds since 1970 (UTC).

@@ -1,6 +1,6 @@
 // Stand-in for Android.Locations.LocationManager: the phone's location service. The host program plays the
-// GNSS receiver through HostReportLocation, HostReportNmea and HostSetProviderEnabled; listeners are called
-// on the thread that calls those hooks (the host calls them on the UI thread, as Android would).
+// GNSS receiver through HostReportLocation and HostReportNmea; listeners are called on the thread that calls
+// those hooks (the host calls them on the UI thread, as Android would). Both providers stay enabled.
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
@@ -12,9 +12,9 @@ namespace Android.Locations
 		public const string GpsProvider = "gps";
 		public const string NetworkProvider = "network";
 
-		// What Context.GetSystemService(Context.LocationService) gives.
+		// What FromContext gives.
 		internal static readonly LocationManager Instance = new LocationManager();
-		private readonly Dictionary<string, bool> mProviders = new Dictionary<string, bool> { { GpsProvider, true }, { NetworkProvider, true } };
+		private static readonly string[] sProviders = { GpsProvider, NetworkProvider };
 		private readonly List<KeyValuePair<ILocationListener, string>> mListeners = new List<KeyValuePair<ILocationListener, string>>();
 		private readonly List<IOnNmeaMessageListener> mNmeaListeners = new List<IOnNmeaMessageListener>();
 
@@ -25,31 +25,17 @@ namespace Android.Locations
 
 		public IList<string> GetProviders(bool aEnabledOnly)
 		{
-			List<string> lProviders = new List<string>();
-			lock (mProviders)
-			{
-				foreach (KeyValuePair<string, bool> lProvider in mProviders)
-				{
-					if (lProvider.Value || !aEnabledOnly)
-					{
-						lProviders.Add(lProvider.Key);
-					}
-				}
-			}
-			return lProviders;
+			return new List<string>(sProviders);
 		}
 
 		public bool IsProviderEnabled(string aProvider)
 		{
-			lock (mProviders)
-			{
-				return mProviders.TryGetValue(aProvider, out bool lEnabled) && lEnabled;
-			}
+			return System.Array.IndexOf(sProviders, aProvider) >= 0;
 		}
 
 		public void RequestLocationUpdates(string aProvider, long aMinTimeMs, float aMinDistanceM, ILocationListener aListener)
 		{
-			if (!mProviders.ContainsKey(aProvider))
+			if (!IsProviderEnabled(aProvider))
 			{
 				throw new System.ArgumentException("unknown provider " + aProvider);
 			}
@@ -104,7 +90,7 @@ namespace Android.Locations
 			{
 				return;
 			}
-			Location lLocation = new Location(GpsProvider) { Latitude = aLatitude, Longitude = aLongitude, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+			Location lLocation = new Location { Latitude = aLatitude, Longitude = aLongitude, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
 			if (!double.IsNaN(aAltitude))
 			{
 				lLocation.Altitude = aAltitude;
@@ -134,28 +120,6 @@ namespace Android.Locations
 			{
 				// As on Android, each message is one sentence with its CR LF line end.
 				lListener.OnNmeaMessage(aSentence.TrimEnd() + "\r\n", lTime);
-			}
-		}
-
-		/// <summary>
-		/// Host hook: the user switches a location provider on or off in the phone's settings.
-		/// </summary>
-		public static void HostSetProviderEnabled(string aProvider, bool aEnabled)
-		{
-			lock (Instance.mProviders)
-			{
-				Instance.mProviders[aProvider] = aEnabled;
-			}
-			foreach (ILocationListener lListener in Instance.ListenersFor(aProvider))
-			{
-				if (aEnabled)
-				{
-					lListener.OnProviderEnabled(aProvider);
-				}
-				else
-				{
-					lListener.OnProviderDisabled(aProvider);
-				}
 			}
 		}
 	}

@@ -10,8 +10,8 @@ namespace Android.Media
 		public const string TagOrientation = "Orientation";
 
 		// The tags read, by IFD: IFD0 and the GPS IFD.
-		private static readonly Dictionary<int, string> smIfd0Tags = new Dictionary<int, string> { { 0x0112, TagOrientation }, { 0x0132, "DateTime" } };
-		private static readonly Dictionary<int, string> smGpsTags = new Dictionary<int, string> { { 1, "GPSLatitudeRef" }, { 2, "GPSLatitude" }, { 3, "GPSLongitudeRef" }, { 4, "GPSLongitude" } };
+		private static readonly Dictionary<int, string> sIfd0Tags = new Dictionary<int, string> { { 0x0112, TagOrientation }, { 0x0132, "DateTime" } };
+		private static readonly Dictionary<int, string> sGpsTags = new Dictionary<int, string> { { 1, "GPSLatitudeRef" }, { 2, "GPSLatitude" }, { 3, "GPSLongitudeRef" }, { 4, "GPSLongitude" } };
 
 		private readonly Dictionary<string, string> mAttributes = new Dictionary<string, string>();
 		private byte[] mTiff;
@@ -44,10 +44,10 @@ namespace Android.Media
 			mBigEndian = mTiff[0] == 'M';
 			try
 			{
-				int lGpsIfd = ReadIfd((int)Read(4, 4), smIfd0Tags, 0x8825);
+				int lGpsIfd = ReadIfd((int)Read(4, 4), sIfd0Tags, 0x8825);
 				if (lGpsIfd > 0)
 				{
-					ReadIfd(lGpsIfd, smGpsTags, -1);
+					ReadIfd(lGpsIfd, sGpsTags, -1);
 				}
 			}
 			catch (System.SystemException lException) when (lException is System.IndexOutOfRangeException || lException is System.ArgumentException)

@@ -50,17 +50,26 @@ namespace Android.Media
 			if (lData.Length >= 12 && Tag(lData, 0) == "RIFF" && Tag(lData, 8) == "WAVE")
 			{
 				int lByteRate = 0;
-				for (int lPos = 12; lPos >= 12 && lPos + 8 <= lData.Length; lPos += 8 + BinaryPrimitives.ReadInt32LittleEndian(lData.AsSpan(lPos + 4)))
+				int lPos = 12;
+				while (lPos + 8 <= lData.Length)
 				{
-					if (Tag(lData, lPos) == "fmt " && lPos + 16 <= lData.Length)
+					uint lSize = BinaryPrimitives.ReadUInt32LittleEndian(lData.AsSpan(lPos + 4));
+					if (Tag(lData, lPos) == "fmt " && lPos + 20 <= lData.Length)
 					{
 						lByteRate = BinaryPrimitives.ReadInt32LittleEndian(lData.AsSpan(lPos + 16));
 					}
 					else if (Tag(lData, lPos) == "data" && lByteRate > 0)
 					{
-						lMs = 1000L * BinaryPrimitives.ReadUInt32LittleEndian(lData.AsSpan(lPos + 4)) / lByteRate;
+						lMs = 1000L * lSize / lByteRate;
 						break;
 					}
+					// The next chunk follows the 8-byte header, the body and, after an odd-sized body, one pad byte.
+					long lNext = lPos + 8L + lSize + (lSize & 1);
+					if (lNext > lData.Length)
+					{
+						break;
+					}
+					lPos = (int)lNext;
 				}
 			}
 			else

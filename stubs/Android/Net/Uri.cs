@@ -1,27 +1,24 @@
-// Stand-in for Android.Net.Uri: a file:// address of a file, or an opaque scheme:part address.
+// Stand-in for Android.Net.Uri: the file:// address of a file (Uri.FromFile is the only way to make one).
 namespace Android.Net
 {
 	public class Uri : Java.Lang.Object
 	{
-		private readonly string mString;
-
-		private Uri(string aString, string aPath)
+		private Uri(string aPath)
 		{
-			mString = aString;
 			Path = aPath;
 		}
 
-		// The file path of a file:// address; null for an opaque one.
+		// The file path of the address.
 		public string Path { get; }
 
 		public static Uri FromFile(Java.IO.File aFile)
 		{
-			return new Uri("file://" + aFile.AbsolutePath, aFile.AbsolutePath);
+			return new Uri(aFile.AbsolutePath);
 		}
 
 		public override string ToString()
 		{
-			return mString;
+			return "file://" + Path;
 		}
 	}
 }

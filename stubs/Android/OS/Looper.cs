@@ -1,5 +1,6 @@
-// Stand-in for Android.OS.Looper: the UI thread's queue of work. RunOnUiThread, Handler and
-// View.Post feed it; the host program runs due work with RunPending (or RunFor).
+// Stand-in for Android.OS.Looper: the UI thread's queue of work. RunOnUiThread, View.Post and the
+// stand-in's own deferred work (redraws, Toast, GestureDetector) feed it; the host program runs due
+// work with RunPending (or RunFor).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -8,7 +9,7 @@ namespace Android.OS
 {
 	public sealed class Looper : Java.Lang.Object
 	{
-		class Item
+		private class Item
 		{
 			public long mDue;
 			public long mSeq;
@@ -16,10 +17,10 @@ namespace Android.OS
 			public object mToken;
 		}
 
-		static readonly Looper sMain = new Looper();
-		readonly List<Item> mQueue = new List<Item>();
-		Thread mThread;
-		long mSeq;
+		private static readonly Looper sMain = new Looper();
+		private readonly List<Item> mQueue = new List<Item>();
+		private Thread mThread;
+		private long mSeq;
 
 		public static Looper MainLooper { get { return sMain; } }
 
@@ -33,7 +34,9 @@ namespace Android.OS
 		internal void EnsureThread()
 		{
 			if (mThread == null)
+			{
 				mThread = Thread.CurrentThread;
+			}
 		}
 
 		public bool IsCurrentThread { get { return mThread == Thread.CurrentThread; } }
@@ -69,10 +72,14 @@ namespace Android.OS
 					foreach (Item lItem in mQueue)
 					{
 						if (lItem.mDue <= lNow && (lNext == null || lItem.mDue < lNext.mDue || (lItem.mDue == lNext.mDue && lItem.mSeq < lNext.mSeq)))
+						{
 							lNext = lItem;
+						}
 					}
 					if (lNext == null)
+					{
 						return lCount;
+					}
 					mQueue.Remove(lNext);
 				}
 				lNext.mAction();

@@ -5,7 +5,7 @@ namespace Android.OS
 {
 	public static class SystemClock
 	{
-		static readonly Stopwatch sWatch = Stopwatch.StartNew();
+		private static readonly Stopwatch sWatch = Stopwatch.StartNew();
 
 		public static long UptimeMillis()
 		{

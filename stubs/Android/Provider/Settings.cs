@@ -17,7 +17,9 @@ namespace Android.Provider
 			public static string GetString(ContentResolver aResolver, string aName)
 			{
 				if (aName != AndroidId)
+				{
 					return null;
+				}
 				byte[] lHash = SHA256.HashData(Encoding.UTF8.GetBytes(Environment.MachineName));
 				return Convert.ToHexString(lHash, 0, 8).ToLowerInvariant();
 			}

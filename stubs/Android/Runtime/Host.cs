@@ -25,15 +25,13 @@ namespace Android.Runtime
 	public static class Host
 	{
 		static readonly List<object> sWindows = new List<object>();
-		static string sPackageName;
 
 		// Folder under which the app's internal and external storage live (the host's --data).
 		public static string DataDir { get; set; } = Path.Combine(Path.GetTempPath(), "welvazo-android");
 
 		public static string PackageName
 		{
-			get { return sPackageName ?? ResourceTable.ResourceType?.Namespace?.ToLowerInvariant() ?? "app"; }
-			set { sPackageName = value; }
+			get { return ResourceTable.ResourceType?.Namespace?.ToLowerInvariant() ?? "app"; }
 		}
 
 		// Raised (on the caller's thread) for each intent the app starts; the int is the request code, -1 when
@@ -71,13 +69,13 @@ namespace Android.Runtime
 			ActivityStarted?.Invoke(aIntent, aRequestCode);
 		}
 
-		// Starts aActivity as Android does: OnCreate, OnStart, OnResume, in a window the size of the display.
+		// Starts aActivity as Android does: OnCreate, OnResume (the stand-in has no OnStart), in a window the size of the display.
 		public static void Launch(Activity aActivity, Bundle aSavedInstanceState = null)
 		{
 			aActivity.PerformLaunch(aSavedInstanceState);
 		}
 
-		// Closes aActivity: OnPause, OnStop, OnDestroy.
+		// Closes aActivity: OnPause, OnDestroy (the stand-in has no OnStop).
 		public static void Close(Activity aActivity)
 		{
 			aActivity.PerformClose();
@@ -103,6 +101,7 @@ namespace Android.Runtime
 		}
 
 		// A touch at screen coordinates goes to the top window under its Down, then that window keeps the gesture.
+		// Toasts are not touchable (as on Android): touches pass through them.
 		public static bool DispatchTouchEvent(MotionEvent aEvent)
 		{
 			if ((aEvent.Action & MotionEventActions.Mask) == MotionEventActions.Down)
@@ -111,6 +110,8 @@ namespace Android.Runtime
 				IReadOnlyList<object> lWindows = Windows;
 				for (int i = lWindows.Count - 1; i >= 0 && sTouchWindow == null; i--)
 				{
+					if (lWindows[i] is Toast)
+						continue;
 					View lRoot = GetWindowView(lWindows[i]);
 					if (lRoot != null && aEvent.RawX >= lRoot.mWindowX && aEvent.RawY >= lRoot.mWindowY && aEvent.RawX < lRoot.mWindowX + lRoot.Width && aEvent.RawY < lRoot.mWindowY + lRoot.Height)
 						sTouchWindow = (IHostWindow)lWindows[i];

@@ -1,12 +1,9 @@
-// Stand-in for Android.Text.SpannableString: text with styling spans over ranges of it.
-using System.Collections.Generic;
-
+// Stand-in for Android.Text.SpannableString: text with styling spans over ranges of it (the spans are not kept).
 namespace Android.Text
 {
 	public class SpannableString : Java.Lang.Object, Java.Lang.ICharSequence
 	{
 		readonly string mText;
-		readonly List<KeyValuePair<Java.Lang.Object, (int mStart, int mEnd, SpanTypes mFlags)>> mSpans = new List<KeyValuePair<Java.Lang.Object, (int, int, SpanTypes)>>();
 
 		public SpannableString(string aSource)
 		{
@@ -15,7 +12,6 @@ namespace Android.Text
 
 		public void SetSpan(Java.Lang.Object aWhat, int aStart, int aEnd, SpanTypes aFlags)
 		{
-			mSpans.Add(new KeyValuePair<Java.Lang.Object, (int, int, SpanTypes)>(aWhat, (aStart, aEnd, aFlags)));
 		}
 
 		public override string ToString()

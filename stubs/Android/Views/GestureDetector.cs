@@ -43,7 +43,7 @@ namespace Android.Views
 
 		readonly IOnGestureListener mListener;
 		readonly IOnDoubleTapListener mDoubleTapListener;
-		readonly float mTouchSlop, mMinFlingVelocity;
+		readonly float mTouchSlop, mDoubleTapSlop, mMinFlingVelocity;
 		readonly object mShowPressToken = new object(), mLongPressToken = new object(), mTapToken = new object();
 		MotionEvent mCurrentDown, mPreviousUp, mLastMove;
 		float mLastX, mLastY, mVelocityX, mVelocityY;
@@ -55,6 +55,7 @@ namespace Android.Views
 			mDoubleTapListener = aListener as IOnDoubleTapListener;
 			float lDensity = (aContext != null ? aContext.Resources : Content.Res.Resources.System).DisplayMetrics.Density;
 			mTouchSlop = 8 * lDensity;
+			mDoubleTapSlop = 100 * lDensity;
 			mMinFlingVelocity = 50 * lDensity;
 		}
 
@@ -70,7 +71,7 @@ namespace Android.Views
 						bool lHadTap = mTapPending;
 						lLooper.Remove(mTapToken);
 						mTapPending = false;
-						if (lHadTap && mPreviousUp != null && aEvent.EventTime - mPreviousUp.EventTime <= cDoubleTapMs && Near(mCurrentDown, aEvent, 100))
+						if (lHadTap && mPreviousUp != null && aEvent.EventTime - mPreviousUp.EventTime <= cDoubleTapMs && Near(mCurrentDown, aEvent, mDoubleTapSlop))
 						{
 							mIsDoubleTapping = true;
 							lHandled |= mDoubleTapListener.OnDoubleTap(mCurrentDown);

@@ -1,6 +1,7 @@
 // Stand-in for Android.Views.LayoutInflater: builds views from the app's layout XML (Resources/layout/<name>.xml).
 // An element names an Android widget (Button, ListView, ...) or an app class by its full name (created
 // through its (Context, IAttributeSet) constructor); android:id="@+id/x" gives the app's Resource.Id.x.
+// It reads what the app's layouts use: layout_width/height, id and (LinearLayout) orientation.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -8,7 +9,6 @@ using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Util;
-using Android.Widget;
 
 namespace Android.Views
 {
@@ -40,15 +40,7 @@ namespace Android.Views
 
 		public View Inflate(int aResource, ViewGroup aRoot, bool aAttachToRoot)
 		{
-			XElement lElement = ResourceTable.GetLayout(aResource).Root;
-			if (lElement.Name.LocalName == "merge")
-			{
-				foreach (XElement lChild in lElement.Elements())
-					AddTo(aRoot, lChild);
-				aRoot.RequestLayout();
-				return aRoot;
-			}
-			View lView = Build(lElement);
+			View lView = Build(ResourceTable.GetLayout(aResource).Root);
 			if (aRoot != null && aAttachToRoot)
 			{
 				aRoot.AddView(lView);
@@ -57,32 +49,12 @@ namespace Android.Views
 			return lView;
 		}
 
-		void AddTo(ViewGroup aParent, XElement aElement)
-		{
-			if (aElement.Name.LocalName == "merge")
-			{
-				foreach (XElement lChild in aElement.Elements())
-					AddTo(aParent, lChild);
-			}
-			else if (aElement.Name.LocalName != "requestFocus")
-				aParent.AddChild(Build(aElement));
-		}
-
 		View Build(XElement aElement)
 		{
-			if (aElement.Name.LocalName == "include")
-			{
-				View lIncluded = Inflate(ResourceTable.ParseReference((string)aElement.Attribute("layout")), null, false);
-				string lId = (string)aElement.Attribute(ResourceTable.Android + "id");
-				if (lId != null)
-					lIncluded.Id = ResourceTable.ParseReference(lId);
-				return lIncluded;
-			}
-			Type lType = FindType(aElement.Name.LocalName == "view" ? (string)aElement.Attribute("class") : aElement.Name.LocalName, aElement.HasElements);
+			Type lType = FindType(aElement.Name.LocalName);
 			IAttributeSet lAttrs = new XmlAttributeSet(aElement);
 			BindingFlags lFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-			ConstructorInfo lCtor = lType.GetConstructor(lFlags, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
-			View lView = lCtor != null ? (View)lCtor.Invoke(new object[] { mContext, lAttrs }) : (View)lType.GetConstructor(lFlags, null, new[] { typeof(Context) }, null).Invoke(new object[] { mContext });
+			View lView = (View)lType.GetConstructor(lFlags, null, new[] { typeof(Context), typeof(IAttributeSet) }, null).Invoke(new object[] { mContext, lAttrs });
 			DisplayMetrics lMetrics = Resources.System.DisplayMetrics;
 			lView.LayoutParameters = new ViewGroup.MarginLayoutParams(
 				Dimension((string)aElement.Attribute(ResourceTable.Android + "layout_width"), lMetrics),
@@ -92,24 +64,23 @@ namespace Android.Views
 			if (lView is ViewGroup lGroup)
 			{
 				foreach (XElement lChild in aElement.Elements())
-					AddTo(lGroup, lChild);
+					lGroup.AddChild(Build(lChild));
 			}
 			return lView;
 		}
 
 		static int Dimension(string aValue, DisplayMetrics aMetrics)
 		{
-			if (aValue == null || aValue == "wrap_content")
+			if (aValue == "wrap_content")
 				return ViewGroup.LayoutParams.WrapContent;
-			if (aValue == "match_parent" || aValue == "fill_parent")
+			if (aValue == "match_parent")
 				return ViewGroup.LayoutParams.MatchParent;
 			return (int)Math.Round(aMetrics.ToPixels(aValue));
 		}
 
 		// An element name → the view class: an app class by full name (nested classes with '.' too),
-		// else Android.Widget/Views/Webkit; a name the stand-in lacks becomes a FrameLayout (with
-		// children) or a TextView.
-		static Type FindType(string aName, bool aHasChildren)
+		// else Android.Widget/Views.
+		static Type FindType(string aName)
 		{
 			Assembly lOwn = typeof(View).Assembly;
 			if (aName.Contains('.'))
@@ -135,20 +106,13 @@ namespace Android.Views
 					}
 				}
 			}
-			foreach (string lNamespace in new[] { "Android.Widget.", "Android.Views.", "Android.Webkit." })
+			foreach (string lNamespace in new[] { "Android.Widget.", "Android.Views." })
 			{
 				Type lType = lOwn.GetType(lNamespace + aName);
 				if (lType != null && typeof(View).IsAssignableFrom(lType))
 					return lType;
 			}
-			return aHasChildren ? typeof(FrameLayout) : typeof(TextView);
-		}
-
-		// The text of a "@string/x" reference, or the literal text.
-		internal static string ResolveText(string aValue)
-		{
-			int lId = aValue.StartsWith("@string/") ? ResourceTable.ParseReference(aValue) : 0;
-			return lId != 0 ? ResourceTable.GetString(lId) : aValue;
+			throw new InvalidOperationException("No view class " + aName);
 		}
 	}
 }

@@ -9,9 +9,8 @@ namespace Android.Views
 		readonly float[] mRawX, mRawY;
 		float mOffsetX, mOffsetY;
 
-		MotionEvent(long aDownTime, long aEventTime, MotionEventActions aAction, float[] aXs, float[] aYs)
+		MotionEvent(long aEventTime, MotionEventActions aAction, float[] aXs, float[] aYs)
 		{
-			DownTime = aDownTime;
 			EventTime = aEventTime;
 			Action = aAction;
 			mRawX = aXs;
@@ -20,18 +19,17 @@ namespace Android.Views
 
 		public static MotionEvent Obtain(long aDownTime, long aEventTime, MotionEventActions aAction, float aX, float aY, int aMetaState)
 		{
-			return new MotionEvent(aDownTime, aEventTime, aAction, new[] { aX }, new[] { aY });
+			return new MotionEvent(aEventTime, aAction, new[] { aX }, new[] { aY });
 		}
 
 		// Stand-in's own form for the host: an event with several pointers (screen positions), as a
 		// two-finger pinch gives.
 		public static MotionEvent Obtain(long aDownTime, long aEventTime, MotionEventActions aAction, float[] aXs, float[] aYs)
 		{
-			return new MotionEvent(aDownTime, aEventTime, aAction, (float[])aXs.Clone(), (float[])aYs.Clone());
+			return new MotionEvent(aEventTime, aAction, (float[])aXs.Clone(), (float[])aYs.Clone());
 		}
 
 		public MotionEventActions Action { get; }
-		public long DownTime { get; }
 		public long EventTime { get; }
 		public int PointerCount { get { return mRawX.Length; } }
 		public float RawX { get { return mRawX[0]; } }
@@ -50,7 +48,7 @@ namespace Android.Views
 
 		internal MotionEvent Copy()
 		{
-			MotionEvent lCopy = new MotionEvent(DownTime, EventTime, Action, mRawX, mRawY);
+			MotionEvent lCopy = new MotionEvent(EventTime, Action, mRawX, mRawY);
 			lCopy.mOffsetX = mOffsetX;
 			lCopy.mOffsetY = mOffsetY;
 			return lCopy;

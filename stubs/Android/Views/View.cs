@@ -1,8 +1,7 @@
 // Stand-in for Android.Views.View: a plain object in a tree of views with an id, visibility, enabled state,
 // layout params, a frame (no layout engine: sizes are what the code sets, or the parent's/window's size),
-// listeners and the C# events that PerformClick/PerformLongClick/DispatchTouchEvent raise.
+// listeners and the C# events that PerformClick/DispatchTouchEvent raise.
 using System;
-using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
@@ -105,42 +104,8 @@ namespace Android.Views
 		// One android: attribute of the view's layout element (LayoutInflater); subclasses add their own.
 		internal virtual void ApplyAttribute(string aName, string aValue)
 		{
-			switch (aName)
-			{
-				case "id":
-					Id = ResourceTable.ParseReference(aValue);
-					break;
-				case "visibility":
-					Visibility = aValue == "gone" ? ViewStates.Gone : aValue == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
-					break;
-				case "enabled":
-					Enabled = aValue != "false";
-					break;
-				case "focusable":
-					Focusable = aValue == "true";
-					break;
-				case "layout_centerInParent" when aValue == "true":
-					Android.Widget.RelativeLayout.LayoutParams lParams = new Android.Widget.RelativeLayout.LayoutParams(LayoutParameters);
-					lParams.AddRule(Android.Widget.LayoutRules.CenterInParent);
-					LayoutParameters = lParams;
-					break;
-				case "background":
-					if (aValue.StartsWith("#"))
-						SetBackgroundColor(ParseColor(aValue));
-					else if (aValue.StartsWith("@drawable/"))
-						Background = Resources.GetDrawable(ResourceTable.ParseReference(aValue), null);
-					break;
-			}
-		}
-
-		// "#RGB", "#RRGGBB" or "#AARRGGBB".
-		internal static Color ParseColor(string aValue)
-		{
-			string lHex = aValue.Substring(1);
-			if (lHex.Length == 3)
-				lHex = string.Concat(lHex.Select(c => new string(c, 2)));
-			uint lArgb = uint.Parse(lHex, System.Globalization.NumberStyles.HexNumber);
-			return new Color((int)(lHex.Length <= 6 ? lArgb | 0xff000000 : lArgb));
+			if (aName == "id")
+				Id = ResourceTable.ParseReference(aValue);
 		}
 
 		public void SetBackgroundColor(Color aColor)
@@ -302,15 +267,6 @@ namespace Android.Views
 				return false;
 			Click(this, EventArgs.Empty);
 			return true;
-		}
-
-		public bool PerformLongClick()
-		{
-			if (LongClick == null)
-				return false;
-			LongClickEventArgs lArgs = new LongClickEventArgs(true);
-			LongClick(this, lArgs);
-			return lArgs.Handled;
 		}
 
 		// Touch listeners first, then OnTouchEvent, as Android delivers a touch to a view.

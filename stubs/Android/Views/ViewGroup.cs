@@ -42,7 +42,6 @@ namespace Android.Views
 
 		public ViewGroup(Context aContext) : base(aContext) { }
 		public ViewGroup(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public ViewGroup(Context aContext, IAttributeSet aAttrs, int aDefStyleAttr) : base(aContext, aAttrs, aDefStyleAttr) { }
 
 		// Lets an AdapterView build its rows before the children are read.
 		internal virtual void UpdateChildren() { }
@@ -80,10 +79,16 @@ namespace Android.Views
 
 		public void RemoveAllViews()
 		{
+			ClearChildren();
+			RequestLayout();
+		}
+
+		// RemoveAllViews without a new layout (an AdapterView rebuilding its rows while laid out).
+		internal void ClearChildren()
+		{
 			foreach (View lChild in mChildren)
 				lChild.mParent = null;
 			mChildren.Clear();
-			RequestLayout();
 		}
 
 		internal override View FindViewTraversal(int aId)

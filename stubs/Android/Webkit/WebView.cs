@@ -8,8 +8,6 @@ namespace Android.Webkit
 {
 	public class WebView : AbsoluteLayout
 	{
-		WebViewClient mClient;
-
 		public WebView(Context aContext) : base(aContext) { }
 		public WebView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
@@ -23,7 +21,6 @@ namespace Android.Webkit
 
 		public void SetWebViewClient(WebViewClient aClient)
 		{
-			mClient = aClient;
 		}
 	}
 }

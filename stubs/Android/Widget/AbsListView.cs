@@ -9,11 +9,8 @@ namespace Android.Widget
 		protected AbsListView(Context aContext) : base(aContext) { }
 		protected AbsListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
-		public int FirstVisiblePosition { get; private set; }
-
 		public void SmoothScrollToPosition(int aPosition)
 		{
-			FirstVisiblePosition = aPosition;
 		}
 	}
 }

@@ -36,8 +36,6 @@ namespace Android.Widget
 
 		public event EventHandler<ItemClickEventArgs> ItemClick;
 
-		public int SelectedItemPosition { get; private set; } = -1;
-
 		public IListAdapter Adapter
 		{
 			get { return mAdapter; }
@@ -67,7 +65,7 @@ namespace Android.Widget
 			try
 			{
 				mRowsStale = false;
-				base.Children.Clear();
+				ClearChildren();
 				for (int i = 0; mAdapter != null && i < mAdapter.Count; i++)
 				{
 					View lRow = mAdapter.GetView(i, null, this);
@@ -86,7 +84,6 @@ namespace Android.Widget
 
 		public void SetSelection(int aPosition)
 		{
-			SelectedItemPosition = aPosition;
 		}
 
 		// The user taps row aPosition: ItemClick when the adapter says the row is enabled.

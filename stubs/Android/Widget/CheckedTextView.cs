@@ -10,12 +10,5 @@ namespace Android.Widget
 		public CheckedTextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
 		public bool Checked { get; set; }
-
-		internal override void ApplyAttribute(string aName, string aValue)
-		{
-			base.ApplyAttribute(aName, aValue);
-			if (aName == "checked")
-				Checked = aValue == "true";
-		}
 	}
 }

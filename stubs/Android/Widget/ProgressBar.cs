@@ -19,14 +19,5 @@ namespace Android.Widget
 			get { return mProgress; }
 			set { mProgress = System.Math.Max(0, System.Math.Min(Max, value)); }
 		}
-
-		internal override void ApplyAttribute(string aName, string aValue)
-		{
-			base.ApplyAttribute(aName, aValue);
-			if (aName == "max")
-				Max = int.Parse(aValue);
-			else if (aName == "progress")
-				Progress = int.Parse(aValue);
-		}
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for Android.Widget.TextView: a view with text (TextChanged fires on every change), text colour,
-// size, gravity, input type and line settings; a wrap_content TextView is as big as its text.
+// Stand-in for Android.Widget.TextView: a view with text (TextChanged fires on every change), size, gravity,
+// input type and line settings (the text colour is not kept); a wrap_content TextView is as big as its text.
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -36,7 +36,6 @@ namespace Android.Widget
 		public ImeAction ImeOptions { get; set; }
 		public InputTypes InputType { get; set; }
 		public Paint Paint { get { return mPaint; } }
-		public int CurrentTextColor { get; private set; }
 		public int MaxLines { get; private set; } = int.MaxValue;
 
 		public string Text
@@ -65,7 +64,6 @@ namespace Android.Widget
 
 		public void SetTextColor(Color aColor)
 		{
-			CurrentTextColor = aColor.ToArgb();
 		}
 
 		public void SetText(Java.Lang.ICharSequence aText, BufferType aType)
@@ -92,17 +90,6 @@ namespace Android.Widget
 		internal override int ContentHeight(int aAvailable)
 		{
 			return Math.Min(aAvailable, (int)Math.Ceiling(Math.Min(MaxLines, mText.Split('\n').Length) * mPaint.TextSize * 1.2f));
-		}
-
-		internal override void ApplyAttribute(string aName, string aValue)
-		{
-			base.ApplyAttribute(aName, aValue);
-			if (aName == "text")
-				Text = LayoutInflater.ResolveText(aValue);
-			else if (aName == "textSize")
-				mPaint.TextSize = Resources.DisplayMetrics.ToPixels(aValue);
-			else if (aName == "textColor" && aValue.StartsWith("#"))
-				SetTextColor(ParseColor(aValue));
 		}
 	}
 }

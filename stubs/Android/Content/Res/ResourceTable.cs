@@ -51,6 +51,12 @@ namespace Android.Content.Res
 			}
 		}
 
+		// Reading ResourceType loads the tables (on first use).
+		static void EnsureLoaded()
+		{
+			_ = ResourceType;
+		}
+
 		internal static string BaseDir
 		{
 			get { return ResourceType != null ? sBaseDir : AppContext.BaseDirectory; }
@@ -69,10 +75,10 @@ namespace Android.Content.Res
 						Add(lKind, lField.Name, (int)lField.GetValue(null));
 				}
 			}
-			// Android's own ids of the AlertDialog buttons.
-			Add("id", "button1", 0x01020019);
-			Add("id", "button2", 0x0102001a);
-			Add("id", "button3", 0x0102001b);
+			// Android's own ids of the AlertDialog buttons and item list.
+			Add("id", "button1", global::Android.App.AlertDialog.cButton1Id);
+			Add("id", "button2", global::Android.App.AlertDialog.cButton2Id);
+			Add("id", "button3", global::Android.App.AlertDialog.cButton3Id);
 			Add("id", "select_dialog_listview", global::Android.App.AlertDialog.cListId);
 			string lFile = Path.Combine(sBaseDir, "Resources", "values", "strings.xml");
 			if (!File.Exists(lFile))
@@ -97,7 +103,7 @@ namespace Android.Content.Res
 		// unless aCreate (an "@+id/..." in a layout) asks for a new one.
 		internal static int GetId(string aKind, string aName, bool aCreate = false)
 		{
-			Type lType = ResourceType;
+			EnsureLoaded();
 			lock (sLock)
 			{
 				if (sIds.TryGetValue(aKind, out Dictionary<string, int> lMap) && lMap.TryGetValue(aName, out int lId))
@@ -111,7 +117,7 @@ namespace Android.Content.Res
 
 		internal static string GetName(int aId)
 		{
-			Type lType = ResourceType;
+			EnsureLoaded();
 			lock (sLock)
 			{
 				return sNames.TryGetValue(aId, out string lName) ? lName : null;
@@ -120,7 +126,7 @@ namespace Android.Content.Res
 
 		internal static string GetString(int aId)
 		{
-			Type lType = ResourceType;
+			EnsureLoaded();
 			lock (sLock)
 			{
 				return sStrings.TryGetValue(aId, out string lText) ? lText : null;
@@ -157,9 +163,15 @@ namespace Android.Content.Res
 			return null;
 		}
 
+		// FindFile, or NotFoundException when the id has no file.
+		internal static string GetFile(int aId)
+		{
+			return FindFile(aId) ?? throw new Resources.NotFoundException("Resource ID #0x" + aId.ToString("x"));
+		}
+
 		internal static XDocument GetLayout(int aId)
 		{
-			string lFile = FindFile(aId) ?? throw new Resources.NotFoundException("Resource ID #0x" + aId.ToString("x"));
+			string lFile = GetFile(aId);
 			lock (sLock)
 			{
 				if (!sLayouts.TryGetValue(lFile, out XDocument lDoc))

@@ -2,8 +2,6 @@
 // the Resources folder next to the app, and the display metrics of the window the host opened.
 using System;
 using System.IO;
-using System.Xml.Linq;
-using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
 
@@ -52,26 +50,14 @@ namespace Android.Content.Res
 
 		public Stream OpenRawResource(int aId)
 		{
-			string lFile = ResourceTable.FindFile(aId) ?? throw new NotFoundException("Resource ID #0x" + aId.ToString("x"));
-			return File.OpenRead(lFile);
+			return File.OpenRead(ResourceTable.GetFile(aId));
 		}
 
-		// A <shape> drawable gives a GradientDrawable with its solid colour and corner radius; other
-		// drawables (images) a plain Drawable.
+		// The app's drawables are all images: a plain Drawable.
 		public Drawable GetDrawable(int aId, Theme aTheme)
 		{
-			string lFile = ResourceTable.FindFile(aId) ?? throw new NotFoundException("Resource ID #0x" + aId.ToString("x"));
-			if (!lFile.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
-				return new Drawable();
-			GradientDrawable lShape = new GradientDrawable();
-			XElement lRoot = XDocument.Load(lFile).Root;
-			string lColor = (string)lRoot.Element("solid")?.Attribute(ResourceTable.Android + "color");
-			if (lColor != null && lColor.StartsWith("#"))
-				lShape.SetColor(Android.Views.View.ParseColor(lColor));
-			string lRadius = (string)lRoot.Element("corners")?.Attribute(ResourceTable.Android + "radius");
-			if (lRadius != null)
-				lShape.SetCornerRadius(mDisplayMetrics.ToPixels(lRadius));
-			return lShape;
+			ResourceTable.GetFile(aId);
+			return new Drawable();
 		}
 	}
 }

@@ -1,12 +1,10 @@
-// Stand-in for Android.Graphics.Drawables.GradientDrawable: a filled shape with rounded corners.
+// Stand-in for Android.Graphics.Drawables.GradientDrawable: a filled shape with rounded corners. The
+// stand-in draws no view backgrounds, so it keeps neither.
 namespace Android.Graphics.Drawables
 {
 	public class GradientDrawable : Drawable
 	{
-		internal Color mColor;
-		internal float mCornerRadius;
-
-		public void SetColor(Color aColor) { mColor = aColor; }
-		public void SetCornerRadius(float aRadius) { mCornerRadius = aRadius; }
+		public void SetColor(Color aColor) { }
+		public void SetCornerRadius(float aRadius) { }
 	}
 }

@@ -1,22 +1,21 @@
 // Stand-in for Java.Lang.Object (Xamarin.Android): the base of every Android object; here a plain
-// disposable .NET object with a Handle that only tells whether it is still alive.
+// disposable .NET object whose Dispose(bool) runs once.
 using System;
 
 namespace Java.Lang
 {
 	public class Object : IDisposable
 	{
-		static long sNextHandle;
-		IntPtr mHandle = new IntPtr(System.Threading.Interlocked.Increment(ref sNextHandle));
-
-		public IntPtr Handle { get { return mHandle; } }
+		private bool mDisposed;
 
 		public void Dispose()
 		{
-			if (mHandle == IntPtr.Zero)
+			if (mDisposed)
+			{
 				return;
+			}
 			Dispose(true);
-			mHandle = IntPtr.Zero;
+			mDisposed = true;
 			GC.SuppressFinalize(this);
 		}
 

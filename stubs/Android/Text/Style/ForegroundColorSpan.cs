@@ -1,4 +1,4 @@
-// Stand-in for Android.Text.Style.ForegroundColorSpan: a text colour over a span.
+// Stand-in for Android.Text.Style.ForegroundColorSpan: a text colour over a span (the colour is not kept).
 using Android.Graphics;
 
 namespace Android.Text.Style
@@ -7,9 +7,6 @@ namespace Android.Text.Style
 	{
 		public ForegroundColorSpan(Color aColor)
 		{
-			ForegroundColor = aColor.ToArgb();
 		}
-
-		public int ForegroundColor { get; }
 	}
 }
