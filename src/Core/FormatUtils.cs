@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 namespace WelvaZo.Core
 {
@@ -55,7 +54,7 @@ namespace WelvaZo.Core
 		/// </summary>
 		public static Format GetFormat(string aFilename)
 		{
-			string lExt = string.IsNullOrEmpty(aFilename) ? "" : Path.GetExtension(aFilename).ToLowerInvariant();
+			string lExt = string.IsNullOrEmpty(aFilename) ? "" : FileSysUtils.GetFileExtension(aFilename).ToLowerInvariant();
 			if (lExt.Length < 2)
 				return Format.Unknown;
 			foreach (FormatInfo lInfo in mFormats)
@@ -115,7 +114,7 @@ namespace WelvaZo.Core
 		{
 			if (GetFormat(aFilename) == Format.Unknown)
 				return aFilename;
-			return aFilename.Substring(0, aFilename.Length - Path.GetExtension(aFilename).Length);
+			return aFilename.Substring(0, aFilename.Length - FileSysUtils.GetFileExtension(aFilename).Length);
 		}
 
 		private static int Find(Format aFormat)

@@ -118,7 +118,7 @@ namespace WelvaZo.Core
 			Close();
 			try
 			{
-				if (!File.Exists(aFilename))
+				if (!FileSysUtils.FileExists(aFilename))
 					return false;
 				mConnection = new SqliteConnection("Data Source=" + aFilename + ";Version=3");
 				mConnection.Open();
@@ -199,7 +199,8 @@ namespace WelvaZo.Core
 		{
 			try
 			{
-				using (var lReader = CreateCommand("SELECT table_name, data_type FROM gpkg_contents").ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT table_name, data_type FROM gpkg_contents"))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					while (lReader.Read())
 					{
@@ -226,7 +227,8 @@ namespace WelvaZo.Core
 		{
 			try
 			{
-				using (var lReader = CreateCommand("SELECT srs_id, min_x, min_y, max_x, max_y FROM gpkg_contents WHERE table_name=@p0", aTableName).ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT srs_id, min_x, min_y, max_x, max_y FROM gpkg_contents WHERE table_name=@p0", aTableName))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					if (!lReader.Read() || lReader.IsDBNull(0))
 						return false;
@@ -247,7 +249,8 @@ namespace WelvaZo.Core
 		{
 			try
 			{
-				using (var lReader = CreateCommand("SELECT organization, organization_coordsys_id, definition FROM gpkg_spatial_ref_sys WHERE srs_id=@p0", aSrsID).ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT organization, organization_coordsys_id, definition FROM gpkg_spatial_ref_sys WHERE srs_id=@p0", aSrsID))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					if (!lReader.Read())
 						return false;
@@ -317,7 +320,8 @@ namespace WelvaZo.Core
 		{
 			try
 			{
-				using (var lReader = CreateCommand("SELECT name, type, pk FROM pragma_table_info(@p0)", aTableName).ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT name, type, pk FROM pragma_table_info(@p0)", aTableName))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					while (lReader.Read())
 					{
@@ -351,7 +355,8 @@ namespace WelvaZo.Core
 				string lCols = "rowid";
 				foreach (AttributeType lType in aTypes)
 					lCols += ", " + Quote(lType.mName);
-				using (var lReader = CreateCommand("SELECT " + lCols + " FROM " + Quote(aTableName) + " ORDER BY rowid").ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT " + lCols + " FROM " + Quote(aTableName) + " ORDER BY rowid"))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					while (lReader.Read())
 					{
@@ -524,21 +529,23 @@ namespace WelvaZo.Core
 			{
 				AttributeTypeList lColumns = new AttributeTypeList();
 				GetAttributeTypes(aTableName, "geometry", lColumns);
-				SqliteCommand lCmd = CreateCommand("");
-				string lNames = "geometry", lValues = "@g";
-				lCmd.Parameters.AddWithValue("@g", aGeometry);
-				foreach (AttrValue lAttr in aValues)
+				using (SqliteCommand lCmd = CreateCommand(""))
 				{
-					AttributeType lKey = new AttributeType();
-					lKey.mName = CleanUpAttrName(lAttr.Name);
-					if (lColumns.GetSimilar(lKey) == null || lCmd.Parameters.Contains("@" + lKey.mName.ToLowerInvariant()))
-						continue;
-					lNames += ", " + Quote(lKey.mName);
-					lValues += ", @" + lKey.mName.ToLowerInvariant();
-					lCmd.Parameters.AddWithValue("@" + lKey.mName.ToLowerInvariant(), lAttr.Value ?? "");
+					string lNames = "geometry", lValues = "@g";
+					lCmd.Parameters.AddWithValue("@g", aGeometry);
+					foreach (AttrValue lAttr in aValues)
+					{
+						AttributeType lKey = new AttributeType();
+						lKey.mName = CleanUpAttrName(lAttr.Name);
+						if (lColumns.GetSimilar(lKey) == null || lCmd.Parameters.Contains("@" + lKey.mName.ToLowerInvariant()))
+							continue;
+						lNames += ", " + Quote(lKey.mName);
+						lValues += ", @" + lKey.mName.ToLowerInvariant();
+						lCmd.Parameters.AddWithValue("@" + lKey.mName.ToLowerInvariant(), lAttr.Value ?? "");
+					}
+					lCmd.CommandText = String.Format("INSERT INTO {0} ({1}) VALUES ({2})", Quote(aTableName), lNames, lValues);
+					lCmd.ExecuteNonQuery();
 				}
-				lCmd.CommandText = String.Format("INSERT INTO {0} ({1}) VALUES ({2})", Quote(aTableName), lNames, lValues);
-				lCmd.ExecuteNonQuery();
 				return true;
 			}
 			catch (Exception e)
@@ -592,14 +599,16 @@ namespace WelvaZo.Core
 		{
 			try
 			{
-				using (var lReader = CreateCommand("SELECT min_x, min_y, max_x, max_y FROM gpkg_tile_matrix_set WHERE table_name=@p0", aTableName).ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT min_x, min_y, max_x, max_y FROM gpkg_tile_matrix_set WHERE table_name=@p0", aTableName))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					if (!lReader.Read())
 						return false;
 					aBounds = MakeRect(lReader.GetDouble(0), lReader.GetDouble(1), lReader.GetDouble(2), lReader.GetDouble(3));
 				}
-				using (var lReader = CreateCommand("SELECT zoom_level, matrix_width, matrix_height, tile_width, tile_height FROM gpkg_tile_matrix " +
-					"WHERE table_name=@p0 ORDER BY zoom_level DESC LIMIT 1", aTableName).ExecuteReader())
+				using (SqliteCommand lCmd = CreateCommand("SELECT zoom_level, matrix_width, matrix_height, tile_width, tile_height FROM gpkg_tile_matrix " +
+					"WHERE table_name=@p0 ORDER BY zoom_level DESC LIMIT 1", aTableName))
+				using (var lReader = lCmd.ExecuteReader())
 				{
 					if (!lReader.Read())
 						return false;

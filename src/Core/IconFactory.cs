@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Text.RegularExpressions;
 
 namespace WelvaZo.Core
@@ -35,12 +34,12 @@ namespace WelvaZo.Core
 			}
 		}
 
-		private const int kRotationShift = 17;
-		private const int kSenseShift = 26;
+		private const int kRotationShift = (int)PointSymbolType.RotationStartBit;
+		private const int kSenseShift = (int)PointSymbolType.RotationSenseStartBit;
 		private const int kColorShift = 32;
 		private const int kScaleShift = 56;
-		private const ulong kRotationMask = 0x1FFUL << kRotationShift;
-		private const ulong kSenseMask = 0x3UL << kSenseShift;
+		private const ulong kRotationMask = ((1UL << (int)PointSymbolType.RotationNumBits) - 1) << kRotationShift;
+		private const ulong kSenseMask = ((1UL << (int)PointSymbolType.RotationSenseNumBits) - 1) << kSenseShift;
 		private const ulong kScaleMask = 0xFFUL << kScaleShift;
 
 		// built-in names by id, and ids by upper-cased name
@@ -56,7 +55,7 @@ namespace WelvaZo.Core
 			{
 				ulong lVal = (ulong)Enum.Parse(typeof(PointSymbolType), lName);
 				// range markers and bit-field constants are not symbols of their own
-				if (Regex.IsMatch(lName, "^(Min|Max|First|Last|IdMask|Rotation|CustomShape)") || lVal > (ulong)PointSymbolType.IdMask)
+				if (Regex.IsMatch(lName, "^((Min|Max)(Ext)?PointSymbol$|First[A-Z]|Last[A-Z]|IdMask|Rotation|CustomShape)") || lVal > (ulong)PointSymbolType.IdMask)
 					continue;
 				mBuiltInNames[lVal] = lName;
 				mBuiltInIds[lName.ToUpperInvariant()] = lVal;
@@ -151,7 +150,7 @@ namespace WelvaZo.Core
 		/// </summary>
 		public static bool AddCustomSymbol(string aFilename, string aName, bool aReplace, bool aTempSymbol)
 		{
-			if (string.IsNullOrEmpty(aName) || !File.Exists(aFilename))
+			if (string.IsNullOrEmpty(aName) || !FileSysUtils.FileExists(aFilename))
 				return false;
 			lock (mCustomSymbols)
 			{
@@ -162,7 +161,7 @@ namespace WelvaZo.Core
 						return false;
 					mCustomSymbols.Add(new SymbolInfo(aName, aFilename, SymbolInfo.ImageType.Image));
 				}
-				else if (aReplace || !File.Exists(lExisting.mFilename))
+				else if (aReplace || !FileSysUtils.FileExists(lExisting.mFilename))
 				{
 					lExisting.mFilename = aFilename;
 					mImageSizes.Remove(aFilename);

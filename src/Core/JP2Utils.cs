@@ -67,7 +67,8 @@ namespace WelvaZo.Core
 
             int lBands = MrSidRasterLib.GetNumBands(lImage);
             MrSidRasterLib.DataType lType = MrSidRasterLib.GetDataType(lImage);
-            int lSize = lType <= MrSidRasterLib.DataType.LTI_DATATYPE_SINT8 ? 1 : lType <= MrSidRasterLib.DataType.LTI_DATATYPE_SINT16 ? 2 : 4;
+            int lSize = lType <= MrSidRasterLib.DataType.LTI_DATATYPE_SINT8 ? 1 : lType <= MrSidRasterLib.DataType.LTI_DATATYPE_SINT16 ? 2 :
+                        lType == MrSidRasterLib.DataType.LTI_DATATYPE_FLOAT64 ? 8 : 4;
             IntPtr[] lBuffers = new IntPtr[lBands];
             bool lResult = false;
             try

@@ -447,9 +447,9 @@ namespace WelvaZo.Core
 			foreach (TileID lTile in aTiles)
 			{
 				string lFile = GetTileFilename(lTile.mZoomScale, lTile.mTileRow, lTile.mTileCol, aPath);
-				if (mRefreshTimeMinutes > 0 && File.Exists(lFile) && File.GetLastWriteTimeUtc(lFile).AddMinutes(mRefreshTimeMinutes) < DateTime.UtcNow)
+				if (mRefreshTimeMinutes > 0 && FileSysUtils.FileExists(lFile) && File.GetLastWriteTimeUtc(lFile).AddMinutes(mRefreshTimeMinutes) < DateTime.UtcNow)
 					FileSysUtils.DeleteFile(lFile);
-				if (!String.IsNullOrEmpty(lFile) && !File.Exists(lFile))
+				if (!String.IsNullOrEmpty(lFile) && !FileSysUtils.FileExists(lFile))
 					lList.Add(new TileDownloader.TileDownloadInfo(lTile, GetTileDownloadUrl(lTile), lFile));
 			}
 			if (lList.IsEmpty())
@@ -484,7 +484,7 @@ namespace WelvaZo.Core
 				if (mTileOverlays.TryGetValue(lFile, out lOverlay))
 					return lOverlay;
 			}
-			if (!File.Exists(lFile) || mFormatName.mFormat == Format.GMG || mFormatName.mFormat == Format.GeoTIFF || mFormatName.mFormat == Format.BILTerrain)
+			if (!FileSysUtils.FileExists(lFile) || mFormatName.mFormat == Format.GMG || mFormatName.mFormat == Format.GeoTIFF || mFormatName.mFormat == Format.BILTerrain)
 				return null;
 
 			lOverlay = mFormatName.mFormat == Format.JPG ? (RasterOverlay)new JPGOverlay(lFile) : new PNGOverlay(lFile);

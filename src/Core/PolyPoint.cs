@@ -55,8 +55,7 @@ namespace WelvaZo.Core
 			{
 				return false;
 			}
-			Rectangle2Dd lBounds = CalculateBoundingRect();
-			if (lBounds.Width() <= 0.0 || lBounds.Height() <= 0.0)
+			if (CalculateBoundingRect().IsEmpty())
 			{
 				return false;
 			}

@@ -44,14 +44,15 @@ namespace WelvaZo.Core
         {
             CutAndFillResult lResult = new CutAndFillResult();
             Rectangle2Dd lBounds = aArea.GetBoundsGlobal();
-            double lLeft = Math.Min(lBounds.Left, lBounds.Right);
-            double lBottom = Math.Min(lBounds.Bottom, lBounds.Top);
-            double lWidth = Math.Abs(lBounds.Width());
-            double lHeight = Math.Abs(lBounds.Height());
-            if (lWidth <= 0.0 || lHeight <= 0.0)
+            lBounds.Normalize();
+            if (lBounds.IsEmpty())
             {
                 return lResult;
             }
+            double lLeft = lBounds.Left;
+            double lBottom = lBounds.Bottom;
+            double lWidth = lBounds.Width();
+            double lHeight = lBounds.Height();
 
             double lStep = Math.Max(lWidth, lHeight) / MinSamplesAcross;
             foreach (RasterOverlay lLayer in aVerticalLayers)
