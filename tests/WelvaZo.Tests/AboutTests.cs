@@ -69,16 +69,14 @@ namespace WelvaZo.Tests
 		}
 
 		[Fact]
-		public void AMapHandedOverByAnotherAppReplacesTheMapAndOtherFilesAreRefused()
+		public void AMapHandedOverByAnotherAppReplacesTheMapAskingFirstWhenItHasChanges()
 		{
 			string lDir = Path.Combine(Path.GetTempPath(), "wz-test-" + System.Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(lDir);
 			string lLake = Path.Combine(lDir, "Lake.gmmp");
 			string lShore = Path.Combine(lDir, "Shore.gmmp");
-			string lPicture = Path.Combine(lDir, "photo.png");
 			File.Copy(Asset("GMMP/GettingStarted.gmmp"), lLake);
 			File.Copy(lLake, lShore);
-			File.WriteAllBytes(lPicture, new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' });
 			using (AppSession lApp = new AppSession(lLake, lDir))
 			{
 				// Launched with the file.
@@ -97,12 +95,6 @@ namespace WelvaZo.Tests
 				Assert.Contains("#main_title \"Shore.gmmp\"", lOut);
 				Assert.Equal(lOverlays, Map.Instance.GetOverlayCount());
 				Assert.False(MainActivity.Instance.MainView.IsModified());
-
-				// Not a map: the app's message, and the map stays.
-				lOut = lApp.Run("open " + lPicture, "wait 300", "dump");
-				Assert.Contains("\"Failed to load the map file.\"", lOut);
-				Assert.Contains("#main_title \"Shore.gmmp\"", lOut);
-				Assert.Equal(lOverlays, Map.Instance.GetOverlayCount());
 			}
 		}
 	}

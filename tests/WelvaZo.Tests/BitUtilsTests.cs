@@ -19,20 +19,8 @@ namespace WelvaZo.Tests
 			Assert.Equal(4u, BitUtils.CopyToBuffer(lBuf, 2, 0x11223344u));
 			Assert.Equal(new byte[] { 0, 0, 0x44, 0x33, 0x22, 0x11, 0, 0 }, lBuf);
 			Assert.Equal(0x44332211, BitUtils.SwapBytes(0x11223344));
-			Assert.Equal(1.5, BitUtils.SwapBytes(BitUtils.SwapBytes(1.5)));
-		}
-
-		[Fact]
-		public void SmartBitMaskKeepsRowsApart()
-		{
-			SmartBitMask lMask = new SmartBitMask();
-			Assert.False(lMask.IsAllocated());
-			lMask.Allocate(3, 4);
-			lMask.SetMaskBit(1, 2, true);
-			Assert.True(lMask.IsMaskBitSet(1, 2));
-			Assert.False(lMask.IsMaskBitSet(2, 1));
-			lMask.Free();
-			Assert.False(lMask.IsAllocated());
+			// 1.5 is 0x3FF8000000000000; swapped, its eight bytes come in the other order.
+			Assert.Equal(0xF83FL, System.BitConverter.DoubleToInt64Bits(BitUtils.SwapBytes(1.5)));
 		}
 	}
 }

@@ -1,26 +1,19 @@
 using System;
-using System.Reflection;
 using Android.Widget;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 using Bitmap = Android.Graphics.Bitmap;
 
 namespace WelvaZo.Tests
 {
 	public class CompassScaleTests
 	{
-		private const BindingFlags lPrivate = BindingFlags.NonPublic | BindingFlags.Instance;
-
-		private static T Field<T>(Type aType, string aName, object aObject)
-		{
-			return (T)aType.GetField(aName, lPrivate).GetValue(aObject);
-		}
-
 		// What the image view shows (the stand-in keeps the bitmap it was given).
 		private static Bitmap Shown(ImageView aView)
 		{
-			return Field<Bitmap>(typeof(ImageView), "mBitmap", aView);
+			return Field<Bitmap>(aView, "mBitmap");
 		}
 
 		// The scale bar's length in metres: its longest dark row (the bar, ticks included) times metres per pixel.
@@ -51,8 +44,8 @@ namespace WelvaZo.Tests
 				lApp.Run("tap ConfigurationButton", "item list 13", "item list 14", "tap btnBottomRight", "tap btnOk",
 					"tap back_button", "tap LoadDefaultDataButton", "wait 1500");
 				MainView lView = MainActivity.Instance.MainView;
-				CompassViewOverlay lCompass = Field<CompassViewOverlay>(typeof(MainView), "mCompassViewOverlay", lView);
-				ScaleViewOverlay lScale = Field<ScaleViewOverlay>(typeof(MainView), "mScaleViewOverlay", lView);
+				CompassViewOverlay lCompass = Field<CompassViewOverlay>(lView, "mCompassViewOverlay");
+				ScaleViewOverlay lScale = Field<ScaleViewOverlay>(lView, "mScaleViewOverlay");
 				Assert.Equal(Configuration.ViewLocation.BottomRight, Map.Configuration.CompassViewLocation);
 
 				// The needle (16 px square) turned by 45° fills a box about 1.41 times as wide; under 5° more it is
@@ -68,12 +61,12 @@ namespace WelvaZo.Tests
 
 				// The scale bar keeps the view's metres per pixel and draws a 1-2-5 length; zooming in by 2 halves both.
 				double lBefore = MeasureUtils.GetViewMetersPerPixel();
-				Assert.Equal(lBefore, Field<double>(typeof(ScaleViewOverlay), "mCurrentPixelWidthMeters", lScale));
+				Assert.Equal(lBefore, Field<double>(lScale, "mCurrentPixelWidthMeters"));
 				double lBarBefore = BarMeters(lScale, lBefore);
 				lApp.Run("pinch 360 640 2", "wait 1500");
 				double lAfter = MeasureUtils.GetViewMetersPerPixel();
 				Assert.Equal(lBefore / 2, lAfter, 6);
-				Assert.Equal(lAfter, Field<double>(typeof(ScaleViewOverlay), "mCurrentPixelWidthMeters", lScale));
+				Assert.Equal(lAfter, Field<double>(lScale, "mCurrentPixelWidthMeters"));
 				double lBarAfter = BarMeters(lScale, lAfter);
 				Assert.Equal(200, lBarBefore, 0.5 + lBefore);
 				Assert.Equal(100, lBarAfter, 0.5 + lAfter);

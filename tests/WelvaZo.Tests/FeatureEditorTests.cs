@@ -86,7 +86,7 @@ namespace WelvaZo.Tests
 				Assert.Contains("row 7: \"forest office\" \"OWNER\"", lOut);
 				Assert.Contains("row 9: \"Clear water\" \"NOTATION\"", lOut);
 				// the value of OWNER edited (the list is sorted again, NOTATION now in row 7), TEMP deleted
-				lOut = lApp.Run("item list_popup_feature_edit 7", "text value town office", "tap ok_btn",
+				lApp.Run("item list_popup_feature_edit 7", "text value town office", "tap ok_btn",
 					"item list_popup_feature_edit 9", "tap delete_btn", "tap button1", "tap fe_button_ok");
 				SaveAndReopen(lApp, "springs");
 
@@ -167,7 +167,7 @@ namespace WelvaZo.Tests
 				Assert.Contains("row 7: \"GMMTemp.wav\" \"AUDIO_LNK_2\"", lOut);
 				Assert.True(new FileInfo(Path.Combine(FileSysUtils.GetTempDirectory(), "GMMTemp.mp4")).Length > 0);
 				// the MP4 is removed
-				lOut = lApp.Run("item list_popup_feature_edit 6", "tap delete", "tap button1", "tap fe_button_ok");
+				lApp.Run("item list_popup_feature_edit 6", "tap delete", "tap button1", "tap fe_button_ok");
 				SaveAndReopen(lApp, "nests");
 
 				Feature lNest = FindFeature("Nest");

@@ -35,8 +35,7 @@ namespace WelvaZo.Tests
 
 				FeaturePoint lPoint = (FeaturePoint)FindFeature("Well A");
 				Assert.Equal("User created features", lPoint.GetParent().GetDescription());
-				Point2Dd lScreen = lPoint.GetPositionGlobal();
-				Map.CoordinateMapper.MapToViewport(ref lScreen);
+				Point2Dd lScreen = OnScreen(lPoint.GetPositionGlobal());
 				// the map view starts below the toolbar
 				Assert.Equal(360, lScreen.X, 0);
 				Assert.Equal(640 - WelvaZo.Droid.MainActivity.Instance.GetTopToolbarHeight(), lScreen.Y, 0);
@@ -75,6 +74,22 @@ namespace WelvaZo.Tests
 			}
 		}
 
+		// A package keeps a point's symbol by its name: each built-in symbol's name reads back as that symbol.
+		[Fact]
+		public void EveryBuiltInSymbolNameReadsBackAsItsSymbol()
+		{
+			foreach (PointSymbolType lSymbol in Enum.GetValues(typeof(PointSymbolType)))
+			{
+				if (lSymbol > PointSymbolType.MinPointSymbol && lSymbol < PointSymbolType.MaxPointSymbol)
+				{
+					PointSymbolType lRead = PointSymbolType.NotSpecified;
+					string lBase = "";
+					Assert.True(IconFactory.GetSymbolByName(IconFactory.GetSymbolName(lSymbol, false), ref lRead, ref lBase), lSymbol.ToString());
+					Assert.Equal(lSymbol, lRead);
+				}
+			}
+		}
+
 		// A GeoPackage with one point layer "wells" of two points in WGS 84.
 		private static void MakeGeoPackage(string aFile)
 		{
@@ -87,7 +102,7 @@ namespace WelvaZo.Tests
 					"INSERT INTO gpkg_geometry_columns VALUES ('wells', 'geom', 'POINT', 4326, 0, 0);");
 				for (int i = 0; i < 2; i++)
 				{
-					Sql(lDb, "INSERT INTO wells (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, 10.0 + 0.02 * i, 50.0 + 0.02 * i), "well" + i);
+					Sql(lDb, "INSERT INTO wells (geom, name) VALUES (@p0, @p1)", Geometry(1, 10.0 + 0.02 * i, 50.0 + 0.02 * i), "well" + i);
 				}
 			}
 		}

@@ -28,7 +28,7 @@ namespace WelvaZo.Tests
 				string[] lParts = lSite.Split(' ');
 				AttrValueList lAttrs = new AttrValueList();
 				lAttrs.Add("KIND", lParts[2]);
-				Assert.True(lDB.AddFeatureData("sites", lAttrs, ToolTests.Geometry(1, double.Parse(lParts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(lParts[1], System.Globalization.CultureInfo.InvariantCulture))));
+				Assert.True(lDB.AddFeatureData("sites", lAttrs, Geometry(1, double.Parse(lParts[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(lParts[1], System.Globalization.CultureInfo.InvariantCulture))));
 			}
 			lDB.Close();
 			aApp.Run("open " + lFile, "wait 500");
@@ -130,8 +130,7 @@ namespace WelvaZo.Tests
 				Assert.Equal(2, lPoints.Count);
 				foreach (Feature lPoint in lPoints)
 				{
-					Point2Dd lScreen = ((FeaturePoint)lPoint).GetPositionGlobal();
-					Map.CoordinateMapper.MapToViewport(ref lScreen);
+					Point2Dd lScreen = OnScreen(((FeaturePoint)lPoint).GetPositionGlobal());
 					Assert.True(Map.CoordinateMapper.GetViewportBounds().IsPointInRect(lScreen));
 					Assert.NotEqual(PixelBeside(lApp, lPoint, 40, 0), PixelBeside(lApp, lPoint, 0, 0));
 				}
@@ -157,8 +156,7 @@ namespace WelvaZo.Tests
 		{
 			string lFile = Path.Combine(aApp.DataDir, "shot.png");
 			aApp.Run("wait 300", "shot " + lFile);
-			Point2Dd lScreen = ((FeaturePoint)aFeature).GetPositionGlobal();
-			Map.CoordinateMapper.MapToViewport(ref lScreen);
+			Point2Dd lScreen = OnScreen(((FeaturePoint)aFeature).GetPositionGlobal());
 			using (SKBitmap lShot = SKBitmap.Decode(lFile))
 			{
 				return lShot.GetPixel((int)Math.Round(lScreen.X) + aDx, (int)Math.Round(lScreen.Y) + aDy);
@@ -254,9 +252,7 @@ namespace WelvaZo.Tests
 		// Opens the Control Center's options of the first layer, taps option row aRow and closes the message.
 		private static string LayerOption(AppSession aApp, int aRow)
 		{
-			aApp.Run("tap overlay_control_button");
-			Android.Widget.ListView lList = (Android.Widget.ListView)aApp.Host.FindView("importChoiceListView");
-			lList.Adapter.GetView(0, null, lList).FindViewById(Resource.Id.overlayControlItemLayerOptionsButton).PerformClick();
+			OpenLayerOptions(aApp, 0);
 			string lOut = aApp.Run("item importChoiceListView " + aRow, "dump");
 			aApp.Run("tap button1", "tap importChoiceCloseButton");
 			return lOut;

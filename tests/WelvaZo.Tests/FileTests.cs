@@ -3,46 +3,14 @@ using Android.Widget;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
-	// Map files: open, import, manage, close, save (jobs FILE-1 to FILE-11, OUT-1, OUT-2, OUT-5).
+	// Map files: open, import, manage, close, save (jobs FILE-1, FILE-2, FILE-4 to FILE-11, OUT-1, OUT-2, OUT-5;
+	// FILE-3 is in GeoPackageTests).
 	public class FileTests
 	{
-		// The app on a fresh data folder; the map and its settings outlive the activity, as in an Android
-		// process, so the map is closed before and after each test and the map folder set back.
-		private sealed class Session : System.IDisposable
-		{
-			public Session()
-			{
-				Map.Instance?.UnloadAll();
-				App = new AppSession();
-			}
-
-			public AppSession App { get; }
-
-			public void Dispose()
-			{
-				Map.Instance.UnloadAll();
-				Map.Configuration.AndroidMapDirectory = "";
-				App.Dispose();
-			}
-		}
-
-		private static void PutMapIn(string aDir, string aName)
-		{
-			Directory.CreateDirectory(aDir);
-			File.Copy(FileSysUtils.GetStartupFilename(), Path.Combine(aDir, aName));
-		}
-
-		// A map in the map folder: the bundled sample (three points, a line, an area) under another name.
-		private static string PutMap(string aName)
-		{
-			string lPath = Path.Combine(FileSysUtils.GetMapDirectory(), aName);
-			File.Copy(FileSysUtils.GetStartupFilename(), lPath);
-			return lPath;
-		}
-
 		// Main menu "Open map file" (or "Add layers from file" when aMenuRow is 1), then row aRow of the map list.
 		private static string OpenFromMenu(AppSession aApp, int aRow, int aMenuRow = 0)
 		{
@@ -55,17 +23,6 @@ namespace WelvaZo.Tests
 			ListView lList = (ListView)aApp.Host.FindView("list_browse");
 			lList.GetChildAt(aRow).FindViewById(Resource.Id.btn_more).PerformClick();
 			return aApp.Run("item ContextPopup_ListView " + aItem, "dump");
-		}
-
-		// Lets time pass until the screen shows aText (a load or save runs on a worker thread); returns the screen.
-		private static string Until(AppSession aApp, string aText)
-		{
-			string lOut = "";
-			for (int i = 0; i < 50 && !lOut.Contains(aText); i++)
-			{
-				lOut = aApp.Run("wait 100", "dump");
-			}
-			return lOut;
 		}
 
 		// A point added where the user taps, kept with the edit dialog's OK.
@@ -102,9 +59,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void GettingStartedMapIsExtractedLoadedReadOnlyAndDrawn()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				Assert.True(File.Exists(FileSysUtils.GetStartupFilename()));
 				string lOut = lApp.Run("tap LoadDefaultDataButton", "wait 500", "dump");
 				Assert.Contains("#main_title \"GettingStarted.gmmp\"", lOut);
@@ -123,9 +79,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void OpenMapFromMapFolderReplacesTheMapAndAsksFirstWhenItHasChanges()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				PutMap("Lake.gmmp");
 				string lOut = OpenFromMenu(lApp, 1) + lApp.Run("dump");
 				Assert.Contains("#main_title \"Lake.gmmp\"", lOut);
@@ -146,33 +101,10 @@ namespace WelvaZo.Tests
 		}
 
 		[Fact]
-		public void GeoPackageSavedByTheAppOpensWithOneLayerPerTable()
-		{
-			using (Session lSession = new Session())
-			{
-				AppSession lApp = lSession.App;
-				PutMap("Lake.gmmp");
-				OpenFromMenu(lApp, 1);
-				lApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 1", "tap DialogOK",
-					"tap geopackage_export_options_OK", "text TextEditValue Lake", "tap OK");
-				Until(lApp, "Load the saved file?");
-				lApp.Run("tap button2");
-				string lGpkg = Path.Combine(FileSysUtils.GetMapDirectory(), "Lake.gpkg");
-				Assert.True(File.Exists(lGpkg));
-
-				string lOut = OpenFromMenu(lApp, 2) + lApp.Run("dump");
-				Assert.Contains("#main_title \"Lake.gpkg\"", lOut);
-				Assert.Equal(3, Map.Instance.GetOverlayCount());
-				Assert.Equal(5, FeatureCount());
-			}
-		}
-
-		[Fact]
 		public void PdfMapEndsInTheAppsOwnMessageWhenThePdfLibraryRefusesItsKey()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				File.WriteAllText(Path.Combine(FileSysUtils.GetMapDirectory(), "Plan.pdf"), "%PDF-1.4\n%%EOF\n");
 				string lOut = OpenFromMenu(lApp, 1) + lApp.Run("dump");
 				Assert.Contains("The document has no GeoPDF information.", lOut);
@@ -185,9 +117,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void AddLayersFromFileShowsTheProGateAndBehindItAppendsTheLayers()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				PutMap("Lake.gmmp");
 				string lOther = PutMap("Other.gmmp");
 				OpenFromMenu(lApp, 1);
@@ -208,9 +139,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void ImportCopiesThePickedFileIntoTheMapFolderUnderAFreeName()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lOutside = Path.Combine(lApp.DataDir, "Outside.gmmp");
 				File.Copy(FileSysUtils.GetStartupFilename(), lOutside);
 				string lOut = lApp.Run("tap MainMenu", "item MainMenuListView 4", "result " + lOutside);
@@ -225,13 +155,12 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void ChoosingTheExternalMapFolderListsItsMapsAndIsKept()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lOut = lApp.Run("tap OpenMapButton", "tap btn_change_directory", "dump");
 				Assert.Contains("#MapFolderView_InternalAppSpecific checked", lOut);
 				string lExternal = ((TextView)lApp.Host.FindView("MapFolderView_ExternalPath")).Text;
-				PutMapIn(lExternal, "Field.gmmp");
+				PutMap("Field.gmmp", lExternal);
 
 				lOut = lApp.Run("tap MapFolderView_ExternalAppSpecific", "tap MapFolderView_OK", "dump");
 				Assert.Contains("row 1: \"Field.gmmp\"", lOut);
@@ -243,17 +172,16 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void FileInfoShowsTheLayerListAndTheListShowsThePackageThumbnail()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lPath = PutMap("Lake.gmmp");
 				byte[] lPng = AddThumbnail(lPath);
 				byte[] lThumb = null;
 				Assert.True(TelriRiaPackage.GetThumbnailData(lPath, ref lThumb));
 				Assert.Equal(lPng, lThumb);
 
-				string lOut = lApp.Run("tap OpenMapButton");
-				lOut = MoreMenu(lApp, 1, 0);
+				lApp.Run("tap OpenMapButton");
+				string lOut = MoreMenu(lApp, 1, 0);
 				Assert.Contains("window opened: PackageInfoView", lOut);
 				Assert.Contains("\"Lake.gmmp\"", lOut);
 				Assert.Contains("\"5 Features\" \"User created features\"", lOut);
@@ -286,9 +214,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void CopyRenameAndDeleteInTheMapFolder()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lDir = FileSysUtils.GetMapDirectory();
 				PutMap("Lake.gmmp");
 				lApp.Run("tap OpenMapButton");
@@ -314,9 +241,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void CloseMapAsksFirstWhenItHasChangesThenShowsTheStartScreen()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				PutMap("Lake.gmmp");
 				OpenFromMenu(lApp, 1);
 				AddPoint(lApp);
@@ -335,16 +261,15 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void SaveWritesTheChangesBackToTheMapsOwnFile()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
-				string lPath = PutMap("Lake.gmmp");
+				PutMap("Lake.gmmp");
 				OpenFromMenu(lApp, 1);
 				AddPoint(lApp);
 				string lOut = lApp.Run("tap MainMenu", "item MainMenuListView 3", "dump");
 				Assert.Contains("row 0: \"Save map\"", lOut);
 				Assert.DoesNotContain("\"Save map\" disabled", lOut);
-				lOut = lApp.Run("item popup_options_list 0", "tap geopackage_export_options_OK", "wait 1000", "dump");
+				lApp.Run("item popup_options_list 0", "tap geopackage_export_options_OK", "wait 1000");
 				Assert.False(MainActivity.Instance.MainView.IsModified());
 
 				lApp.Run("tap MainMenu", "item MainMenuListView 6");
@@ -356,9 +281,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void SaveAsGmmpKeepsItsOptionsAndTheSavedFileOpens()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lDir = FileSysUtils.GetMapDirectory();
 				AddThumbnail(PutMap("Lake.gmmp"));
 				OpenFromMenu(lApp, 1);
@@ -371,7 +295,7 @@ namespace WelvaZo.Tests
 				Assert.Contains("Enter a file name (.gmmp)", lOut);
 				Assert.Contains("#TextEditValue \"Lake\"", lOut);
 				lApp.Run("text TextEditValue Lake two", "tap OK");
-				lOut = Until(lApp, "Load the saved file?");
+				lOut = WaitFor(lApp, "Load the saved file?");
 				Assert.Contains("Load the saved file?", lOut);
 				string lSaved = Path.Combine(lDir, "Lake two.gmmp");
 				Assert.True(File.Exists(lSaved));
@@ -391,9 +315,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void AutoSaveKeepsOneBackupOfTheChangesAndClosingDeletesIt()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lDir = FileSysUtils.GetMapDirectory();
 				PutMap("Lake.gmmp");
 				OpenFromMenu(lApp, 1);
@@ -416,12 +339,12 @@ namespace WelvaZo.Tests
 				Assert.Empty(Directory.GetFiles(lDir, "Backup_*.gmmp"));
 			}
 		}
-			[Fact]
+
+		[Fact]
 		public void HarmlessMistakesWithFileNamesAndFilesGetTheirOwnMessages()
 		{
-			using (Session lSession = new Session())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lDir = FileSysUtils.GetMapDirectory();
 				File.WriteAllText(Path.Combine(lDir, "Bad.gmmp"), "not a map");
 				string lOut = OpenFromMenu(lApp, 1) + lApp.Run("dump");

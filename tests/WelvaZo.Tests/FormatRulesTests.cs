@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using WelvaZo.Core;
 using Xunit;
@@ -6,40 +5,13 @@ using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
-	// The app on a fresh data folder with no map: the map and its settings outlive the activity, as
-	// in an Android process, so the map is closed and the coordinate format set back before and after.
-	internal sealed class RulesSession : IDisposable
-	{
-		public RulesSession()
-		{
-			Reset();
-			App = new AppSession();
-		}
-
-		public AppSession App { get; }
-
-		private static void Reset()
-		{
-			Map.Instance?.UnloadAll();
-			if (Map.Instance != null)
-				Map.Configuration.LatLonFormat = Configuration.DegreeFormat.DegreeHemishpere;
-		}
-
-		public void Dispose()
-		{
-			Reset();
-			App.Dispose();
-		}
-	}
-
 	public class FormatRulesTests
 	{
 		[Fact]
 		public void MapListShowsOnlyTheFormatsTheAppOpens()
 		{
-			using (RulesSession lSession = new RulesSession())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lMaps = Path.Combine(lApp.DataDir, "internal", "files");
 				foreach (string lName in new string[] { "Hike.GMMP", "Parks.gpkg", "Scan.Pdf", "Ortho.jp2", "Old.gmmp.bak", "Photo.jpg", "notes" })
 				{
@@ -56,9 +28,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void OpeningAFileOfAnotherFormatEndsInTheAppsMessage()
 		{
-			using (RulesSession lSession = new RulesSession())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				string lFile = Path.Combine(lApp.DataDir, "scan.tif");
 				File.WriteAllText(lFile, "II*");
 				string lOut = lApp.Run("open " + lFile, "wait 500", "dump");
@@ -70,9 +41,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void CrosshairPositionShowsInTheChosenCoordinateFormat()
 		{
-			using (RulesSession lSession = new RulesSession())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				lApp.Run("open " + MakePoints(lApp, "santiago.gpkg", -70.65, -33.9), "wait 500", "tap location_mode_button", "item PopupList 2", "wait 300");
 				Assert.Contains("\"Cross:33.90000 S, 70.65000 W\"", lApp.Run("dump"));
 

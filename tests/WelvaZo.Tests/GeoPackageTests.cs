@@ -26,9 +26,9 @@ namespace WelvaZo.Tests
 					Sql(lDb, "INSERT INTO gpkg_contents VALUES (@p0, 'features', @p0, '', NULL, 10, 50, 10.01, 50.01, 4326)", lTables[i]);
 					Sql(lDb, "INSERT INTO gpkg_geometry_columns VALUES (@p0, 'geom', @p1, 4326, 0, 0)", lTables[i], lTypes[i]);
 				}
-				Sql(lDb, "INSERT INTO wells (geom, name, size) VALUES (@p0, 'north well', 12.5)", ToolTests.Geometry(1, 10.002, 50.008));
-				Sql(lDb, "INSERT INTO roads (geom, name, size) VALUES (@p0, 'farm road', 4)", ToolTests.Geometry(2, 10.0, 50.0, 10.005, 50.004, 10.01, 50.005));
-				Sql(lDb, "INSERT INTO fields (geom, name, size) VALUES (@p0, 'barley', 3.75)", ToolTests.Geometry(3, 10.001, 50.001, 10.009, 50.001, 10.009, 50.006, 10.001, 50.001));
+				Sql(lDb, "INSERT INTO wells (geom, name, size) VALUES (@p0, 'north well', 12.5)", Geometry(1, 10.002, 50.008));
+				Sql(lDb, "INSERT INTO roads (geom, name, size) VALUES (@p0, 'farm road', 4)", Geometry(2, 10.0, 50.0, 10.005, 50.004, 10.01, 50.005));
+				Sql(lDb, "INSERT INTO fields (geom, name, size) VALUES (@p0, 'barley', 3.75)", Geometry(3, 10.001, 50.001, 10.009, 50.001, 10.009, 50.006, 10.001, 50.001));
 			}
 			return lFile;
 		}
@@ -53,7 +53,7 @@ namespace WelvaZo.Tests
 		{
 			using (AppSession lApp = new AppSession())
 			{
-				ToolTests.Open(lApp, MakeFeatures(lApp.DataDir));
+				Open(lApp, MakeFeatures(lApp.DataDir));
 				string lBefore = Describe();
 				Assert.Contains("FeaturePoint north well 12.5 10.0020000,50.0080000", lBefore);
 				Assert.Contains("FeatureLine farm road 4 10.0000000,50.0000000 10.0050000,50.0040000 10.0100000,50.0050000", lBefore);
@@ -63,16 +63,16 @@ namespace WelvaZo.Tests
 				lApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 1", "tap DialogOK");
 				string lOptions = lApp.Run("dump");
 				Assert.Contains("row 9: \"Split by layer\" checked", lOptions);
-				string lSaved = lApp.Run("tap geopackage_export_options_OK", "text TextEditValue copy", "tap OK");
-				lSaved = ToolTests.WaitFor(lApp, "Load the saved file?");
+				lApp.Run("tap geopackage_export_options_OK", "text TextEditValue copy", "tap OK");
+				WaitFor(lApp, "Load the saved file?");
 				string lCopy = Path.Combine(FileSysUtils.GetMapDirectory(), "copy.gpkg");
 				Assert.True(File.Exists(lCopy));
 
 				lApp.Run("tap button1");
-				ToolTests.WaitFor(lApp, "copy.gpkg");
+				WaitFor(lApp, "copy.gpkg");
 				Assert.Equal(lCopy, Map.Instance.GetCurrentFilename());
 				Assert.Equal(lBefore, Describe());
-				Assert.IsType<GeographicProjection>(ToolTests.Overlays().OfType<GeoPackageVectorOverlay>().First().GetNativeProjection());
+				Assert.IsType<GeographicProjection>(Overlays().OfType<GeoPackageVectorOverlay>().First().GetNativeProjection());
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace WelvaZo.Tests
 					Sql(lDb, "CREATE TABLE " + lTable + " (fid INTEGER PRIMARY KEY, geom BLOB, name TEXT)");
 					Sql(lDb, "INSERT INTO gpkg_contents VALUES (@p0, 'features', @p0, '', NULL, 10, 50, 10.01, 50.01, 4326)", lTable);
 					Sql(lDb, "INSERT INTO gpkg_geometry_columns VALUES (@p0, 'geom', 'POINT', 4326, 0, 0)", lTable);
-					Sql(lDb, "INSERT INTO " + lTable + " (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, lTable == "wells" ? 10.001 : 10.009, 50.009), lTable);
+					Sql(lDb, "INSERT INTO " + lTable + " (geom, name) VALUES (@p0, @p1)", Geometry(1, lTable == "wells" ? 10.001 : 10.009, 50.009), lTable);
 				}
 				Android.Graphics.Bitmap lTile = Android.Graphics.Bitmap.CreateBitmap(64, 64, Android.Graphics.Bitmap.Config.Argb8888);
 				int[] lPixels = new int[64 * 64];
@@ -120,15 +120,7 @@ namespace WelvaZo.Tests
 		// The colours (ARGB hex) at the spots: as the raster layer holds them (rows and columns), and as the map draws them.
 		private static string[] ColoursAt(AppSession aApp, RasterOverlay aRaster)
 		{
-			MainView lView = MainActivity.Instance.MainView;
-			object lRequest = typeof(MainView).GetField("mRenderRequest", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(lView);
-			for (int i = 0; i < 100 && (lView.IsTaskInProgress() || (bool)lRequest.GetType().GetField("mRedraw").GetValue(lRequest)); i++)
-			{
-				aApp.Run("wait 100");
-			}
-			string lFile = Path.Combine(aApp.DataDir, "shot.png");
-			aApp.Run("wait 50", "shot " + lFile);
-			Android.Graphics.Bitmap lShot = Android.Graphics.BitmapFactory.DecodeFile(lFile);
+			Settle(aApp);
 			string[] lColours = new string[Spots.Length];
 			Rectangle2Dd lBounds = aRaster.GetNativeBoundingRect();
 			for (int i = 0; i < Spots.Length; i += 2)
@@ -139,10 +131,8 @@ namespace WelvaZo.Tests
 				lColours[i] = $"{lColor.A:X2}{lColor.R:X2}{lColor.G:X2}{lColor.B:X2}";
 				Point2Dd lOnMap = new Point2Dd(Spots[i], Spots[i + 1]);
 				CoordinateTransforms.ProjectPoint(ref lOnMap, new GeographicProjection(Datum.WGS84), CoordinateTransforms.GlobalProjection);
-				Map.CoordinateMapper.MapToViewport(ref lOnMap);
-				int[] lPixel = new int[1];
-				lShot.GetPixels(lPixel, 0, 1, (int)lOnMap.X, (int)lOnMap.Y, 1, 1);
-				lColours[i + 1] = lPixel[0].ToString("X8");
+				lOnMap = OnScreen(lOnMap);
+				lColours[i + 1] = ShotPixel(aApp, (int)lOnMap.X, (int)lOnMap.Y);
 			}
 			return lColours;
 		}
@@ -152,8 +142,8 @@ namespace WelvaZo.Tests
 		{
 			using (AppSession lApp = new AppSession())
 			{
-				ToolTests.Open(lApp, MakeScan(lApp.DataDir));
-				string[] lBefore = ColoursAt(lApp, ToolTests.Overlays().OfType<GeoPackageRasterOverlay>().Single());
+				Open(lApp, MakeScan(lApp.DataDir));
+				string[] lBefore = ColoursAt(lApp, Overlays().OfType<GeoPackageRasterOverlay>().Single());
 				for (int i = 0; i < 4; i++)
 				{
 					Assert.Equal(Quarters[i].ToString("X8"), lBefore[2 * i]);
@@ -175,12 +165,12 @@ namespace WelvaZo.Tests
 				lApp.Run("tap button1", "item geopackage_export_options_listview 10", "item geopackage_export_options_listview 11",
 					"item geopackage_export_options_listview 15", "text TextEditValue marks", "tap OK");
 				lApp.Run("tap geopackage_export_options_OK", "text TextEditValue tiles", "tap OK");
-				ToolTests.WaitFor(lApp, "Load the saved file?");
+				WaitFor(lApp, "Load the saved file?");
 				lApp.Run("tap button1");
-				ToolTests.WaitFor(lApp, "tiles.gpkg");
+				WaitFor(lApp, "tiles.gpkg");
 
 				// the reopened raster shows the same colours at the same places, in the layer and on the map
-				Assert.Equal(lBefore, ColoursAt(lApp, ToolTests.Overlays().OfType<GeoPackageRasterOverlay>().Single()));
+				Assert.Equal(lBefore, ColoursAt(lApp, Overlays().OfType<GeoPackageRasterOverlay>().Single()));
 
 				using (SqliteConnection lDb = new SqliteConnection("Data Source=" + Map.Instance.GetCurrentFilename()))
 				{
@@ -205,7 +195,7 @@ namespace WelvaZo.Tests
 				File.WriteAllText(lFile, "these are field notes, not a database");
 				Map.Instance.UnloadAll();
 				lApp.Run("open " + lFile);
-				Assert.Contains("Failed to load the map file.", ToolTests.WaitFor(lApp, "Failed to load"));
+				Assert.Contains("Failed to load the map file.", WaitFor(lApp, "Failed to load"));
 				Assert.False(Map.Instance.IsDataLoaded());
 			}
 		}

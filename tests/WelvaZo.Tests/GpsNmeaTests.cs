@@ -19,13 +19,6 @@ namespace WelvaZo.Tests
 			}
 		}
 
-		private static GpsLocation Fix()
-		{
-			GpsLocation lFix = null;
-			Assert.True(Map.Instance.GetCurrentGpsLocation(ref lFix));
-			return lFix;
-		}
-
 		[Fact]
 		public void SentencesFillLocationSatellitesAndTheFixWithThePoleHeightTakenOff()
 		{
@@ -62,7 +55,7 @@ namespace WelvaZo.Tests
 				Assert.Equal(45, lSats.GetSatelliteSystem(SatelliteData.SatelliteSystemID.GLONASS).mSatelliteMap[65].mElevation);
 
 				// The map's fix: GST's accuracy, the ground's elevation, GGA's time of day.
-				GpsLocation lFix = Fix();
+				GpsLocation lFix = GpsFix();
 				Assert.Equal(-12.5, lFix.mLatitude, 9);
 				Assert.Equal(-45.25, lFix.mLongitude, 9);
 				Assert.Equal(0.5f, lFix.mHorzAccuracy, 4);
@@ -99,7 +92,7 @@ namespace WelvaZo.Tests
 					+ Nmea("GPXYZ,1,2,3") + "\r\n");
 				SatelliteData.LocationInfo lInfo = MainActivity.Instance.MainView.GetAdvancedGpsLocationInfo();
 				Assert.Equal(47.4, lInfo.mLatitude, 9);
-				Assert.Equal(47.4, Fix().mLatitude, 9);
+				Assert.Equal(47.4, GpsFix().mLatitude, 9);
 				// All but the one without "$" were received.
 				Assert.Equal(10, lInfo.mNumRxNmea);
 
@@ -112,7 +105,7 @@ namespace WelvaZo.Tests
 				Assert.Equal("", lInfo.GetHRMS());
 				Assert.Equal("", lInfo.GetSpeed());
 				Assert.Equal("", lInfo.GetCourseOverGround());
-				Assert.Equal(47.4, Fix().mLatitude, 9);
+				Assert.Equal(47.4, GpsFix().mLatitude, 9);
 			}
 		}
 

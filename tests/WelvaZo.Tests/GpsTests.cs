@@ -8,87 +8,39 @@ using WelvaZo.Droid;
 using WelvaZo.Core;
 using Xunit;
 using static WelvaZo.Tests.TestMaps;
-using Xunit.Abstractions;
 
 namespace WelvaZo.Tests
 {
 	public class GpsTests
 	{
-		private readonly ITestOutputHelper mLog;
-
-		public GpsTests(ITestOutputHelper aLog)
-		{
-			mLog = aLog;
-		}
-
 		// A receiver at 47.4 N 8.5 E, RTK fixed, 8 satellites in use, two GPS satellites in view.
 		public static readonly string sFix = Nmea("GPGGA,120000.00,4724.0000,N,00830.0000,E,4,08,0.9,400.0,M,48.0,M,1.0,0001") + "\r\n"
 			+ Nmea("GPGSA,A,3,05,07,,,,,,,,,,,1.5,0.9,1.2") + "\r\n"
 			+ Nmea("GPGSV,1,1,02,05,60,090,45,07,30,180,38") + "\r\n"
 			+ Nmea("GPRMC,120000.00,A,4724.0000,N,00830.0000,E,0.5,45.0,010125,,,D") + "\r\n";
 
-		// Types aValue into the edit aId of the top window and confirms with aOk.
-		private static string AddIpDevice(AppSession aApp, string aName, string aProtocolRow, string aHost, int aPort)
-		{
-			string lOut = aApp.Run("tap agidl_add", "text text_name " + aName, "tap btn_nmea_port");
-			if (aProtocolRow != null)
-			{
-				lOut += aApp.Run("tap btn_protocol", "item DialogList " + aProtocolRow, "tap DialogOK");
-			}
-			if (aHost != null)
-			{
-				lOut += aApp.Run("text text_host " + aHost);
-			}
-			return lOut + aApp.Run("text text_port " + aPort, "tap btn_ok", "tap btn_ok");
-		}
-
 		[Fact]
 		public void IpReceiverOverTcpFeedsLocationAndSatellites()
 		{
-			TcpListener lServer = new TcpListener(IPAddress.Loopback, 0);
-			lServer.Start();
-			int lPort = ((IPEndPoint)lServer.LocalEndpoint).Port;
-			Thread lFeeder = new Thread(() =>
-			{
-				try
-				{
-					using (TcpClient lClient = lServer.AcceptTcpClient())
-					{
-						byte[] lData = Encoding.ASCII.GetBytes(sFix);
-						for (int i = 0; i < 50; i++)
-						{
-							lClient.GetStream().Write(lData, 0, lData.Length);
-							Thread.Sleep(50);
-						}
-					}
-				}
-				catch (Exception)
-				{
-				}
-			}) { IsBackground = true };
-			lFeeder.Start();
+			int lPort = Serve(1, aClient => SendFix(aClient, 50));
 			using (AppSession lApp = OpenMap())
 			{
 				MainActivity.Instance.ConfigureIpGpsDevices();
-				mLog.WriteLine(AddIpDevice(lApp, "Rx1", null, "127.0.0.1", lPort));
-				mLog.WriteLine(lApp.Run("dump", "tap agidl_ok"));
+				lApp.Run("tap agidl_add", "text text_name Rx1", "tap btn_nmea_port", "text text_host 127.0.0.1", "text text_port " + lPort,
+					"tap btn_ok", "tap btn_ok", "tap agidl_ok");
 				MainActivity.Instance.ConnectAdvancedGpsDevice();
 				string lOut = lApp.Run("dump");
-				mLog.WriteLine(lOut);
 				Assert.Contains("Rx1", lOut);
 				// Receivers are listed by name: a receiver paired by another test may come first.
 				lOut = lApp.Run("item select_dialog_listview " + Row(lOut, "Rx1"), "wait 1000", "tap location_mode_button", "item PopupList 1", "wait 300", "dump");
-				mLog.WriteLine(lOut);
 				Assert.True(MainActivity.Instance.IsAdvancedGpsDeviceConnected());
 				SatelliteData.LocationInfo lInfo = MainActivity.Instance.MainView.GetAdvancedGpsLocationInfo();
 				Assert.Equal(47.4, lInfo.mLatitude, 6);
-				mLog.WriteLine("fix " + lInfo.GetFixType() + " hdop " + lInfo.mHDOP + " pdop " + lInfo.mPDOP + " diff " + lInfo.mDiffAge + " speed " + lInfo.mSpeed + " cog " + lInfo.mCourseOverGround);
 				Assert.Equal(2, lInfo.mNumSatsInView);
 				Assert.Contains("Using Rx1\\nGPS: 47.40000 N, 8.50000 E", lOut);
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
 				lApp.Run("wait 100");
 			}
-			lServer.Stop();
 		}
 
 		// The row of the list in aDump whose first text is aName.
@@ -178,9 +130,7 @@ namespace WelvaZo.Tests
 				GPSOverlay lGps = Map.Instance.GetGpsOverlay();
 				int lPoints = lGps.GetNumPoints(), lLines = lGps.GetNumLines();
 				lApp.Run("tap feature_create_button", "item select_dialog_listview 0", "item list 1", "gps 47.4 8.5 400 3", "touch 360 640", "wait 400");
-				string lEdit = lApp.Run("dump");
-				mLog.WriteLine(lEdit);
-				Assert.Contains("\"3.00 m\" \"GPS_HORZ_ACC\"", lEdit);
+				Assert.Contains("\"3.00 m\" \"GPS_HORZ_ACC\"", lApp.Run("dump"));
 				lApp.Run("tap fe_button_ok");
 				lApp.Run("tap feature_create_button", "item select_dialog_listview 1", "item list 1",
 					"gps 47.401 8.501 401 3", "touch 100 100", "wait 400", "gps 47.402 8.502 402 3", "touch 600 900", "wait 400",
@@ -221,8 +171,7 @@ namespace WelvaZo.Tests
 		{
 			Point2Dd lFix = new Point2Dd(aLon, 47.4);
 			CoordinateTransforms.GlobalProjection.ProjectPointFromLatLon(ref lFix.X, ref lFix.Y);
-			Map.CoordinateMapper.MapToViewport(ref lFix);
-			return lFix.X;
+			return OnScreen(lFix).X;
 		}
 
 		[Fact]
@@ -278,7 +227,6 @@ namespace WelvaZo.Tests
 				Assert.Equal(Math.Sqrt(1 / 1.25), lStats.mAveLocation.mHorzAccuracy, 4);
 				Assert.Contains("Ave GPS: 47.40010 N", lApp.Run("dump"));
 				string lOut = lApp.Run("tap feature_complete_button", "dump");
-				mLog.WriteLine(lOut);
 				Assert.Contains("\"3\" \"AVEGPS_NUM_POINTS\"", lOut);
 				Assert.Contains("\"0.89 m\" \"AVEGPS_HORZ_ACC\"", lOut);
 				lApp.Run("tap fe_button_ok", "tap location_mode_button", "item PopupList 0");
@@ -334,8 +282,7 @@ namespace WelvaZo.Tests
 				// The Location tab shows this, refreshed every 5 s.
 				Assert.Equal("RTK fixed", MainActivity.Instance.MainView.GetAdvancedGpsLocationInfo().GetFixType());
 				lOut = lApp.Run("tap agil_done", "dump");
-				lOut += lApp.Run("item select_dialog_listview " + Row(lOut, "Save to map folder"), "wait 100");
-				mLog.WriteLine(lOut);
+				lApp.Run("item select_dialog_listview " + Row(lOut, "Save to map folder"), "wait 100");
 				string[] lLogs = Directory.GetFiles(FileSysUtils.GetMapDirectory(), "GmmNmeaLog_*.zip");
 				Assert.Single(lLogs);
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
@@ -356,9 +303,7 @@ namespace WelvaZo.Tests
 				lApp.Run("item select_dialog_listview " + Row(lApp.Run("dump"), "BtRx " + lApp.DataDir.GetHashCode()), "wait 800");
 				Assert.True(MainActivity.Instance.IsAdvancedGpsDeviceConnected());
 				Assert.Equal(47.41, MainActivity.Instance.MainView.GetAdvancedGpsLocationInfo().mLatitude, 6);
-				GpsLocation lFix = new GpsLocation();
-				Assert.True(Map.Instance.GetCurrentGpsLocation(ref lFix));
-				Assert.Equal(47.41, lFix.mLatitude, 6);
+				Assert.Equal(47.41, GpsFix().mLatitude, 6);
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
 				lApp.Run("wait 100");
 			}
@@ -396,11 +341,8 @@ namespace WelvaZo.Tests
 				MainActivity.Instance.ConfigureRTK();
 				lApp.Run("tap advanced_gps_rtk_configuration_enabled", "text advanced_gps_rtk_configuration_host 127.0.0.1",
 					"text advanced_gps_rtk_configuration_port " + lCaster);
-				string lOut = lApp.Run("tap advanced_gps_rtk_configuration_sel_mount_point", "wait 100", "dump");
-				mLog.WriteLine(lOut);
-				Assert.Contains("MP1", lOut);
-				lOut = lApp.Run("item list_ntrip_sources 0", "tap button_ntrip_sel_ok", "dump", "tap root_layout_button_bar_ok", "dump");
-				mLog.WriteLine(lOut);
+				Assert.Contains("MP1", lApp.Run("tap advanced_gps_rtk_configuration_sel_mount_point", "wait 100", "dump"));
+				lApp.Run("item list_ntrip_sources 0", "tap button_ntrip_sel_ok", "tap root_layout_button_bar_ok");
 				Configuration.RtkConfig lRtk = Map.Configuration.GetRtkConfig();
 				Assert.True(lRtk.mEnabled);
 				Assert.Contains("MP1", lRtk.mSourceInfo);
@@ -417,7 +359,6 @@ namespace WelvaZo.Tests
 			}
 			Map.Configuration.SetRtkConfig(lSaved);
 			Thread.Sleep(300);
-			mLog.WriteLine(lRequests);
 			Assert.Contains("GET /MP1 HTTP/1.1", lRequests);
 			Assert.Contains("$GPGGA,120000.00,4724.0000,N", lRequests);
 			Assert.StartsWith("\u00d3\0\u0003\u0001", lRtcm);

@@ -65,7 +65,7 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void TheDesktopListsFetchesAddsAndRemovesMapFiles()
 		{
-			SettingsTests.WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
 				string lDir = FileSysUtils.GetMapDirectory();
 				Directory.CreateDirectory(Path.Combine(lDir, "sub"));
@@ -99,13 +99,13 @@ namespace WelvaZo.Tests
 				Assert.Equal("GMMDMACK 2", Head(Transact(2, "sub")));
 				Assert.Equal(lDir, FileSysUtils.GetMapDirectory());
 				Assert.Equal("GMMDMNAK 2", Head(Transact(2, "nowhere")));
-			});
+			}
 		}
 
 		[Fact]
 		public void TheDiscoveryAnswerNamesTheListener()
 		{
-			SettingsTests.WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
 				DataManagementServer lServer = new DataManagementServer();
 				using (Socket lListener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
@@ -124,7 +124,7 @@ namespace WelvaZo.Tests
 					Assert.Contains("USN: uuid:" + Map.GetDeviceID() + "::urn:", lAnswer);
 					Assert.Contains("LOCATION: http://127.0.0.1:" + ((IPEndPoint)lListener.LocalEndPoint).Port + "/info.xml\r\n", lAnswer);
 				}
-			});
+			}
 		}
 	}
 }

@@ -13,22 +13,6 @@ namespace WelvaZo.Tests
 {
 	public class MapTests
 	{
-		// The screen position of a lon/lat on the drawn map.
-		private static Point2Dd OnScreen(double aLon, double aLat)
-		{
-			Point2Dd lPt = new Point2Dd(aLon, aLat);
-			Map.CoordinateMapper.MapToViewport(ref lPt);
-			return lPt;
-		}
-
-		// Opens the Control Center on the options of layer aLayer.
-		private static void OpenLayerOptions(AppSession aApp, int aLayer)
-		{
-			aApp.Run("tap overlay_control_button");
-			ListView lList = (ListView)aApp.Host.FindView("importChoiceListView");
-			lList.Adapter.GetView(aLayer, null, lList).FindViewById(Resource.Id.overlayControlItemLayerOptionsButton).PerformClick();
-		}
-
 		private const string Tile = "FF2060C0";
 		private const string Background = "FFF8F8F8";
 
@@ -40,9 +24,11 @@ namespace WelvaZo.Tests
 				Assert.Equal(Tile, ShotPixel(lApp, 360, 640));
 				Assert.Equal(Background, ShotPixel(lApp, 10, 10));
 				// north is up: the south-west point lies low and left
-				Point2Dd lPoint = OnScreen(10.025, 50.025);
+				Point2Dd lPoint = OnScreen(new Point2Dd(10.025, 50.025));
 				Assert.True(lPoint.X < 360 && lPoint.Y > 640);
 
+				// a scroll that comes while a drawing task runs is ignored: the drag starts on a settled map
+				Settle(lApp);
 				Rectangle2Dd lBefore = Map.CoordinateMapper.GetWorldBounds();
 				lApp.Run("drag 500 640 300 640");
 				Settle(lApp);
@@ -86,7 +72,7 @@ namespace WelvaZo.Tests
 		{
 			using (AppSession lApp = OpenMap(true))
 			{
-				Point2Dd lPoint = OnScreen(10.05, 50.05);
+				Point2Dd lPoint = OnScreen(new Point2Dd(10.05, 50.05));
 				// the raster (drawn last) hides under nothing; hiding it shows the background
 				lApp.Run("tap overlay_control_button", "item importChoiceListView 1");
 				Settle(lApp);

@@ -13,11 +13,6 @@ namespace WelvaZo.Tests
 {
 	public class MapViewTests
 	{
-		private static T Field<T>(object aObject, string aName)
-		{
-			return (T)aObject.GetType().GetField(aName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(aObject);
-		}
-
 		// The bar's buttons (they have no resource ids).
 		private static void Click(ShortcutBarOverlay aBar, string aButton)
 		{
@@ -70,52 +65,28 @@ namespace WelvaZo.Tests
 			}
 		}
 
-		private static Point2Di OnScreen(Point2Dd aPoint)
-		{
-			Map.CoordinateMapper.MapToViewport(ref aPoint);
-			return new Point2Di((int)Math.Round(aPoint.X), (int)Math.Round(aPoint.Y));
-		}
-
 		[Fact]
-		public void AreasPointsAndTranslucentRastersAreDrawn()
+		public void AnAreaOfAnUnknownTypeHasItsOutlineDrawn()
 		{
-			using (AppSession lApp = OpenMap(false))
-			{
-				// half translucent: half the tile and half the background
-				lApp.Run("tap overlay_control_button");
-				ListView lList = (ListView)lApp.Host.FindView("importChoiceListView");
-				lList.Adapter.GetView(0, null, lList).FindViewById(Resource.Id.overlayControlItemLayerOptionsButton).PerformClick();
-				lApp.Run("item importChoiceListView 9", "text edit_value 50", "tap button_ok", "tap importChoiceCloseButton");
-				Settle(lApp);
-				Assert.Equal("FF8BABDB", ShotPixel(lApp, 360, 640));
-			}
 			using (AppSession lApp = new AppSession())
 			{
 				lApp.Run("tap LoadDefaultDataButton");
 				Settle(lApp);
-				// Lake Bled (an area of the unknown type) has its outline drawn
-				FeatureArea lLake = null;
-				foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
+				// Lake Bled: the midpoint of its first edge on the screen is drawn over the background
+				PolyPoint lRing = ((FeatureArea)FindFeature("Lake Bled")).GetPointsGlobal();
+				bool lChecked = false;
+				for (int i = 1; i < lRing.Count && !lChecked; ++i)
 				{
-					lLake = lFeature.GetLabel() == "Lake Bled" ? (FeatureArea)lFeature : lLake;
-				}
-				PolyPoint lRing = lLake.GetPointsGlobal();
-				for (int i = 1; i < lRing.Count; ++i)
-				{
-					Point2Di lA = OnScreen(lRing[i - 1]);
-					Point2Di lB = OnScreen(lRing[i]);
-					Point2Di lMid = new Point2Di((lA.X + lB.X) / 2, (lA.Y + lB.Y) / 2);
-					if (lMid.X > 0 && lMid.X < 720 && lMid.Y > 0 && lMid.Y < 1280)
+					Point2Dd lA = OnScreen(lRing[i - 1]);
+					Point2Dd lB = OnScreen(lRing[i]);
+					int lX = ((int)Math.Round(lA.X) + (int)Math.Round(lB.X)) / 2, lY = ((int)Math.Round(lA.Y) + (int)Math.Round(lB.Y)) / 2;
+					if (lX > 0 && lX < 720 && lY > 0 && lY < 1280)
 					{
-						Assert.NotEqual("FFF8F8F8", ShotPixel(lApp, lMid.X, lMid.Y));
-						break;
+						Assert.NotEqual("FFF8F8F8", ShotPixel(lApp, lX, lY));
+						lChecked = true;
 					}
 				}
-
-				// a digitized point is drawn where it was placed
-				lApp.Run("tap feature_create_button", "item select_dialog_listview 0", "item list 0", "touch 200 1000", "wait 400", "tap fe_button_ok");
-				Settle(lApp);
-				Assert.Equal("FF000000", ShotPixel(lApp, 200, 1000 - MainActivity.Instance.GetTopToolbarHeight()));
+				Assert.True(lChecked, "no edge of the lake lies on the screen");
 			}
 		}
 

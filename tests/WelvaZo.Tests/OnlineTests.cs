@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Reflection;
-using System.Threading;
 using Android.Graphics;
 using Bitmap = Android.Graphics.Bitmap;
 using Color = Android.Graphics.Color;
@@ -16,83 +13,20 @@ using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
-	/// <summary>
-	/// A small web server on 127.0.0.1 answering with a function of the request.
-	/// </summary>
-	public sealed class LoopbackServer : IDisposable
-	{
-		private readonly HttpListener mListener = new HttpListener();
-		private readonly Func<HttpListenerRequest, HttpListenerResponse, byte[]> mAnswer;
-
-		public LoopbackServer(Func<HttpListenerRequest, HttpListenerResponse, byte[]> aAnswer)
-		{
-			mAnswer = aAnswer;
-			for (int lPort = 18000 + Environment.ProcessId % 1000; ; lPort += 7)
-			{
-				try
-				{
-					mListener.Prefixes.Clear();
-					mListener.Prefixes.Add("http://127.0.0.1:" + lPort + "/");
-					mListener.Start();
-					Url = "http://127.0.0.1:" + lPort + "/";
-					break;
-				}
-				catch (HttpListenerException)
-				{
-				}
-			}
-			new Thread(Serve) { IsBackground = true }.Start();
-		}
-
-		public string Url { get; }
-
-		public List<string> Requests { get; } = new List<string>();
-
-		private void Serve()
-		{
-			while (mListener.IsListening)
-			{
-				HttpListenerContext lContext;
-				try
-				{
-					lContext = mListener.GetContext();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				lock (Requests)
-				{
-					Requests.Add(lContext.Request.Url.PathAndQuery);
-				}
-				byte[] lBody = mAnswer(lContext.Request, lContext.Response);
-				lContext.Response.OutputStream.Write(lBody, 0, lBody.Length);
-				lContext.Response.Close();
-			}
-		}
-
-		public void Dispose()
-		{
-			mListener.Close();
-		}
-	}
-
 	public class OnlineTests : IDisposable
 	{
 		private const string FreeOsmName = "OpenStreetMap.org Global Street Maps";
-
-		static OnlineTests()
-		{
-			// Any request for another host (the vendor's source list) goes to a closed local port.
-			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9", true);
-		}
 
 		private static byte[] Png(Color aColor)
 		{
 			Bitmap lBitmap = Bitmap.CreateBitmap(256, 256, Bitmap.Config.Argb8888);
 			for (int y = 0; y < 256; y++)
+			{
 				for (int x = 0; x < 256; x++)
+				{
 					lBitmap.SetPixel(x, y, aColor);
+				}
+			}
 			using (MemoryStream lStream = new MemoryStream())
 			{
 				lBitmap.Compress(Bitmap.CompressFormat.Png, 100, lStream);
@@ -337,7 +271,9 @@ namespace WelvaZo.Tests
 					lOut = lApp.Run("text edit_value 2", "tap button_ok", "text TextEditValue " + FreeOsmName, "tap OK", "wait 3000");
 					Assert.Contains("window closed: TextInputDialog", lOut);
 					for (int i = 0; i < 50 && !File.Exists(FileSysUtils.GetSavedOnlineDataSourceFilename()); i++)
+					{
 						lApp.Run("wait 200");
+					}
 				}
 				lSavedDir = System.IO.Path.Combine(FileSysUtils.GetSavedOnlineDataDirectory(), FreeOsmName);
 				Assert.True(Directory.GetFiles(lSavedDir, "*.png", SearchOption.AllDirectories).Length >= 2);
@@ -360,7 +296,9 @@ namespace WelvaZo.Tests
 				Assert.Contains("\"" + Localization.GetString("cannot_delete_saved_source_in_use") + "\"", lOut);
 				lApp.Run("tap button1");
 				while (Map.Instance.GetOnlineOverlays(true).Count > 0)
+				{
 					Map.Instance.UnloadOverlay(0);
+				}
 				lOut = lApp.Run("tap layout_online_data_delete", "dump");
 				Assert.DoesNotContain(FreeOsmName, lOut);
 				Assert.False(Directory.Exists(lSavedDir));

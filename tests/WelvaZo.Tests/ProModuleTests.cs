@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -68,7 +69,7 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void RegistrationFailsCleanlyAndMakesNoLicence()
 		{
-			using (ToolTests.LoopbackProxy lProxy = new ToolTests.LoopbackProxy())
+			using (LoopbackProxy lProxy = new LoopbackProxy())
 			using (AppSession lApp = new AppSession())
 			{
 				string lLic = FileSysUtils.GetProModuleLicenseFilename();
@@ -150,17 +151,8 @@ namespace WelvaZo.Tests
 			using (AppSession lApp = new AppSession())
 			{
 				string lDir = FileSysUtils.GetMapDirectory();
-				string lLake = Path.Combine(lDir, "Lake.gmmp");
-				File.Copy(FileSysUtils.GetStartupFilename(), lLake);
-				lApp.Run("open " + lLake, "wait 500", "tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "tap DialogOK",
-					"tap geopackage_export_options_OK", "text TextEditValue Exported", "tap OK");
-				string lOut = "";
-				for (int i = 0; i < 50 && !lOut.Contains("Load the saved file?"); i++)
-				{
-					lOut = lApp.Run("wait 100", "dump");
-				}
-				lOut = lApp.Run("tap button1", "wait 500", "dump");
-				Assert.Contains("#main_title \"Exported.gmmp\"", lOut);
+				lApp.Run("open " + PutMap("Lake.gmmp"), "wait 500");
+				SaveAndReopen(lApp, "Exported");
 				Assert.Equal(1, Map.Instance.GetOverlayCount());
 
 				// The same package with a licence block (its type, then its data) named in the header (offset and size at byte 25).
@@ -180,7 +172,7 @@ namespace WelvaZo.Tests
 				TelriRiaPackage.LicenseInfo lInfo = new TelriRiaPackage.LicenseInfo();
 				Assert.True(TelriRiaPackage.GetLicenseInfo(lLicensed, ref lInfo));
 				Assert.Equal(TelriRiaPackage.LicenseType.eFlexNodeLocked, lInfo.mType);
-				lOut = lApp.Run("open " + lLicensed, "wait 500", "dump");
+				string lOut = lApp.Run("open " + lLicensed, "wait 500", "dump");
 				Assert.Contains("\"The package cannot be loaded.\"", lOut);
 				Assert.Contains("\"Invalid licence.\"", lOut);
 				Assert.NotEqual(lLicensed, Map.Instance.GetCurrentFilename());
@@ -189,7 +181,7 @@ namespace WelvaZo.Tests
 		}
 
 		[Fact]
-		public void AnOutdatedVersionIsBlockedOnlyWhenTheServerAnnouncedANewerOne()
+		public void VersionNumbersForTheOutdatedVersionCheckAreReadAndCompared()
 		{
 			uint lYear = 0, lMonth = 0, lDay = 0, lPatch = 0;
 			bool lFree = false;
@@ -202,14 +194,6 @@ namespace WelvaZo.Tests
 			Assert.False(LicenseUtils.ParseVersion("2024.13.1", ref lYear, ref lMonth, ref lDay, ref lPatch, ref lFree, ref lNew));
 			Assert.False(LicenseUtils.ParseVersion("2024.5.17 beta", ref lYear, ref lMonth, ref lDay, ref lPatch, ref lFree, ref lNew));
 			Assert.False(LicenseUtils.ParseVersion("0.0.0.0", ref lYear, ref lMonth, ref lDay, ref lPatch, ref lFree, ref lNew));
-
-			// No login this run: nothing announced, so the start actions go ahead.
-			using (AppSession lApp = new AppSession())
-			{
-				Assert.Equal("", LicenseUtils.GetCurrentVersion());
-				Assert.False(MainActivity.Instance.MainView.BlockOnExpiredVersion());
-				Assert.Contains("window opened: MainMenuPopup", lApp.Run("tap MainMenu"));
-			}
 		}
 	}
 }

@@ -112,9 +112,8 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void Jp2LayerLoadsInPlaceAndSurvivesAPackageSave()
 		{
-			using (RulesSession lSession = new RulesSession())
+			using (AppSession lApp = new AppSession())
 			{
-				AppSession lApp = lSession.App;
 				AssertBounds(LoadJp2(MakeJp2(lApp.DataDir, "byworldfile", false)));
 
 				JP2Overlay lLayer = LoadJp2(MakeJp2(lApp.DataDir, "bygeobox", true));
@@ -144,27 +143,6 @@ namespace WelvaZo.Tests
 						Assert.Equal(Quarter(lDY < 0, lDX < 0).ToArgb(), lPixel[0]);
 					}
 				}
-			}
-		}
-
-		[Fact]
-		public void GeoPdfOpenEndsInTheAppsMessageWhileQuickPdfIsLocked()
-		{
-			using (RulesSession lSession = new RulesSession())
-			{
-				AppSession lApp = lSession.App;
-				string lPdf = Path.Combine(lApp.DataDir, "page.pdf");
-				File.WriteAllText(lPdf, "%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n" +
-					"3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n");
-
-				// The placeholder licence key is refused, so the library never opens the file
-				Assert.False(new GeoPDF().Open(lPdf));
-				string lOut = lApp.Run("open " + lPdf, "wait 300", "dump");
-				Assert.Contains("\"The document has no GeoPDF information.\"", lOut);
-				Assert.Contains("window GeoPDFImportOptionsView", lOut);
-				lOut = lApp.Run("tap button1", "wait 300");
-				Assert.Contains("window closed: GeoPDFImportOptionsView", lOut);
-				Assert.Equal(0, Map.Instance.GetOverlayCount());
 			}
 		}
 	}

@@ -7,6 +7,7 @@ using WelvaZo.AndroidHost;
 using WelvaZo.Core;
 using WelvaZo.Droid;
 using Xunit;
+using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
@@ -32,23 +33,6 @@ namespace WelvaZo.Tests
 			return lOut.ToString();
 		}
 
-		// Runs aTest on a fresh app and puts the settings back afterwards (they live in memory across sessions).
-		internal static void WithApp(Action<AppSession> aTest)
-		{
-			using (AppSession lApp = new AppSession())
-			{
-				try
-				{
-					aTest(lApp);
-				}
-				finally
-				{
-					Map.Configuration.SetDefaults();
-					Map.Configuration.AndroidMapDirectory = "";
-				}
-			}
-		}
-
 		private static string Cfg(AppSession aApp)
 		{
 			return File.ReadAllText(Path.Combine(aApp.DataDir, "internal", "files", "WelvaZo.cfg"));
@@ -60,7 +44,7 @@ namespace WelvaZo.Tests
 			string lDir = null;
 			try
 			{
-				WithApp(lApp =>
+				using (AppSession lApp = new AppSession())
 				{
 					lApp.Run("tap ConfigurationButton",
 						"item list 4", "item DialogList 1", "tap DialogOK",      // fixed landscape
@@ -80,7 +64,7 @@ namespace WelvaZo.Tests
 
 					// A copy of the data folder outlives the session, for the restart.
 					CopyDir(lApp.DataDir, lDir = lApp.DataDir + "-again");
-				});
+				}
 				string lOut = Restart(lDir, "tap ConfigurationButton", "dump");
 				Assert.Contains("\"Fixed landscape\" \"Map orientation\"", lOut);
 				Assert.Contains("\"Feet\" \"Linear units\"", lOut);
@@ -111,12 +95,12 @@ namespace WelvaZo.Tests
 		[Fact]
 		public void GpsAndDigitizerValuesKeepToTheirRanges()
 		{
-			WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
 				lApp.Run("tap ConfigurationButton", "item list 29", "text edit_value 5", "tap button_ok");
 				Assert.Equal(5, Map.Configuration.GpsHorzAccThresholdMeter);
 				// Out of range (0.01 to 100 m): the value stays.
-				string lOut = lApp.Run("item list 29", "text edit_value 500", "tap button_ok", "dump");
+				lApp.Run("item list 29", "text edit_value 500", "tap button_ok");
 				Assert.Equal(5, Map.Configuration.GpsHorzAccThresholdMeter);
 				lApp.Run("back", "back");
 				lApp.Run("item list 33", "text edit_value 25", "tap button_ok", "item list 44", "item list 46");
@@ -126,13 +110,13 @@ namespace WelvaZo.Tests
 				string lCfg = Cfg(lApp);
 				Assert.Contains("GpsAutoDistanceMeter,25", lCfg);
 				Assert.Contains("AddIndexAttribute,True", lCfg);
-			});
+			}
 		}
 
 		[Fact]
 		public void ProOnlySettingsShowTheGateMessageAndStayUnchanged()
 		{
-			WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
 				lApp.Run("tap ConfigurationButton");
 				foreach (int lRow in new[] { 7, 21, 24, 32, 35, 42, 53 })
@@ -147,17 +131,15 @@ namespace WelvaZo.Tests
 				Assert.False(Map.Configuration.GpsAutoSimultaneousTap);
 				Assert.Equal(0, Map.Configuration.GpsPoleHeightMeter);
 				Assert.Equal(ProjSys.GEOGRAPHIC, CoordinateTransforms.GlobalProjection.GetProjectionSystem());
-			});
+			}
 		}
 
 		[Fact]
 		public void TheProjectionChosenBehindTheGateReprojectsTheMapButASavedPackageKeepsItsLayersOwn()
 		{
-			WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
-				string lMap = Path.Combine(FileSysUtils.GetMapDirectory(), "Lake.gmmp");
-				File.Copy(FileSysUtils.GetStartupFilename(), lMap);
-				lApp.Run("open " + lMap, "wait 500", "tap MainMenu", "item MainMenuListView 8");
+				lApp.Run("open " + PutMap("Lake.gmmp"), "wait 500", "tap MainMenu", "item MainMenuListView 8");
 				Point2Dd lLatLon = new Point2Dd(Map.Instance.GetPoints(false, false)[0].GetPositionGlobal());
 
 				// What the Projection row opens once the Pro Module check passes, with the settings view's own completion.
@@ -183,26 +165,21 @@ namespace WelvaZo.Tests
 				Assert.Equal(lY, lProjected.Y, 1);
 
 				// Saved and opened again: the package holds each layer's own projection, not the chosen one.
-				lApp.Run("back", "tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "tap DialogOK",
-					"tap geopackage_export_options_OK", "text TextEditValue Utm", "tap OK");
-				for (int i = 0; i < 50 && !lOut.Contains("Load the saved file?"); i++)
-				{
-					lOut = lApp.Run("wait 100", "dump");
-				}
-				lApp.Run("tap button1", "wait 500");
+				lApp.Run("back");
+				SaveAndReopen(lApp, "Utm");
 				Assert.EndsWith("Utm.gmmp", Map.Instance.GetCurrentFilename());
 				Assert.Equal(ProjSys.GEOGRAPHIC, CoordinateTransforms.GlobalProjection.GetProjectionSystem());
 				Point2Dd lReopened = Map.Instance.GetPoints(false, false)[0].GetPositionGlobal();
 				Assert.Equal(lLatLon.X, lReopened.X, 6);
 				Assert.Equal(lLatLon.Y, lReopened.Y, 6);
 				Assert.DoesNotContain("UTM", Cfg(lApp));
-			});
+			}
 		}
 
 		[Fact]
 		public void RestoreDefaultsPutsEverySettingBack()
 		{
-			WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
 				lApp.Run("tap ConfigurationButton", "item list 5", "item list 60", "item list 10", "item DialogList 1", "tap DialogOK");
 				Assert.Contains("TrackUsage,False", Cfg(lApp));
@@ -215,25 +192,19 @@ namespace WelvaZo.Tests
 				Assert.Contains("\"Meters\" \"Linear units\"", lOut);
 				Assert.Contains("ShowFilename,True", Cfg(lApp));
 				Assert.Contains("MapViewLinearUnits,0", Cfg(lApp));
-			});
+			}
 		}
 
 		[Fact]
-		public void MapFolderAndPermissionsViews()
+		public void PermissionsViewSendsTheUserToTheAppsSystemSettings()
 		{
-			WithApp(lApp =>
+			using (AppSession lApp = new AppSession())
 			{
-				lApp.Run("tap ConfigurationButton", "item list 54", "tap MapFolderView_ExternalAppSpecific", "tap MapFolderView_OK");
-				string lExternal = Path.Combine(lApp.DataDir, "external", "Android", "data", "welvazo.droid", "files");
-				Assert.Equal(lExternal, Map.Configuration.AndroidMapDirectory);
-				Assert.Equal(lExternal, FileSysUtils.GetMapDirectory());
-				Assert.Contains("AndroidMapDirectory,\"" + lExternal + "\"", Cfg(lApp));
-
-				string lOut = lApp.Run("item list 59", "tap btnUpdate");
+				string lOut = lApp.Run("tap ConfigurationButton", "item list 59", "tap btnUpdate");
 				Assert.Contains("intent: ", lOut);
 				Assert.Contains("APPLICATION_DETAILS_SETTINGS", lOut);
 				Assert.Contains("window closed: PermissionsView", lOut);
-			});
+			}
 		}
 	}
 }

@@ -9,7 +9,9 @@ using Xunit;
 
 namespace WelvaZo.Tests
 {
-	// Helpers the test files share: test maps written by the test, waiting for the map to draw, reading shots.
+	// Helpers the test files share: test maps and GeoPackage geometries written by the test, opening, saving and
+	// reopening maps, waiting for the screen and the map to draw, reading shots, the Control Center, private fields,
+	// GPS fixes.
 	internal static class TestMaps
 	{
 		// A GeoPackage (EPSG:4326, lon 10..10.1, lat 50..50.1) with a one-tile raster table "photo" and, with aPoints,
@@ -30,7 +32,7 @@ namespace WelvaZo.Tests
 					"INSERT INTO gpkg_tile_matrix VALUES ('photo', 0, 1, 1, 64, 64, 0.0015625, 0.0015625);");
 				for (int i = 1; aPoints && i <= 3; ++i)
 				{
-					Sql(lDb, "INSERT INTO places (geom, name) VALUES (@p0, @p1)", ToolTests.Geometry(1, 10.0 + 0.025 * i, 50.0 + 0.025 * i), "P" + i);
+					Sql(lDb, "INSERT INTO places (geom, name) VALUES (@p0, @p1)", Geometry(1, 10.0 + 0.025 * i, 50.0 + 0.025 * i), "P" + i);
 				}
 				Bitmap lTile = Bitmap.CreateBitmap(64, 64, Bitmap.Config.Argb8888);
 				int[] lPixels = new int[64 * 64];
@@ -56,10 +58,35 @@ namespace WelvaZo.Tests
 			Assert.True(lDB.RegisterGeometry("pts", "geometry", "POINT", 4326));
 			foreach (double lD in new double[] { -0.01, 0.01 })
 			{
-				Assert.True(lDB.AddFeatureData("pts", new AttrValueList(), ToolTests.Geometry(1, aLon + lD, aLat + lD)));
+				Assert.True(lDB.AddFeatureData("pts", new AttrValueList(), Geometry(1, aLon + lD, aLat + lD)));
 			}
 			lDB.Close();
 			return lFile;
+		}
+
+		// GeoPackage binary: header without envelope, then little-endian WKB (1 point, 3 polygon of one ring).
+		internal static byte[] Geometry(int aType, params double[] aXY)
+		{
+			MemoryStream lStream = new MemoryStream();
+			BinaryWriter lW = new BinaryWriter(lStream);
+			lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
+			lW.Write(4326);
+			lW.Write((byte)1);
+			lW.Write(aType);
+			if (aType == 3)
+			{
+				lW.Write(1);
+				lW.Write(aXY.Length / 2);
+			}
+			else if (aType == 2)
+			{
+				lW.Write(aXY.Length / 2);
+			}
+			foreach (double lV in aXY)
+			{
+				lW.Write(lV);
+			}
+			return lStream.ToArray();
 		}
 
 		// The tables of a GeoPackage that the app reads, with WGS 84 (EPSG:4326) as its spatial reference system.
@@ -89,6 +116,42 @@ namespace WelvaZo.Tests
 			lApp.Run("open " + MakeMap(lApp, aPoints));
 			Settle(lApp);
 			return lApp;
+		}
+
+		// A map in the map folder (or in aDir): the bundled sample (three points, a line, an area) under another name.
+		internal static string PutMap(string aName, string aDir = null)
+		{
+			string lDir = aDir ?? FileSysUtils.GetMapDirectory();
+			Directory.CreateDirectory(lDir);
+			string lPath = System.IO.Path.Combine(lDir, aName);
+			File.Copy(FileSysUtils.GetStartupFilename(), lPath);
+			return lPath;
+		}
+
+		// Runs the UI until the screen shows aText (loads, saves and tools finish on a worker thread); returns the screen.
+		internal static string WaitFor(AppSession aApp, string aText)
+		{
+			string lOut = "";
+			for (int i = 0; i < 100 && !lOut.Contains(aText); i++)
+			{
+				lOut = aApp.Run("wait 100", "dump");
+			}
+			return lOut;
+		}
+
+		// Opens aFile as another app hands it over, and waits for the map to load.
+		internal static void Open(AppSession aApp, string aFile)
+		{
+			// the map outlives the activity, as in the app's process: start from an empty map
+			Map.Instance.UnloadAll();
+			aApp.Run("open " + aFile);
+			WaitFor(aApp, "#toolbox_button");
+		}
+
+		// The map's layers, in draw order.
+		internal static OverlayList Overlays()
+		{
+			return Field<OverlayList>(Map.Instance, "mOverlays");
 		}
 
 		// Lets the render timer take the pending request and the UI thread draw it.
@@ -124,6 +187,35 @@ namespace WelvaZo.Tests
 			return lPixel[0];
 		}
 
+		// Where the map point aPoint (global coordinates) is drawn on the screen.
+		internal static Point2Dd OnScreen(Point2Dd aPoint)
+		{
+			Map.CoordinateMapper.MapToViewport(ref aPoint);
+			return aPoint;
+		}
+
+		// Opens the Control Center on the options of layer aLayer.
+		internal static void OpenLayerOptions(AppSession aApp, int aLayer)
+		{
+			aApp.Run("tap overlay_control_button");
+			Android.Widget.ListView lList = (Android.Widget.ListView)aApp.Host.FindView("importChoiceListView");
+			lList.Adapter.GetView(aLayer, null, lList).FindViewById(Resource.Id.overlayControlItemLayerOptionsButton).PerformClick();
+		}
+
+		// The private instance field aName of aObject, declared by its class or a base class.
+		internal static T Field<T>(object aObject, string aName)
+		{
+			for (Type lType = aObject.GetType(); lType != null; lType = lType.BaseType)
+			{
+				System.Reflection.FieldInfo lField = lType.GetField(aName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				if (lField != null)
+				{
+					return (T)lField.GetValue(aObject);
+				}
+			}
+			throw new MissingFieldException(aObject.GetType().Name, aName);
+		}
+
 		internal static Feature FindFeature(string aLabel)
 		{
 			foreach (Feature lFeature in Map.Instance.GetFeatures(true, true, true, false, false))
@@ -139,11 +231,19 @@ namespace WelvaZo.Tests
 		// Saves the map as a package through Save map as (images and audio embedded, the default), and opens the saved file again.
 		internal static void SaveAndReopen(AppSession aApp, string aName)
 		{
-			string lOut = aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
-				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK", "wait 500", "dump");
-			Assert.Contains("The map was saved.", lOut);
+			aApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "item DialogList 0", "tap DialogOK",
+				"tap geopackage_export_options_OK", "text TextEditValue " + aName, "tap OK");
+			Assert.Contains("The map was saved.", WaitFor(aApp, "The map was saved."));
 			aApp.Run("tap button1", "wait 500");
 			Assert.Equal(aName + ".gmmp", ((Android.Widget.TextView)MainActivity.Instance.FindViewById(Resource.Id.main_title)).Text);
+		}
+
+		// The map's current GPS fix; there must be one.
+		internal static GpsLocation GpsFix()
+		{
+			GpsLocation lFix = null;
+			Assert.True(Map.Instance.GetCurrentGpsLocation(ref lFix));
+			return lFix;
 		}
 
 		// The NMEA sentence with its "$" and "*hh" checksum.

@@ -1,9 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
@@ -39,31 +35,6 @@ namespace WelvaZo.Tests
 				Sql(lDb, "INSERT INTO mast (geom, name) VALUES (@p0, 'mast')", Geometry(1, GridLeft + 16 * GridCell, GridBottom + 32 * GridCell));
 			}
 			return lFile;
-		}
-
-		// GeoPackage binary: header without envelope, then little-endian WKB (1 point, 3 polygon of one ring).
-		internal static byte[] Geometry(int aType, params double[] aXY)
-		{
-			MemoryStream lStream = new MemoryStream();
-			BinaryWriter lW = new BinaryWriter(lStream);
-			lW.Write(new byte[] { (byte)'G', (byte)'P', 0, 1 });
-			lW.Write(4326);
-			lW.Write((byte)1);
-			lW.Write(aType);
-			if (aType == 3)
-			{
-				lW.Write(1);
-				lW.Write(aXY.Length / 2);
-			}
-			else if (aType == 2)
-			{
-				lW.Write(aXY.Length / 2);
-			}
-			foreach (double lV in aXY)
-			{
-				lW.Write(lV);
-			}
-			return lStream.ToArray();
 		}
 
 		// Writes the app's packed elevation grid (.gmg) over the test grid: one resolution layer of 2 x 2 tiles
@@ -126,39 +97,13 @@ namespace WelvaZo.Tests
 			return lGrid;
 		}
 
-		internal static OverlayList Overlays()
-		{
-			return (OverlayList)typeof(Map).GetField("mOverlays", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Map.Instance);
-		}
-
 		// Taps the map where the global point aX, aY is drawn.
 		private static string TapAt(AppSession aApp, double aX, double aY)
 		{
-			Point2Dd lP = new Point2Dd(aX, aY);
-			Map.CoordinateMapper.MapToViewport(ref lP);
+			Point2Dd lP = OnScreen(new Point2Dd(aX, aY));
 			// the map view starts below the status bar and the toolbar
 			lP.Y += MainActivity.Instance.GetStatusBarHeight() + MainActivity.Instance.GetTopToolbarHeight();
 			return aApp.Run(FormattableString.Invariant($"touch {lP.X:0} {lP.Y:0}"), "wait 400");
-		}
-
-		// Opens aFile as another app hands it over, and waits for the map to load.
-		internal static void Open(AppSession aApp, string aFile)
-		{
-			// the map outlives the activity, as in the app's process: start from an empty map
-			Map.Instance.UnloadAll();
-			aApp.Run("open " + aFile);
-			WaitFor(aApp, "#toolbox_button");
-		}
-
-		// Runs the UI until aText shows (the tools finish on a worker thread).
-		internal static string WaitFor(AppSession aApp, string aText)
-		{
-			string lOut = "";
-			for (int i = 0; i < 100 && !lOut.Contains(aText); i++)
-			{
-				lOut = aApp.Run("wait 100", "dump");
-			}
-			return lOut;
 		}
 
 		private static double Number(string aText, string aLabel)
@@ -294,53 +239,6 @@ namespace WelvaZo.Tests
 				Assert.True(lSeen(lX + 10 * GridCell, lY + 5 * GridCell));
 				Assert.False(lSeen(lX + 24 * GridCell, lY));
 				Assert.False(lSeen(lX + 28 * GridCell, lY - 5 * GridCell));
-			}
-		}
-
-		// A web proxy on 127.0.0.1 for HttpClient and WebRequest that notes the first line of each request and answers
-		// it with mBody (403 when null), so nothing leaves the machine.
-		internal sealed class LoopbackProxy : IDisposable
-		{
-			private readonly TcpListener mListener = new TcpListener(IPAddress.Loopback, 0);
-			private readonly IWebProxy mSaved = HttpClient.DefaultProxy;
-			private readonly IWebProxy mSavedWebRequest = WebRequest.DefaultWebProxy;
-			public string mBody;
-			public string mRequests = "";
-
-			public LoopbackProxy()
-			{
-				mListener.Start();
-				HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)mListener.LocalEndpoint).Port);
-				Task.Run(() =>
-				{
-					try
-					{
-						while (true)
-						{
-							using (TcpClient lClient = mListener.AcceptTcpClient())
-							{
-								NetworkStream lStream = lClient.GetStream();
-								byte[] lBuf = new byte[8192];
-								int lLen = lStream.Read(lBuf, 0, lBuf.Length);
-								lock (this) mRequests += System.Text.Encoding.ASCII.GetString(lBuf, 0, lLen).Split('\r')[0] + "\n";
-								byte[] lBody = System.Text.Encoding.UTF8.GetBytes(mBody ?? "");
-								byte[] lHead = System.Text.Encoding.ASCII.GetBytes((mBody == null ? "HTTP/1.1 403 Forbidden" : "HTTP/1.1 200 OK") + "\r\nContent-Type: text/xml\r\nContent-Length: " + lBody.Length + "\r\nConnection: close\r\n\r\n");
-								lStream.Write(lHead, 0, lHead.Length);
-								lStream.Write(lBody, 0, lBody.Length);
-							}
-						}
-					}
-					catch (Exception)
-					{
-					}
-				});
-			}
-
-			public void Dispose()
-			{
-				HttpClient.DefaultProxy = mSaved;
-				WebRequest.DefaultWebProxy = mSavedWebRequest;
-				mListener.Stop();
 			}
 		}
 
