@@ -206,7 +206,7 @@ namespace WelvaZo.AndroidHost
             Host.DispatchTouchEvent(MotionEvent.Obtain(lDown, SystemClock.UptimeMillis(), MotionEventActions.Up, aX - lHalf, aY, 0));
         }
 
-        // The camera, gallery or file picker answers the last request with aFile.
+        // The camera, file picker or document picker answers the last request with aFile.
         private void Result(string aFile)
         {
             Intent lData = new Intent((string)null);
