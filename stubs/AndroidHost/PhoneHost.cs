@@ -2,10 +2,12 @@
 // folder, a display of the given size, the UI looper, MainActivity's lifecycle, and the user, the
 // sensors and the other apps, driven one command a line. Tests drive the same class.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 using Android.App;
 using Android.Content;
@@ -54,12 +56,30 @@ namespace WelvaZo.AndroidHost
             mOut.WriteLine("launched MainActivity");
         }
 
-        // Reads one command a line until quit or the end of the input.
+        // Reads one command a line until quit or the end of the input. While the user types, the UI thread
+        // goes on running posted work and timers, as a phone's does.
         public void Run(TextReader aIn)
         {
-            string lLine;
-            while ((lLine = aIn.ReadLine()) != null)
+            BlockingCollection<string> lLines = new BlockingCollection<string>();
+            Thread lReader = new Thread(() =>
             {
+                string lRead;
+                while ((lRead = aIn.ReadLine()) != null)
+                {
+                    lLines.Add(lRead);
+                }
+                lLines.CompleteAdding();
+            });
+            lReader.IsBackground = true;
+            lReader.Start();
+            string lLine;
+            while (!lLines.IsCompleted)
+            {
+                if (!lLines.TryTake(out lLine))
+                {
+                    Settle();
+                    continue;
+                }
                 lLine = lLine.Trim();
                 if (lLine.Length == 0 || lLine.StartsWith("#"))
                 {
@@ -95,8 +115,8 @@ namespace WelvaZo.AndroidHost
                 case "drag": Drag(Float(lArgs[1]), Float(lArgs[2]), Float(lArgs[3]), Float(lArgs[4])); break;
                 case "pinch": Pinch(Float(lArgs[1]), Float(lArgs[2]), Float(lArgs[3])); break;
                 case "back": Host.Back(); break;
-                case "open": Activity.HostDeliverNewIntent(ViewIntent(lArgs[1])); break;
-                case "result": Result(lArgs[1]); break;
+                case "open": Activity.HostDeliverNewIntent(ViewIntent(aLine.Substring(4).Trim())); break;
+                case "result": Result(aLine.Substring(6).Trim()); break;
                 case "cancel": Host.DeliverResult(Activity, mRequestCode, Android.App.Result.Canceled, null); break;
                 case "gps": LocationManager.HostReportLocation(Double(lArgs[1]), Double(lArgs[2]), lArgs.Length > 3 ? Double(lArgs[3]) : double.NaN, lArgs.Length > 4 ? Float(lArgs[4]) : float.NaN); break;
                 case "nmea": LocationManager.HostReportNmea(aLine.Substring(5).Trim()); break;
@@ -151,7 +171,12 @@ namespace WelvaZo.AndroidHost
 
         private void Tap(string aIdName)
         {
-            FindView(aIdName).PerformClick();
+            View lView = FindView(aIdName);
+            if (!lView.Enabled)
+            {
+                mOut.WriteLine(aIdName + " is not enabled");
+            }
+            lView.PerformClick();
         }
 
         private void Text(string aIdName, string aValue)
@@ -254,6 +279,10 @@ namespace WelvaZo.AndroidHost
             if (aView is TextView lText && !string.IsNullOrEmpty(lText.Text))
             {
                 lLine += " \"" + lText.Text.Replace("\n", "\\n") + "\"";
+            }
+            if (aView is Android.Webkit.WebView lWeb && lWeb.Url != null)
+            {
+                lLine += " url " + lWeb.Url;
             }
             if (!aView.Enabled)
             {

@@ -34,6 +34,8 @@ namespace WelvaZo.AndroidHost
             PhoneHost lHost = new PhoneHost(lDataDir, lWidth, lHeight, Console.Out);
             lHost.Launch();
             lHost.Run(Console.In);
+            // Closing the app ends its process, as on a phone, whatever threads the app still runs.
+            Environment.Exit(0);
             return 0;
         }
 

@@ -72,11 +72,8 @@ namespace WelvaZo.Tests
 		public void Dispose()
 		{
 			Host.Quit();
-			// The process ends with its threads: the map's auto save thread stops (its backup file stays).
-			if (Map.Instance != null)
-			{
-				typeof(Map).GetField("mIsAutoSaveEnabled", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Map.Instance, false);
-			}
+			// The process ends with its threads: the map's auto save thread stops.
+			Map.Instance?.EnableAutoSave(false);
 			try
 			{
 				Directory.Delete(DataDir, true);

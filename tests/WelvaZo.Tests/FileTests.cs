@@ -1,4 +1,5 @@
 using System.IO;
+using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
 using WelvaZo.Droid;
@@ -17,12 +18,14 @@ namespace WelvaZo.Tests
 			return aApp.Run("tap MainMenu", "item MainMenuListView " + aMenuRow, "item list_browse " + aRow, "wait 500");
 		}
 
-		// The "⋮" button of row aRow of the map list, then row aItem of its popup.
+		// A touch on the "⋮" button of row aRow of the map list, where it shows, then row aItem of its popup.
 		private static string MoreMenu(AppSession aApp, int aRow, int aItem)
 		{
 			ListView lList = (ListView)aApp.Host.FindView("list_browse");
-			lList.GetChildAt(aRow).FindViewById(Resource.Id.btn_more).PerformClick();
-			return aApp.Run("item ContextPopup_ListView " + aItem, "dump");
+			View lMore = lList.GetChildAt(aRow).FindViewById(Resource.Id.btn_more);
+			int[] lAt = new int[2];
+			lMore.GetLocationOnScreen(lAt);
+			return aApp.Run("touch " + (lAt[0] + lMore.Width / 2) + " " + (lAt[1] + lMore.Height / 2), "item ContextPopup_ListView " + aItem, "dump");
 		}
 
 		// A point added where the user taps, kept with the edit dialog's OK.

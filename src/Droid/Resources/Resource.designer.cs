@@ -114,6 +114,7 @@ namespace WelvaZo.Droid
 			public const int transport_pause = 0x7f020068;
 			public const int zoom_in = 0x7f020069;
 			public const int zoom_out = 0x7f02006a;
+			public const int icon_more = 0x7f02006b;
 		}
 		public partial class Layout
 		{

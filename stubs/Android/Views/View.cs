@@ -261,9 +261,10 @@ namespace Android.Views
 		{
 		}
 
+		// A disabled view does nothing, as on a phone.
 		public bool PerformClick()
 		{
-			if (Click == null)
+			if (Click == null || !Enabled)
 				return false;
 			Click(this, EventArgs.Empty);
 			return true;

@@ -1,5 +1,5 @@
 // Stand-in for Android.Webkit.WebView: keeps the address it was asked to show (no web engine here;
-// the host lists Url).
+// the host's dump prints Url).
 using Android.Content;
 using Android.Util;
 using Android.Widget;

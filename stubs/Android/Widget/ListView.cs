@@ -25,5 +25,11 @@ namespace Android.Widget
 				lTop += lHeight + DividerHeight;
 			}
 		}
+
+		// wrap_content: the rows one under the other, with the dividers between them.
+		internal override int ContentHeight(int aAvailable)
+		{
+			return System.Math.Min(aAvailable, ChildExtent(aAvailable, false, true) + DividerHeight * System.Math.Max(0, ChildCount - 1));
+		}
 	}
 }
