@@ -43,7 +43,7 @@ namespace WelvaZo.Core
 		{
 			new FormatInfo(Format.GMMP, ".gmmp", "WelvaZo Package (GMMP)", true, true),
 			new FormatInfo(Format.GPKG, ".gpkg", "GeoPackage (GPKG)", true, true),
-			new FormatInfo(Format.PDF, ".pdf", "GeoPDF (PDF)", true, true),
+			new FormatInfo(Format.PDF, ".pdf", "GeoPDF (PDF)", true, false),
 			new FormatInfo(Format.JPG, ".jpg .jpeg", "JPEG Image (JPG)", false, false),
 			new FormatInfo(Format.PNG, ".png", "PNG Image (PNG)", false, false)
 		};

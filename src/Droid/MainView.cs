@@ -759,7 +759,7 @@ namespace WelvaZo.Droid
                     file.WriteLine(temp);
                     temp = string.Format("Cut Area: {0} square meters", (int)mCutAndFillResult.mCutArea);
                     file.WriteLine(temp);
-                    temp = string.Format("File Volume: {0} cubic meters", (int)mCutAndFillResult.mFillVolume);
+                    temp = string.Format("Fill Volume: {0} cubic meters", (int)mCutAndFillResult.mFillVolume);
                     file.WriteLine(temp);
                     temp = string.Format("Fill Area: {0} square meters", (int)mCutAndFillResult.mFillArea);
                     file.WriteLine(temp);

@@ -1,5 +1,4 @@
 using System.IO;
-using Android.Views;
 using Android.Widget;
 using WelvaZo.Core;
 using WelvaZo.Droid;
@@ -22,10 +21,8 @@ namespace WelvaZo.Tests
 		private static string MoreMenu(AppSession aApp, int aRow, int aItem)
 		{
 			ListView lList = (ListView)aApp.Host.FindView("list_browse");
-			View lMore = lList.GetChildAt(aRow).FindViewById(Resource.Id.btn_more);
-			int[] lAt = new int[2];
-			lMore.GetLocationOnScreen(lAt);
-			return aApp.Run("touch " + (lAt[0] + lMore.Width / 2) + " " + (lAt[1] + lMore.Height / 2), "item ContextPopup_ListView " + aItem, "dump");
+			TouchView(aApp, lList.GetChildAt(aRow).FindViewById(Resource.Id.btn_more), 0.5, 0.5);
+			return aApp.Run("item ContextPopup_ListView " + aItem, "dump");
 		}
 
 		// A point added where the user taps, kept with the edit dialog's OK.
@@ -290,8 +287,9 @@ namespace WelvaZo.Tests
 				AddThumbnail(PutMap("Lake.gmmp"));
 				OpenFromMenu(lApp, 1);
 				AddPoint(lApp);
-				string lOut = lApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "tap DialogOK",
-					"item geopackage_export_options_listview 3", "item geopackage_export_options_listview 5", "dump");
+				// GeoPDF is read, not written: Save As offers GMMP and GeoPackage.
+				Assert.DoesNotContain("GeoPDF", lApp.Run("tap MainMenu", "item MainMenuListView 3", "item popup_options_list 1", "dump"));
+				string lOut = lApp.Run("tap DialogOK", "item geopackage_export_options_listview 3", "item geopackage_export_options_listview 5", "dump");
 				Assert.Contains("\"Include view bounds\" checked", lOut);
 				Assert.Contains("\"Double precision coordinates\" checked", lOut);
 				lOut = lApp.Run("tap geopackage_export_options_OK", "dump");

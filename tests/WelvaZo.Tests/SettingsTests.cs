@@ -52,7 +52,13 @@ namespace WelvaZo.Tests
 						"item list 10", "item DialogList 1", "tap DialogOK",     // feet
 						"item list 11",                                          // scale off
 						"item list 55",                                          // keep awake
-						"item list 56", "item DialogList 4", "tap DialogOK");    // log level Debug
+						"item list 56", "item DialogList 4", "tap DialogOK",     // log level Debug
+						"item list 3");                                          // background colour
+					// Red from the square's corner (a tap is taken once no double tap follows), made lighter on the lightness strip.
+					TouchView(lApp, lApp.Host.FindView("color_picker_huesaturation"), 0, 0);
+					lApp.Run("wait 500");
+					TouchView(lApp, lApp.Host.FindView("color_picker_slider_lightness"), 0.75, 0.5);
+					lApp.Run("tap color_picker_ok");
 					Assert.Equal(ScreenOrientation.Landscape, lApp.Host.Activity.RequestedOrientation);
 					Assert.True(lApp.Host.Activity.Window.Attributes.Flags.HasFlag(WindowManagerFlags.KeepScreenOn));
 					Assert.Equal(Configuration.LinearUnits.Feet, Map.Configuration.MapViewLinearUnits);
@@ -61,9 +67,14 @@ namespace WelvaZo.Tests
 					Assert.Contains("ShowScale,False", lCfg);
 					Assert.Contains("KeepAwake,True", lCfg);
 					Assert.Contains("ErrorLogLevel,4", lCfg);
+					Assert.Contains("BackgroundColor,255,127,127,255", lCfg);
 
 					// A copy of the data folder outlives the session, for the restart.
 					CopyDir(lApp.DataDir, lDir = lApp.DataDir + "-again");
+					// The map is drawn on the picked colour; it is closed again, so that the restart comes to the start screen.
+					lApp.Run("tap back_button", "tap LoadDefaultDataButton", "wait 2000");
+					Assert.Equal("FFFF7F7F", ShotPixel(lApp, 10, 10));
+					lApp.Run("tap MainMenu", "item MainMenuListView 6");
 				}
 				string lOut = Restart(lDir, "tap ConfigurationButton", "dump");
 				Assert.Contains("\"Fixed landscape\" \"Map orientation\"", lOut);

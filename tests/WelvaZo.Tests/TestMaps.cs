@@ -187,6 +187,14 @@ namespace WelvaZo.Tests
 			return lPixel[0];
 		}
 
+		// A touch on aView where it shows, at the fractions aX and aY of its width and height.
+		internal static string TouchView(AppSession aApp, Android.Views.View aView, double aX, double aY)
+		{
+			int[] lAt = new int[2];
+			aView.GetLocationOnScreen(lAt);
+			return aApp.Run("touch " + (int)(lAt[0] + aX * aView.Width) + " " + (int)(lAt[1] + aY * aView.Height));
+		}
+
 		// Where the map point aPoint (global coordinates) is drawn on the screen.
 		internal static Point2Dd OnScreen(Point2Dd aPoint)
 		{

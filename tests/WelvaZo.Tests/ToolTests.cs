@@ -177,6 +177,7 @@ namespace WelvaZo.Tests
 				string lReport = Directory.GetFiles(lApp.DataDir, "GmmVolumeCalc_*.txt", SearchOption.AllDirectories).Single();
 				Assert.Equal(FileSysUtils.GetMapDirectory(), Path.GetDirectoryName(lReport));
 				Assert.Contains("Cut Volume: " + (int)lCut + " cubic meters", File.ReadAllText(lReport));
+				Assert.Contains("Fill Volume: 0 cubic meters", File.ReadAllText(lReport));
 			}
 		}
 

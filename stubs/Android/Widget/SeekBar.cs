@@ -1,7 +1,9 @@
-// Stand-in for Android.Widget.SeekBar: a slider; ProgressChanged fires on every change of Progress.
+// Stand-in for Android.Widget.SeekBar: a slider that the user's touches move; ProgressChanged fires on every change
+// of Progress.
 using System;
 using Android.Content;
 using Android.Util;
+using Android.Views;
 
 namespace Android.Widget
 {
@@ -25,6 +27,18 @@ namespace Android.Widget
 		public SeekBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
 		public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+		// The user drags the bar: the progress follows the finger from the left end (0) to the right (Max).
+		public override bool OnTouchEvent(MotionEvent aEvent)
+		{
+			if (!Enabled || Width <= 0)
+				return false;
+			int lOld = base.Progress;
+			base.Progress = (int)System.Math.Round(Max * aEvent.GetX() / Width);
+			if (lOld != base.Progress)
+				ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, base.Progress, true));
+			return true;
+		}
 
 		public override int Progress
 		{
