@@ -695,6 +695,7 @@ namespace WelvaZo.Droid
         public void OnAdvancedGpsLocationUpdate(GpsLocation aLocation)
         {
             mGpsHasElevation = true;
+            MainView.SetAdvancedGpsDataValid(true);
             OnGpsLocation(aLocation);
         }
 

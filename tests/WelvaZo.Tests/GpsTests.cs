@@ -38,6 +38,9 @@ namespace WelvaZo.Tests
 				Assert.Equal(47.4, lInfo.mLatitude, 6);
 				Assert.Equal(2, lInfo.mNumSatsInView);
 				Assert.Contains("Using Rx1\\nGPS: 47.40000 N, 8.50000 E", lOut);
+				// A GPS-tap point made from the receiver's fix carries the receiver's data.
+				Assert.Contains("\"RTK fixed\" \"ADVGPS_FIXTYPE\"", lApp.Run("tap feature_create_button", "item select_dialog_listview 0", "item list 1", "touch 360 640", "wait 400", "dump"));
+				lApp.Run("tap fe_button_ok");
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
 				lApp.Run("wait 100");
 			}
