@@ -505,16 +505,23 @@ namespace WelvaZo.Droid
         }
 
         /// <summary>
-        /// A fix from the phone or an advanced GPS device: the map, the GPS average, and a track
-        /// being recorded (every GpsAutoDistanceMeter metres or GpsAutoTimeSec seconds) take it.
+        /// A fix from the phone or an advanced GPS device: the GPS average takes it (with its own
+        /// minimum accuracy); within the horizontal accuracy threshold, the map and a track being
+        /// recorded (every GpsAutoDistanceMeter metres or GpsAutoTimeSec seconds) take it too.
         /// </summary>
         private void OnGpsLocation(GpsLocation aLocation)
         {
-            MainView.UpdateGpsLocation(aLocation);
             if (MainView.GpsAverageController_IsActive() && MainView.GpsAverageController_IsCollecting())
             {
                 MainView.GpsAverageController_AddLocation(aLocation);
             }
+            // A less accurate fix is no current fix (GPS tap and strike and dip refuse to add a point) and no track vertex.
+            if (aLocation.mHorzAccuracy > Map.Configuration.GpsHorzAccThresholdMeter)
+            {
+                MainView.SetCurrentGpsLocationInvalid();
+                return;
+            }
+            MainView.UpdateGpsLocation(aLocation);
             if (mGpsTrackRecording && IsNextTrackLocation(aLocation))
             {
                 mLastTrackLocation = aLocation;

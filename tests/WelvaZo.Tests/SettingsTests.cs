@@ -110,6 +110,11 @@ namespace WelvaZo.Tests
 				string lCfg = Cfg(lApp);
 				Assert.Contains("GpsAutoDistanceMeter,25", lCfg);
 				Assert.Contains("AddIndexAttribute,True", lCfg);
+				// With the threshold at 5 m, a GPS tap refuses a 6 m fix and takes a 5 m one.
+				string lOut = lApp.Run("tap button1", "tap button_cancel", "tap back_button", "open " + MakePoints(lApp, "gps.gpkg", 8.5, 47.4), "wait 300", "tap toolbox_button", "item ToolboxMenu_List 0",
+					"tap feature_create_button", "item select_dialog_listview 0", "item list 1", "gps 47.4 8.5 400 6", "touch 360 640", "wait 400", "dump");
+				Assert.Contains("The point was not added: the GPS accuracy is below the threshold.", lOut);
+				Assert.Contains("window opened: FeatureEditView", lApp.Run("tap button1", "gps 47.4 8.5 400 5", "touch 360 640", "wait 400"));
 			}
 		}
 
