@@ -755,7 +755,7 @@ namespace WelvaZo.Droid
         public void SaveNmeaLogToMapFolder()
         {
             string lFilename = FileSysUtils.GetNmeaLogFileName(FileSysUtils.GetMapDirectory());
-            if (!MainView.SaveNmeaLog(lFilename))
+            if (!SaveNmeaLogZip(lFilename))
             {
                 new MessageDialog(Localization.GetString("core_title_error"), Localization.GetString("save_nmea_log"), MessageDialog.Type.OK).Show();
             }
@@ -764,7 +764,7 @@ namespace WelvaZo.Droid
         public void EmailNmeaLog()
         {
             string lFilename = FileSysUtils.GetNmeaLogFileName(FileSysUtils.GetTempDirectory());
-            if (MainView.SaveNmeaLog(lFilename))
+            if (SaveNmeaLogZip(lFilename))
             {
                 EmailFile(lFilename, "", Localization.GetString("nmea_stream"), "", "application/zip");
             }
@@ -773,10 +773,19 @@ namespace WelvaZo.Droid
         public void UploadNmeaLog()
         {
             string lFilename = FileSysUtils.GetNmeaLogFileName(FileSysUtils.GetTempDirectory());
-            if (MainView.SaveNmeaLog(lFilename))
+            if (SaveNmeaLogZip(lFilename))
             {
                 UploadFileToFileLocation(lFilename, "application/zip");
             }
+        }
+
+        // The log goes into the zip archive aZipFilename as a .txt file of the same name.
+        private bool SaveNmeaLogZip(string aZipFilename)
+        {
+            string lLogFilename = FileSysUtils.GetTempExportDirectory() + FileSysUtils.GetDirectorySeparator() + FileSysUtils.GetFileName(aZipFilename, false) + ".txt";
+            bool lSuccess = MainView.SaveNmeaLog(lLogFilename) && CompressionUtils.ZipFiles(new StringList { lLogFilename }, aZipFilename);
+            FileSysUtils.DeleteFile(lLogFilename);
+            return lSuccess;
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -287,7 +288,12 @@ namespace WelvaZo.Tests
 				lOut = lApp.Run("tap agil_done", "dump");
 				lApp.Run("item select_dialog_listview " + Row(lOut, "Save to map folder"), "wait 100");
 				string[] lLogs = Directory.GetFiles(FileSysUtils.GetMapDirectory(), "GmmNmeaLog_*.zip");
-				Assert.Single(lLogs);
+				using (ZipArchive lZip = ZipFile.OpenRead(Assert.Single(lLogs)))
+				{
+					ZipArchiveEntry lLog = Assert.Single(lZip.Entries);
+					Assert.Equal(Path.GetFileNameWithoutExtension(lLogs[0]) + ".txt", lLog.Name);
+					Assert.Contains("$GPGSV,1,1,02,05,60,090,45,07,30,180,38", new StreamReader(lLog.Open()).ReadToEnd());
+				}
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
 				lApp.Run("wait 100");
 				Assert.False(MainActivity.Instance.IsAdvancedGpsDeviceConnected());
