@@ -22,7 +22,7 @@ namespace WelvaZo.Droid
     /// </summary>
     public class MainActivity : Activity, ILocationListener, ISensorEventListener
     {
-        private enum Request { CameraAttach = 1, CameraQuickPicture, ImportFile, UploadFile }
+        private enum Request { CameraAttach = 1, CameraQuickPicture, ImportFile, UploadFile, RecordAudio }
 
         public static MainActivity Instance { get; private set; }
 
@@ -967,24 +967,26 @@ namespace WelvaZo.Droid
             return Build.VERSION.SdkInt >= BuildVersionCodes.M;
         }
 
-        // The host grants the permissions of the manifest at install.
         public bool IsLocationPermissionGranted()
         {
-            return true;
+            return CheckSelfPermission("android.permission.ACCESS_FINE_LOCATION") == Android.Content.PM.Permission.Granted;
         }
 
         public bool IsExternalStorageReadWritePermissionGranted()
         {
-            return true;
+            return CheckSelfPermission("android.permission.READ_EXTERNAL_STORAGE") == Android.Content.PM.Permission.Granted
+                   && CheckSelfPermission("android.permission.WRITE_EXTERNAL_STORAGE") == Android.Content.PM.Permission.Granted;
         }
 
         public bool IsRecordAudioPermissionGranted()
         {
-            return true;
+            return CheckSelfPermission("android.permission.RECORD_AUDIO") == Android.Content.PM.Permission.Granted;
         }
 
+        // Android asks the user; the audio view checks the answer when record is tapped again.
         public void RequestRecordAudioPermission()
         {
+            RequestPermissions(new string[] { "android.permission.RECORD_AUDIO" }, (int)Request.RecordAudio);
         }
 
         #endregion

@@ -100,6 +100,7 @@ namespace WelvaZo.AndroidHost
                 case "cancel": Host.DeliverResult(Activity, mRequestCode, Android.App.Result.Canceled, null); break;
                 case "gps": LocationManager.HostReportLocation(Double(lArgs[1]), Double(lArgs[2]), lArgs.Length > 3 ? Double(lArgs[3]) : double.NaN, lArgs.Length > 4 ? Float(lArgs[4]) : float.NaN); break;
                 case "nmea": LocationManager.HostReportNmea(aLine.Substring(5).Trim()); break;
+                case "permission": Activity.HostSetPermission(lArgs[1], lArgs[2] == "allow"); break;
                 case "sensor": SensorManager.HostReportSensor(Enum.Parse<SensorType>(lArgs[1], true), lArgs.Skip(2).Select(Float).ToArray()); break;
                 case "wait": Looper.MainLooper.RunFor(Int(lArgs[1])); break;
                 case "dump": Dump(); break;

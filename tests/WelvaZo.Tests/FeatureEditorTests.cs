@@ -156,6 +156,10 @@ namespace WelvaZo.Tests
 			using (AppSession lApp = new AppSession())
 			{
 				Digitize(lApp, 0);
+				// without the microphone permission, record asks for it
+				string lAsk = lApp.Run("permission android.permission.RECORD_AUDIO deny", "tap fe_button_audio", "tap transport_record", "dump", "tap button1", "back");
+				Assert.Contains("Recording audio needs the record audio permission. Enable it?", lAsk);
+				lApp.Run("permission android.permission.RECORD_AUDIO allow");
 				// a voice-quality MP4, then a CD-quality WAV chosen with the format button
 				string lOut = lApp.Run("item list_popup_feature_edit 2", "text TextEditValue Nest", "tap OK",
 					"tap fe_button_audio", "tap transport_record", "wait 1200", "tap transport_stop", "tap ok",

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.Content.PM;
+using Android.Graphics.Drawables;
 using Android.Views;
 using WelvaZo.AndroidHost;
 using WelvaZo.Core;
@@ -201,11 +202,14 @@ namespace WelvaZo.Tests
 		}
 
 		[Fact]
-		public void PermissionsViewSendsTheUserToTheAppsSystemSettings()
+		public void PermissionsViewShowsWhatIsGrantedAndSendsTheUserToTheAppsSystemSettings()
 		{
 			using (AppSession lApp = new AppSession())
 			{
-				string lOut = lApp.Run("tap ConfigurationButton", "item list 59", "tap btnUpdate");
+				lApp.Run("permission android.permission.RECORD_AUDIO deny", "tap ConfigurationButton", "item list 59");
+				Assert.Equal(Android.Graphics.Color.Red, ((ColorDrawable)lApp.Host.FindView("btnRecordAudio").Background).Color);
+				Assert.Equal(Android.Graphics.Color.Green, ((ColorDrawable)lApp.Host.FindView("btnLocation").Background).Color);
+				string lOut = lApp.Run("tap btnUpdate");
 				Assert.Contains("intent: ", lOut);
 				Assert.Contains("APPLICATION_DETAILS_SETTINGS", lOut);
 				Assert.Contains("window closed: PermissionsView", lOut);

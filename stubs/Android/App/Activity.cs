@@ -1,7 +1,9 @@
 // Stand-in for Android.App.Activity: a screen. Its content is a view tree in a window the size of the display;
 // the host runs its lifecycle (Host.Launch/Close) and answers StartActivityForResult (Host.DeliverResult).
+// RequestPermissions is answered on the UI thread as the phone's user has set the permissions (Context.HostSetPermission).
 using System;
 using Android.Content;
+using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
@@ -52,6 +54,14 @@ namespace Android.App
 		{
 			Host.OnStartActivity(aIntent, aRequestCode);
 		}
+
+		// The user answers each request as the permission stands in the phone's settings.
+		public void RequestPermissions(string[] aPermissions, int aRequestCode)
+		{
+			Looper.MainLooper.Post(() => OnRequestPermissionsResult(aRequestCode, aPermissions, Array.ConvertAll(aPermissions, CheckSelfPermission)), 0);
+		}
+
+		public virtual void OnRequestPermissionsResult(int aRequestCode, string[] aPermissions, Permission[] aGrantResults) { }
 
 		public virtual void Finish()
 		{

@@ -1,6 +1,11 @@
 // Stand-in for Android.Content.Context: the app's environment: resources, assets, system services,
-// storage folders (under the host's data folder) and starting other activities (recorded for the host).
+// storage folders (under the host's data folder), starting other activities (recorded for the host) and
+// the permissions granted to the app (the manifest's at start; the host changes them as the phone's user does).
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Android.Content.PM;
 using Android.Content.Res;
 using Android.Runtime;
 using Android.Views;
@@ -18,6 +23,7 @@ namespace Android.Content
 		static readonly ContentResolver sContentResolver = new ContentResolver();
 		static readonly InputMethodManager sInputMethodManager = new InputMethodManager();
 		LayoutInflater mInflater;
+		HashSet<string> mGrantedPermissions;
 
 		public virtual Resources Resources { get { return Resources.System; } }
 		public virtual AssetManager Assets { get { return sAssets; } }
@@ -53,6 +59,36 @@ namespace Android.Content
 		public virtual void StartActivity(Intent aIntent)
 		{
 			Host.OnStartActivity(aIntent, -1);
+		}
+
+		public virtual Permission CheckSelfPermission(string aPermission)
+		{
+			return GrantedPermissions.Contains(aPermission) ? Permission.Granted : Permission.Denied;
+		}
+
+		// Host hook: the phone's user allows or denies aPermission in the phone's settings.
+		public void HostSetPermission(string aPermission, bool aGranted)
+		{
+			if (aGranted)
+				GrantedPermissions.Add(aPermission);
+			else
+				GrantedPermissions.Remove(aPermission);
+		}
+
+		// The <uses-permission> names of the app's AndroidManifest.xml (next to the app), granted at install.
+		HashSet<string> GrantedPermissions
+		{
+			get
+			{
+				if (mGrantedPermissions == null)
+				{
+					string lFile = Path.Combine(ResourceTable.BaseDir, "AndroidManifest.xml");
+					mGrantedPermissions = File.Exists(lFile)
+						? XDocument.Load(lFile).Root.Elements("uses-permission").Select(aElement => (string)aElement.Attribute(ResourceTable.Android + "name")).ToHashSet()
+						: new HashSet<string>();
+				}
+				return mGrantedPermissions;
+			}
 		}
 	}
 }
