@@ -22,7 +22,7 @@ namespace WelvaZo.Droid
     /// </summary>
     public class MainActivity : Activity, ILocationListener, ISensorEventListener
     {
-        private enum Request { CameraAttach = 1, CameraQuickPicture, ImportFile, UploadFile }
+        private enum Request { CameraAttach = 1, CameraQuickPicture, ImportFile, UploadFile, RecordAudio }
 
         public static MainActivity Instance { get; private set; }
 
@@ -505,16 +505,23 @@ namespace WelvaZo.Droid
         }
 
         /// <summary>
-        /// A fix from the phone or an advanced GPS device: the map, the GPS average, and a track
-        /// being recorded (every GpsAutoDistanceMeter metres or GpsAutoTimeSec seconds) take it.
+        /// A fix from the phone or an advanced GPS device: the GPS average takes it (with its own
+        /// minimum accuracy); within the horizontal accuracy threshold, the map and a track being
+        /// recorded (every GpsAutoDistanceMeter metres or GpsAutoTimeSec seconds) take it too.
         /// </summary>
         private void OnGpsLocation(GpsLocation aLocation)
         {
-            MainView.UpdateGpsLocation(aLocation);
             if (MainView.GpsAverageController_IsActive() && MainView.GpsAverageController_IsCollecting())
             {
                 MainView.GpsAverageController_AddLocation(aLocation);
             }
+            // A less accurate fix is no current fix (GPS tap and strike and dip refuse to add a point) and no track vertex.
+            if (aLocation.mHorzAccuracy > Map.Configuration.GpsHorzAccThresholdMeter)
+            {
+                MainView.SetCurrentGpsLocationInvalid();
+                return;
+            }
+            MainView.UpdateGpsLocation(aLocation);
             if (mGpsTrackRecording && IsNextTrackLocation(aLocation))
             {
                 mLastTrackLocation = aLocation;
@@ -695,6 +702,7 @@ namespace WelvaZo.Droid
         public void OnAdvancedGpsLocationUpdate(GpsLocation aLocation)
         {
             mGpsHasElevation = true;
+            MainView.SetAdvancedGpsDataValid(true);
             OnGpsLocation(aLocation);
         }
 
@@ -747,7 +755,7 @@ namespace WelvaZo.Droid
         public void SaveNmeaLogToMapFolder()
         {
             string lFilename = FileSysUtils.GetNmeaLogFileName(FileSysUtils.GetMapDirectory());
-            if (!MainView.SaveNmeaLog(lFilename))
+            if (!SaveNmeaLogZip(lFilename))
             {
                 new MessageDialog(Localization.GetString("core_title_error"), Localization.GetString("save_nmea_log"), MessageDialog.Type.OK).Show();
             }
@@ -756,7 +764,7 @@ namespace WelvaZo.Droid
         public void EmailNmeaLog()
         {
             string lFilename = FileSysUtils.GetNmeaLogFileName(FileSysUtils.GetTempDirectory());
-            if (MainView.SaveNmeaLog(lFilename))
+            if (SaveNmeaLogZip(lFilename))
             {
                 EmailFile(lFilename, "", Localization.GetString("nmea_stream"), "", "application/zip");
             }
@@ -765,10 +773,19 @@ namespace WelvaZo.Droid
         public void UploadNmeaLog()
         {
             string lFilename = FileSysUtils.GetNmeaLogFileName(FileSysUtils.GetTempDirectory());
-            if (MainView.SaveNmeaLog(lFilename))
+            if (SaveNmeaLogZip(lFilename))
             {
                 UploadFileToFileLocation(lFilename, "application/zip");
             }
+        }
+
+        // The log goes into the zip archive aZipFilename as a .txt file of the same name.
+        private bool SaveNmeaLogZip(string aZipFilename)
+        {
+            string lLogFilename = FileSysUtils.GetTempExportDirectory() + FileSysUtils.GetDirectorySeparator() + FileSysUtils.GetFileName(aZipFilename, false) + ".txt";
+            bool lSuccess = MainView.SaveNmeaLog(lLogFilename) && CompressionUtils.ZipFiles(new StringList { lLogFilename }, aZipFilename);
+            FileSysUtils.DeleteFile(lLogFilename);
+            return lSuccess;
         }
 
         #endregion
@@ -950,24 +967,26 @@ namespace WelvaZo.Droid
             return Build.VERSION.SdkInt >= BuildVersionCodes.M;
         }
 
-        // The host grants the permissions of the manifest at install.
         public bool IsLocationPermissionGranted()
         {
-            return true;
+            return CheckSelfPermission("android.permission.ACCESS_FINE_LOCATION") == Android.Content.PM.Permission.Granted;
         }
 
         public bool IsExternalStorageReadWritePermissionGranted()
         {
-            return true;
+            return CheckSelfPermission("android.permission.READ_EXTERNAL_STORAGE") == Android.Content.PM.Permission.Granted
+                   && CheckSelfPermission("android.permission.WRITE_EXTERNAL_STORAGE") == Android.Content.PM.Permission.Granted;
         }
 
         public bool IsRecordAudioPermissionGranted()
         {
-            return true;
+            return CheckSelfPermission("android.permission.RECORD_AUDIO") == Android.Content.PM.Permission.Granted;
         }
 
+        // Android asks the user; the audio view checks the answer when record is tapped again.
         public void RequestRecordAudioPermission()
         {
+            RequestPermissions(new string[] { "android.permission.RECORD_AUDIO" }, (int)Request.RecordAudio);
         }
 
         #endregion

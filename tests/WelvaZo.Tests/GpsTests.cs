@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -38,6 +39,9 @@ namespace WelvaZo.Tests
 				Assert.Equal(47.4, lInfo.mLatitude, 6);
 				Assert.Equal(2, lInfo.mNumSatsInView);
 				Assert.Contains("Using Rx1\\nGPS: 47.40000 N, 8.50000 E", lOut);
+				// A GPS-tap point made from the receiver's fix carries the receiver's data.
+				Assert.Contains("\"RTK fixed\" \"ADVGPS_FIXTYPE\"", lApp.Run("tap feature_create_button", "item select_dialog_listview 0", "item list 1", "touch 360 640", "wait 400", "dump"));
+				lApp.Run("tap fe_button_ok");
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
 				lApp.Run("wait 100");
 			}
@@ -284,7 +288,12 @@ namespace WelvaZo.Tests
 				lOut = lApp.Run("tap agil_done", "dump");
 				lApp.Run("item select_dialog_listview " + Row(lOut, "Save to map folder"), "wait 100");
 				string[] lLogs = Directory.GetFiles(FileSysUtils.GetMapDirectory(), "GmmNmeaLog_*.zip");
-				Assert.Single(lLogs);
+				using (ZipArchive lZip = ZipFile.OpenRead(Assert.Single(lLogs)))
+				{
+					ZipArchiveEntry lLog = Assert.Single(lZip.Entries);
+					Assert.Equal(Path.GetFileNameWithoutExtension(lLogs[0]) + ".txt", lLog.Name);
+					Assert.Contains("$GPGSV,1,1,02,05,60,090,45,07,30,180,38", new StreamReader(lLog.Open()).ReadToEnd());
+				}
 				MainActivity.Instance.DisconnectAdvancedGpsDevice();
 				lApp.Run("wait 100");
 				Assert.False(MainActivity.Instance.IsAdvancedGpsDeviceConnected());

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.Content.PM;
+using Android.Graphics.Drawables;
 using Android.Views;
 using WelvaZo.AndroidHost;
 using WelvaZo.Core;
@@ -121,6 +122,11 @@ namespace WelvaZo.Tests
 				string lCfg = Cfg(lApp);
 				Assert.Contains("GpsAutoDistanceMeter,25", lCfg);
 				Assert.Contains("AddIndexAttribute,True", lCfg);
+				// With the threshold at 5 m, a GPS tap refuses a 6 m fix and takes a 5 m one.
+				string lOut = lApp.Run("tap button1", "tap button_cancel", "tap back_button", "open " + MakePoints(lApp, "gps.gpkg", 8.5, 47.4), "wait 300", "tap toolbox_button", "item ToolboxMenu_List 0",
+					"tap feature_create_button", "item select_dialog_listview 0", "item list 1", "gps 47.4 8.5 400 6", "touch 360 640", "wait 400", "dump");
+				Assert.Contains("The point was not added: the GPS accuracy is below the threshold.", lOut);
+				Assert.Contains("window opened: FeatureEditView", lApp.Run("tap button1", "gps 47.4 8.5 400 5", "touch 360 640", "wait 400"));
 			}
 		}
 
@@ -207,11 +213,14 @@ namespace WelvaZo.Tests
 		}
 
 		[Fact]
-		public void PermissionsViewSendsTheUserToTheAppsSystemSettings()
+		public void PermissionsViewShowsWhatIsGrantedAndSendsTheUserToTheAppsSystemSettings()
 		{
 			using (AppSession lApp = new AppSession())
 			{
-				string lOut = lApp.Run("tap ConfigurationButton", "item list 59", "tap btnUpdate");
+				lApp.Run("permission android.permission.RECORD_AUDIO deny", "tap ConfigurationButton", "item list 59");
+				Assert.Equal(Android.Graphics.Color.Red, ((ColorDrawable)lApp.Host.FindView("btnRecordAudio").Background).Color);
+				Assert.Equal(Android.Graphics.Color.Green, ((ColorDrawable)lApp.Host.FindView("btnLocation").Background).Color);
+				string lOut = lApp.Run("tap btnUpdate");
 				Assert.Contains("intent: ", lOut);
 				Assert.Contains("APPLICATION_DETAILS_SETTINGS", lOut);
 				Assert.Contains("window closed: PermissionsView", lOut);
