@@ -33,23 +33,22 @@ namespace Android.Widget
 		{
 			if (!Enabled || Width <= 0)
 				return false;
-			int lOld = base.Progress;
-			base.Progress = (int)System.Math.Round(Max * aEvent.GetX() / Width);
-			if (lOld != base.Progress)
-				ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, base.Progress, true));
+			SetProgress((int)System.Math.Round(Max * aEvent.GetX() / Width), true);
 			return true;
 		}
 
 		public override int Progress
 		{
 			get { return base.Progress; }
-			set
-			{
-				int lOld = base.Progress;
-				base.Progress = value;
-				if (lOld != base.Progress)
-					ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, base.Progress, false));
-			}
+			set { SetProgress(value, false); }
+		}
+
+		void SetProgress(int aProgress, bool aFromUser)
+		{
+			int lOld = base.Progress;
+			base.Progress = aProgress;
+			if (lOld != base.Progress)
+				ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, base.Progress, aFromUser));
 		}
 	}
 }
