@@ -223,6 +223,7 @@ namespace WelvaZo.Core
             // The copy has the same size and bit depth, and the pixel planes are copied element by
             // element rather than shared.
             Create(aBM.Width(), aBM.Height(), (ushort)aBM.GetBitCount());
+            mInfoHeader.biHeight = aBM.mInfoHeader.biHeight;
 			
 			if (GetBitCount() == 24)
 			{
@@ -485,9 +486,18 @@ namespace WelvaZo.Core
 				{
 					uint lScanLineSize = GetScanlineSize();
 
-					mFileHeader.Write(lOutputFile);
+					BitmapFileHeader lFileHeader = new BitmapFileHeader();
+					lFileHeader.bfType = mFileHeader.bfType;
+					lFileHeader.bfOffBits = BitmapFileHeader.SizeOf() + BitmapInfoHeader.SizeOf();
+					lFileHeader.bfSize = lFileHeader.bfOffBits + lScanLineSize * (uint)Height();
+					lFileHeader.Write(lOutputFile);
 					
-					mInfoHeader.Write(lOutputFile);
+					BitmapInfoHeader lInfoHeader = new BitmapInfoHeader(mInfoHeader);
+					lInfoHeader.biSize = BitmapInfoHeader.SizeOf();
+					lInfoHeader.biHeight = aFlip ? -Height() : Height();
+					lInfoHeader.biSizeImage = lScanLineSize * (uint)Height();
+					lInfoHeader.biCompression = (uint)CompressionType.BI_RGB;
+					lInfoHeader.Write(lOutputFile);
 					
 					// Output Data
 					byte[] lScanline = new byte[lScanLineSize];
@@ -498,7 +508,7 @@ namespace WelvaZo.Core
 						{
 							// lRow counts down from Height - 1 to 0. With aFlip set, the
 							// normalised top row is written first, otherwise the bottom row is.
-							// The header's height sign is written unchanged either way.
+							// The header's height sign is written to match that order.
 							int lCurRow = aFlip ? (Height() - lRow - 1) : (lRow - 0);
 							uint lLineCtr = 0;
 							exc.Assert(Width() >= 0);
@@ -1316,7 +1326,7 @@ namespace WelvaZo.Core
             mInfoHeader.biWidth = lNewWidth;
             mInfoHeader.biHeight = mInfoHeader.biHeight < 0 ? -lNewHeight : lNewHeight;
             mInfoHeader.biSizeImage = (uint)(lScanlineSize * lNewHeight);
-            return false;
+            return true;
         }
 
 
