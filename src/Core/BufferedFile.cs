@@ -33,7 +33,14 @@ public BufferedFile ()
 ~BufferedFile ()
 	// Destructor.
 	{
-	Close ();
+	// The stream and writer may already have been finalized, so a failed flush is ignored here.
+	try
+	  {
+	  Close ();
+	  }
+	catch (System.Exception)
+	  {
+	  }
 	}
 
 public bool IsOpen ()
