@@ -62,7 +62,7 @@ namespace WelvaZo.Core
 
             ulong lTempVal = System.BitConverter.ToUInt64(aOutputBuf, (int)aOutputBufIdx);
 
-            ulong lMask = (ulong)((1 << aNumBits) - 1);
+            ulong lMask = GM_ShiftLeft(1UL, aNumBits) - 1;
 
             byte[] lBufVals = System.BitConverter.GetBytes(RotateLeft(((RotateRight(lTempVal, aBitIdx) & ~lMask) | aValue), aBitIdx));
 
