@@ -141,9 +141,11 @@ namespace WelvaZo.Core
 					if (!GetProjectedCoordinate(col, row, ref X, ref Y))
 					{
 						GetSourceCoordinate(col, row, ref X, ref Y);
-						// A failed conversion is not checked here, so X and Y keep whatever
-						// ConvertPoint left in them, and that value goes into the bounds.
-						ConvertPoint(ref X, ref Y);
+						// A point whose conversion fails is left out of the bounds.
+						if (!ConvertPoint(ref X, ref Y))
+						{
+							continue;
+						}
 					}
 			
 					// for the first mesh point found simply set all of the bounds
