@@ -610,10 +610,9 @@ namespace WelvaZo.Core {
 			double lLamDiff = lLam - (1.0 - lC) * lF * lSinAlpha *
 				(lSigmaDivMod + lC * lSinSigma * (lCos2SigmaM + lC * lCosSigma * (-1.0 + 2.0 * lCos2SigmaM * lCos2SigmaM)));
 
-			// Adding 3π before IEEERemainder then subtracting π wraps the longitude into roughly
-			// -π..π, e.g. a raw 190° comes back as -170°.
-			double lH2 = Math.IEEERemainder(MathUtils.DegToRad(aLatLon.X) + lLamDiff + Math.PI*3.0,
-				MathUtils.kTwoPi) - MathUtils.kPi;
+			// IEEERemainder wraps the longitude into -π..π, e.g. a raw 190° comes back as -170°.
+			double lH2 = Math.IEEERemainder(MathUtils.DegToRad(aLatLon.X) + lLamDiff,
+				MathUtils.kTwoPi);
 
 			// X receives the longitude and Y the latitude, matching the input convention checked
 			// at the top.
@@ -740,8 +739,9 @@ namespace WelvaZo.Core {
 					//may be needed
 					else if (!aAllowATMCross && Math.Abs(lX2Rad - lX1Rad) > 180.0)
 					{
-						return CalculateGreatCircleDistance(lY1Rad, lX1Rad, lY2Rad, 0.0, false, aGreatCircleOnly) +
-							CalculateGreatCircleDistance(lY1Rad, 0.0, lY2Rad, lX2Rad, false, aGreatCircleOnly);
+						double lCutoffLat = lY1Rad + (lY2Rad - lY1Rad) * (0.0 - lX1Rad) / (lX2Rad - lX1Rad);
+						return CalculateGreatCircleDistance(lY1Rad, lX1Rad, lCutoffLat, 0.0, false, aGreatCircleOnly) +
+							CalculateGreatCircleDistance(lCutoffLat, 0.0, lY2Rad, lX2Rad, false, aGreatCircleOnly);
 					}
 					else //Return regular greatcircle distance
 					{
@@ -943,8 +943,8 @@ namespace WelvaZo.Core {
 			{
 				//We already know the x-coordinates lies within the horizontal range otherwise
 				//we could not be performing this calculation, so only Y needs limiting
-				int limitedTopY = Math.Min(aRect.Bottom, aPt1.Y);
-				int limitedBottomY = Math.Max(aRect.Top, aPt2.Y);
+				int limitedTopY = Math.Max(aRect.Top, aPt1.Y);
+				int limitedBottomY = Math.Min(aRect.Bottom, aPt2.Y);
 
 				aPt1.Y = limitedTopY;
 				aPt2.Y = limitedBottomY;
@@ -1550,6 +1550,8 @@ namespace WelvaZo.Core {
 				{
 					//https://msdn.microsoft.com/en-us/library/93c0xd9z.aspx
 					aAngle = Math.IEEERemainder(aAngle, lMaxAngle);
+					if (aAngle < 0.0)
+						aAngle += lMaxAngle;
 
 					exc.Assert(aAngle >= 0.0 && aAngle < lMaxAngle);
 				}
@@ -1562,7 +1564,9 @@ namespace WelvaZo.Core {
 				if (aAngle < 0.0)
 				{
 					//https://msdn.microsoft.com/en-us/library/93c0xd9z.aspx
-					aAngle = Math.IEEERemainder(aAngle, lMaxAngle) + lMaxAngle;
+					aAngle = Math.IEEERemainder(aAngle, lMaxAngle);
+					if (aAngle < 0.0)
+						aAngle += lMaxAngle;
 
 					exc.Assert(aAngle >= 0.0 && aAngle < lMaxAngle);
 				}
