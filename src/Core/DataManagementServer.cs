@@ -31,6 +31,7 @@ namespace WelvaZo.Core
 		const ushort DiscoveryPort = 1900; // This port is defined by UPnP.
 		Thread mDiscoveryThread; // This thread listens for discovery requests.
 		Socket mDiscoverySocket;
+		volatile bool mDiscoveryStopping; // Set while EnableDiscovery(false) closes the discovery socket.
 		Thread mListenerThread; // This thread listens for incoming connection requests.
 		Socket mListenerSocket;
 		Thread mLinkThread; // This thread handles the connection with TelriRia.
@@ -72,6 +73,7 @@ namespace WelvaZo.Core
 				if (!OpenDiscoverySocket())
 					return;
 
+				mDiscoveryStopping = false;
 				mDiscoveryThread = new Thread(DiscoveryThreadProc);
 				mDiscoveryThread.Start();
 			}
@@ -79,6 +81,7 @@ namespace WelvaZo.Core
 			{
 				// Closing a socket makes the blocking ReceiveFrom or Accept in its thread throw,
 				// which ends that thread's loop, so each Join below can return.
+				mDiscoveryStopping = true;
 				CloseDiscoverySocket();
 				if (mDiscoveryThread != null)
 				{
@@ -191,8 +194,8 @@ namespace WelvaZo.Core
 		 **********************************************************************/
 		private void DiscoveryThreadProc()
 		{
-			// A datagram longer than 1024 bytes raises an exception from ReceiveFrom, which ends
-			// this thread.
+			// A datagram longer than 1024 bytes is cut short, or on some platforms makes ReceiveFrom
+			// raise an exception, which is reported and then ignored.
 			byte[] RecvBuf = new byte[1024];
 			// The response is built once, so it keeps the listener endpoint and device name as
 			// they were when discovery started.
@@ -213,9 +216,10 @@ namespace WelvaZo.Core
 				catch (Exception e)
 				{
 					exc.ReportException(e);
-					// Any failure, including the socket being closed by EnableDiscovery(false),
-					// stops the thread permanently.
-					break;
+					// Only the socket being closed by EnableDiscovery(false) stops the thread;
+					// other failures are skipped and listening continues.
+					if (mDiscoveryStopping)
+						break;
 				}
 			}
 		}
