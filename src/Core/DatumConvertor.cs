@@ -460,9 +460,10 @@ namespace WelvaZo.Core
 
 			DatumCacheInfo lFromInfo = GetDatumCachedInfo(fromDatum);
 			DatumCacheInfo lToInfo = GetDatumCachedInfo(toDatum);
-			// A datum reported as UNKNOWN makes the whole conversion fail with false, and the
-			// coordinates are left untouched.
-			if (Datum.UNKNOWN == lFromInfo.mDatum || Datum.UNKNOWN == lToInfo.mDatum)
+			// A datum reported as UNKNOWN, or one with no parameters, makes the whole conversion
+			// fail with false, and the coordinates are left untouched.
+			if (Datum.UNKNOWN == lFromInfo.mDatum || Datum.UNKNOWN == lToInfo.mDatum ||
+			    null == lFromInfo.mDatumParams || null == lToInfo.mDatumParams)
 				return false;
 
 			DatumParameters lFromParams = lFromInfo.mDatumParams;
