@@ -22,7 +22,7 @@ namespace WelvaZo.Core
 
         public DaylightShader() : base()
         {
-            mColor = new Color((byte)0, (byte)255, (byte)255);
+            mColor = new Color((byte)255, (byte)255, (byte)255);
         }
 
         /// <summary>
