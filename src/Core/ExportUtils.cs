@@ -150,7 +150,7 @@ namespace WelvaZo.Core
 		}
 
 		/// <summary>
-		/// Keeps the overlays whose native bounds meet a band of plus or minus |spacing| around row
+		/// Keeps the overlays whose global bounds meet a band of plus or minus |spacing| around row
 		/// Y, spanning from start X to end X.
 		/// </summary>
 		public static RasterOverlayList PrepareOverlayListForRow(RasterOverlayList aOverlays, double aY, double aSpacingY,
@@ -164,9 +164,9 @@ namespace WelvaZo.Core
 
 			foreach (RasterOverlay tOverlay in aOverlays)
 			{
-				Rectangle2Dd tNativeBounds = tOverlay.GetNativeBoundingRect();
+				Rectangle2Dd tGlobalBounds = tOverlay.GetGlobalBoundingRect();
 
-				if (tExportBounds.Intersects(tNativeBounds))
+				if (tExportBounds.Intersects(tGlobalBounds))
 					tRowOverlays.Add(tOverlay);
 			}
 
@@ -193,7 +193,7 @@ namespace WelvaZo.Core
 			for (int i = aOverlays.Count - 1; i >= 0; --i)
 			{
 				RasterOverlay tRaster = aOverlays[i];
-				if (tRaster.GetNativeBoundingRect().IsPointInRect(aX, aY))
+				if (tRaster.GetGlobalBoundingRect().IsPointInRect(aX, aY))
 				{
 					return tRaster.GetColorAtCoord(aX, aY, ref aColor);
 				}
