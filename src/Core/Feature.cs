@@ -837,10 +837,10 @@ namespace WelvaZo.Core
                     }
                     Transforms.Translate(ref pt_new, new Point2Dd(this.mVectorSymbolInfo.mScreenOffset));
 
-                    // This branch appends to the output list but then falls through and returns
-                    // false.
+                    // Each transformed point is appended to the output list.
                     aPointsViewport.Add(new Point2Di(pt_new));
                 }
+                return true;
             }
             else {
                 // The points are copied so the global projection does not overwrite the caller's
