@@ -539,13 +539,13 @@ namespace WelvaZo.Core
             double areaSum = 0;
 
             // Starts from the last point, so the first pass pairs the last vertex with vertex 0.
-            // The pass with ii == numPts also pairs back to vertex 0.
+            // That pass covers the closing edge, so the loop stops before ii == numPts.
             double startX = aPts[numPts - 1].X;
             double startY = aPts[numPts - 1].Y;
             double nextX = 0;
             double nextY = 0;
 
-            for (int ii = 0; ii <= numPts; ii++)
+            for (int ii = 0; ii < numPts; ii++)
             {
                 if (ii == numPts)
                 {
