@@ -599,13 +599,17 @@ public class FeatureEditController : Controller
     }
 
     /// <summary>
-    /// Both lists are created together and must stay the same length, so vertex i has elevation i.
+    /// Each list is created when missing and both must stay the same length, so vertex i has elevation i.
     /// </summary>
     private void AddPoint3D(Point2Dd aPoint, float aElev)
     {
         if (mPoints == null)
         {
             mPoints = new PolyPoint();
+        }
+
+        if (mElevs == null)
+        {
             mElevs = new ElevList();
         }
 
