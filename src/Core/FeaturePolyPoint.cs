@@ -175,7 +175,7 @@ namespace WelvaZo.Core
 					return aY >= yProj - aEpsilon && aY <= yProj + aEpsilon;
 				}
 			}
-			else if (aX == aXStart)
+			else if (System.Math.Abs(aX - aXStart) <= aEpsilon)
 			{
 				// vertical line
 				double yMin = 0.0;
