@@ -476,6 +476,10 @@ public class FeatureTemplateOverlay : TelriRiaOverlay
       exc.ReportException(e);
       return false;
     }
+    finally
+    {
+      lTempFile.Close();
+    }
 
     return true;
   }
