@@ -278,9 +278,9 @@ namespace WelvaZo.Core
 
 			public bool Parse(String aFilename)
 			{
-				// The file is decoded as ISO-8859-1, even though the writer declares UTF-8 and
-				// converts strings to UTF-8 before writing.
-				using (System.IO.StreamReader tStreamReader = new System.IO.StreamReader(aFilename, System.Text.Encoding.GetEncoding("ISO-8859-1")))
+				// The file is decoded as UTF-8, matching the writer's declaration and the UTF-8
+				// conversion it applies to strings before writing.
+				using (System.IO.StreamReader tStreamReader = new System.IO.StreamReader(aFilename, System.Text.Encoding.UTF8))
 				{
 					using (System.Xml.XmlReader tXmlReader = System.Xml.XmlReader.Create(tStreamReader))
 					{
