@@ -284,10 +284,9 @@ namespace WelvaZo.Core
                             string lFriendlyName = GetFriendlyDirectory( lInfo.FullName ) ;
                             string lFriendlyPath = GetFriendlyPath(lInfo.FullName) ;
                             string lPath = lInfo.FullName ;
-                            // This is true only when ReadOnly is the sole attribute set; a
-                            // read-only directory also has the Directory attribute, so this
-                            // compares the whole value.
-                            bool lIsReadOnly = lInfo.Attributes == FileAttributes.ReadOnly ;
+                            // This tests the ReadOnly flag alone; a read-only directory also
+                            // has the Directory attribute, so the other flags are masked out.
+                            bool lIsReadOnly = ( lInfo.Attributes & FileAttributes.ReadOnly ) == FileAttributes.ReadOnly ;
                             GmmDirectoryInfo lDirInfo = new GmmDirectoryInfo( lFriendlyName, lFriendlyPath, lPath, lIsReadOnly ) ;
                             lInfoList.Add( lDirInfo ) ;
                         }
