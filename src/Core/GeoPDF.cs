@@ -215,15 +215,18 @@ namespace WelvaZo.Core
 
         public static bool Export(string aFilename, GeoPDFExportOptions aOptions, OverlayList aOverlayList, Rectangle2Dd aExportBounds)
         {
-            aOptions = new GeoPDFExportOptions();
-            aOptions.Layout.mOrientation = GeoPDFExportOptions.Orientation.Portrait;
-            aOptions.Layout.mPageSizeName = "Letter";
-            aOptions.Layout.mDPI = 0;
-            aOptions.Layout.mSymbolScale = 1f;
-            aOptions.Layout.mMarginRect = default(Rectangle2Dd);
-            aOptions.Raster.mCombineRasterLayers = false;
-            aOptions.Raster.mUseJPGCompression = true;
-            aOptions.GeoRef.mUseAdobeExt = false;
+            if (aOptions == null)
+            {
+                aOptions = new GeoPDFExportOptions();
+                aOptions.Layout.mOrientation = GeoPDFExportOptions.Orientation.Portrait;
+                aOptions.Layout.mPageSizeName = "Letter";
+                aOptions.Layout.mDPI = 0;
+                aOptions.Layout.mSymbolScale = 1f;
+                aOptions.Layout.mMarginRect = default(Rectangle2Dd);
+                aOptions.Raster.mCombineRasterLayers = false;
+                aOptions.Raster.mUseJPGCompression = true;
+                aOptions.GeoRef.mUseAdobeExt = false;
+            }
 
             bool aOK = false;
 
@@ -303,7 +306,7 @@ namespace WelvaZo.Core
             for (int aGroupIdx = 0; aGroupIdx < aGroupCount; aGroupIdx++)
             {
                 string aLabel = mQuickPDF.GetOptionalContentConfigOrderItemLabel(1, aGroupIdx + 1);
-                int aItemID = aGroupMap[aLabel];
+                aGroupMap.TryGetValue(aLabel, out int aItemID);
                 int aOrderID = mQuickPDF.GetOptionalContentConfigOrderItemID(1, aGroupIdx + 1);
 
                 if (aOrderID != 0)
@@ -589,8 +592,8 @@ namespace WelvaZo.Core
                 int aHeaderIdx = 0;
                 while (aHeaderIdx < aSortedHeaderList.Count)
                 {
-                    string aDesc = aHeaderInfoList[aHeaderIdx].mDesc;
-                    Projection aProj = aHeaderInfoList[aHeaderIdx].mProjection;
+                    string aDesc = aSortedHeaderList[aHeaderIdx].mDesc;
+                    Projection aProj = aSortedHeaderList[aHeaderIdx].mProjection;
 
                     // Look for ones that have specific names
 
@@ -641,6 +644,12 @@ namespace WelvaZo.Core
                     aSortedHeaderList = new HeaderInfoList(aHeaderInfoList);
                 }
             }
+
+            aHeaderInfoList.Clear();
+            foreach (HeaderInfo aSortedHeader in aSortedHeaderList)
+            {
+                aHeaderInfoList.Add(aSortedHeader);
+            }
         }
 
         private bool LoadGeoPDFPositionAdobe(PageGeoInfo aPageGeoInfo, int aViewPortID, HeaderInfo aHeaderInfo)
@@ -671,16 +680,16 @@ namespace WelvaZo.Core
                     aHeaderInfo.mProjection = PRJFile.GetProjectionFromPRJString(aWKT);
                     if (aHeaderInfo.mProjection == null)
                     {
-                        aHeaderInfo.mProjection = new GeographicProjection();
-                    }
-
-                    if (aHeaderInfo.mProjection == null)
-                    {
                         int aEPSG = mQuickPDF.GetCSDictEPSG(aGCSDict);
                         if (aEPSG != 0)
                         {
                             aHeaderInfo.mProjection = EpsgCodeMapper.GetProjFromEpsgCode((uint) aEPSG);
                         }
+                    }
+
+                    if (aHeaderInfo.mProjection == null)
+                    {
+                        aHeaderInfo.mProjection = new GeographicProjection();
                     }
                 }
 
@@ -1886,7 +1895,7 @@ namespace WelvaZo.Core
                                 {
                                     aExportState.mQuickPDF.SelectImage(aImageNumber);
                                     aExportState.mQuickPDF.SetImageOptional(aExportState.GetOptGroupID());
-                                    aExportState.mQuickPDF.SetTransparency(0);
+                                    aExportState.mQuickPDF.SetTransparency(aStatePrevTrans);
 
                                     if (aApplyAlpha)
                                     {
