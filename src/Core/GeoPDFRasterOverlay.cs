@@ -134,7 +134,7 @@ namespace WelvaZo.Core
 
     public override void Unload()
     {
-      mBitmap.Unload();
+      if (mBitmap != null) mBitmap.Unload();
       mPageGeoInfo = null;
       mBitmap = null;
       base.Unload();
