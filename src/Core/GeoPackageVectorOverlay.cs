@@ -456,7 +456,7 @@ namespace WelvaZo.Core
             // lists), so that projection's srs id is registered and reused for the table and every
             // feature.
             if( !db.AddSpatialRef( CoordinateTransforms.GlobalProjection, ref srsID ) )
-               return false;
+               { db.Close( ); return false; }
 
             // The column set is the union of attribute names across all features, built before the
             // table is created because columns are fixed at creation.
@@ -465,13 +465,13 @@ namespace WelvaZo.Core
             // Order matters: the table must exist before it is registered as user data and its
             // geometry column registered.
             if( !db.CreateFeatureTable( aTableName, WkbGeometry.GeometryType.Point, attrTypeList ) )
-               return false;
+               { db.Close( ); return false; }
 
             if( !db.AddUserDataTable( aTableName, GeoPackageDatabase.TableGeometryType.Vector, srsID, aExportBounds ) )
-               return false;
+               { db.Close( ); return false; }
 
             if( !db.RegisterGeometry( aTableName, "geometry", "POINT", srsID ) )
-               return false;
+               { db.Close( ); return false; }
 
             bool ok = true;
             foreach( FeaturePoint feature in aPoints )
@@ -507,18 +507,18 @@ namespace WelvaZo.Core
          {
             int srsID = -1;
             if( !db.AddSpatialRef( CoordinateTransforms.GlobalProjection, ref srsID ) )
-               return false;
+               { db.Close( ); return false; }
 
             GeoPackageDatabase.AttributeTypeList attrTypeList = CreateAttributeTypeList( new FeatureList( aLines ) );
 
             if( !db.CreateFeatureTable( aTableName, WkbGeometry.GeometryType.LineString, attrTypeList ) )
-               return false;
+               { db.Close( ); return false; }
 
             if( !db.AddUserDataTable( aTableName, GeoPackageDatabase.TableGeometryType.Vector, srsID, aExportBounds ) )
-               return false;
+               { db.Close( ); return false; }
 
             if( !db.RegisterGeometry( aTableName, "geometry", "LINESTRING", srsID ) )
-               return false;
+               { db.Close( ); return false; }
 
             bool ok = true;
             foreach( FeatureLine feature in aLines )
@@ -550,18 +550,18 @@ namespace WelvaZo.Core
          {
             int srsID = -1;
             if( !db.AddSpatialRef( CoordinateTransforms.GlobalProjection, ref srsID ) )
-               return false;
+               { db.Close( ); return false; }
 
             GeoPackageDatabase.AttributeTypeList attrTypeList = CreateAttributeTypeList( new FeatureList( aAreas ) );
 
             if( !db.CreateFeatureTable( aTableName, WkbGeometry.GeometryType.Polygon, attrTypeList ) )
-               return false;
+               { db.Close( ); return false; }
 
             if( !db.AddUserDataTable( aTableName, GeoPackageDatabase.TableGeometryType.Vector, srsID, aExportBounds ) )
-               return false;
+               { db.Close( ); return false; }
 
             if( !db.RegisterGeometry( aTableName, "geometry", "POLYGON", srsID ) )
-               return false;
+               { db.Close( ); return false; }
 
             bool ok = true;
             foreach( FeatureArea feature in aAreas )
