@@ -145,7 +145,7 @@ namespace WelvaZo.Core
 			// attempt to find it directly or using the projection end method for 
 			// the projections.
 			usData = 0;
-			if (aReader.GetValue("ProjectedCSTypeGeoKey", ref usData))
+			if (aReader.GetValue("GEOTIFF_NUM::3072::ProjectedCSTypeGeoKey", ref usData))
 			{
 				// 32767 means user-defined, so it is skipped and the projection is built from its
 				// parameters instead.
@@ -633,10 +633,9 @@ if (!GetAngularUnits(aReader, ref eUnit))
 			// treats as a failed candidate.
 			if (aProjSys == ProjSys.MERCAT)
 			{
-				// Centre easting and northing are passed rather than the resolved false offsets
-				// above.
+				// The resolved false offsets above are passed.
 				MercatorProjection pMerProj = new MercatorProjection(dProjLongOrigin, dProjLatOrigin, 
-					aProjCenterEasting, aProjCenterNorthing, aDatum, aUnits);
+					aProjFalseEasting, aProjFalseNorthing, aDatum, aUnits);
 
 				if((0.0 != aProjScaleAtNatOrigin) && (null != pMerProj))
 				{
