@@ -243,11 +243,10 @@ public class GpsAverageController : Controller
     {
         bool created = false;
 
-        // GetStatistics returns null while inactive, so this method reads mIsValid from a null
-        // reference in that state.
+        // GetStatistics returns null while inactive, so this method returns false in that state.
         Statistics stats = GetStatistics();
 
-        if (stats.mIsValid)
+        if (stats != null && stats.mIsValid)
         {
             created = Map.Instance.AddGpsAveragePointFeature(stats);
         }
