@@ -67,8 +67,8 @@ namespace WelvaZo.Core
 
             if (!mIsColorReversed)
             { //correct direction
-                // Not reversing flips the hue, so 0 becomes 360; HsvToRgb's default case covers
-                // sector 6.
+                // Not reversing flips the hue, so 0 becomes 360; HsvToRgb wraps sector 6 back
+                // to sector 0.
                 hue = 360.0 - hue;
             }
 
@@ -113,8 +113,12 @@ namespace WelvaZo.Core
             v = aValue;
 
             double hueSector = aHue / 60.0;
-            // A hue of exactly 360 gives sector 6. It falls to the default case, which at f = 0
+            // A hue of exactly 360 gives sector 6. It is wrapped to sector 0, which at f = 0
             // matches red, the same as a hue of 0.
+            if (hueSector >= 6.0)
+            {
+                hueSector -= 6.0;
+            }
             i = (int)hueSector;  // which 60-degree sector of the color wheel does the hue lie in
             f = hueSector - i; // fractional part denotes where it lies in the given degree
             p = v * (1.0 - s);
