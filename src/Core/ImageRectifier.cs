@@ -617,6 +617,8 @@ namespace WelvaZo.Core
             mPixelSizeY = aOther.mPixelSizeY;
             mSetup = aOther.mSetup;
             mTopLeft = aOther.mTopLeft;
+            mHelmertParams = new double[4];
+            mTriangleList = new TriangleList();
 
             mAffineRectifier = null;
             mGroundToPixelMesh = null;
