@@ -155,6 +155,7 @@ namespace WelvaZo.Core
 
     private void DisconnectRtcmPort()
     {
+      StopRtcmConnectThread();
       CloseRtcmSocket();
       if (mRtcmThread != null)
       {
@@ -313,6 +314,8 @@ namespace WelvaZo.Core
             }
           }
           aBytesReceived = mNmeaSocket.Receive(aBuf);
+          if (aBytesReceived == 0 && mConfiguration.mNmeaPort.mProtocol == IpGpsDeviceConfig.Protocol.TCP)
+            break; //peer closed the connection, so attempt to reconnect
           if (aBytesReceived > 0)
           {
             string aReceivedString = Encoding.ASCII.GetString(aBuf, 0, aBytesReceived);
@@ -356,10 +359,12 @@ namespace WelvaZo.Core
 
     private void StopNmeaConnectThread()
     {
-      if (mNmeaConnectThread != null)
+      // The thread clears mNmeaConnectThread itself when it ends, so it is joined through a copy.
+      Thread lThread = mNmeaConnectThread;
+      if (lThread != null)
       {
         mCancelNmeaConnectThreadEvent.Set();
-        mNmeaConnectThread.Join();
+        lThread.Join();
         mNmeaConnectThread = null;
       }
     }
@@ -487,10 +492,12 @@ namespace WelvaZo.Core
 
     private void StopRtcmConnectThread()
     {
-      if (mRtcmConnectThread != null)
+      // The thread clears mRtcmConnectThread itself when it ends, so it is joined through a copy.
+      Thread lThread = mRtcmConnectThread;
+      if (lThread != null)
       {
         mCancelRtcmConnectThreadEvent.Set();
-        mRtcmConnectThread.Join();
+        lThread.Join();
         mRtcmConnectThread = null;
       }
     }
