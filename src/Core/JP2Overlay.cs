@@ -127,6 +127,9 @@ namespace WelvaZo.Core
 			if (!base.Load())
 				return false;
 
+			if (mDisplayBuffer == null)
+				mDisplayBuffer = new MrSidDisplayBuffer(this);
+
 			if (JP2Utils.GetFileInfo(GetFilename(), ref mImageWidth, ref mImageHeight, ref mMinMagnification, ref mMaxMagnification))
 			{
 				// Number of overview levels is log2 of the reduction at the smallest
@@ -550,7 +553,7 @@ namespace WelvaZo.Core
 			mOptimizedDrawColScale = 0;
 			mOptimizedDrawRowScale = 0;
 
-			// The display buffer is created once here; Unload sets it to null.
+			// The display buffer is created here and again by Load after an Unload; Unload sets it to null.
 			mDisplayBuffer = new MrSidDisplayBuffer(this);
 		}
 
