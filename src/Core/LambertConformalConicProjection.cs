@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace WelvaZo.Core
 {
@@ -152,7 +153,7 @@ public class LambertConformalConicProjection
         exc.Assert(Datum.WGS_84 == this.GetDatum());
         exc.Assert(Unit.METERS == this.GetUnit());
 
-        return String.Format("PROJCS[\"Lambert_Conformal_Conic\",GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS84\",SPHEROID[\"WGS84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.017453292519943295]],PROJECTION[\"Lambert_Conformal_Conic\"],PARAMETER[\"scale_factor\",{0}],PARAMETER[\"standard_parallel_1\",{1}],PARAMETER[\"standard_parallel_2\",{2}],PARAMETER[\"central_meridian\",{3}],PARAMETER[\"latitude_of_origin\",{4}],PARAMETER[\"false_easting\",{5}],PARAMETER[\"false_northing\",{6}],UNIT[\"Meter\",1]]",
+        return String.Format(CultureInfo.InvariantCulture, "PROJCS[\"Lambert_Conformal_Conic\",GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS84\",SPHEROID[\"WGS84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.017453292519943295]],PROJECTION[\"Lambert_Conformal_Conic\"],PARAMETER[\"scale_factor\",{0}],PARAMETER[\"standard_parallel_1\",{1}],PARAMETER[\"standard_parallel_2\",{2}],PARAMETER[\"central_meridian\",{3}],PARAMETER[\"latitude_of_origin\",{4}],PARAMETER[\"false_easting\",{5}],PARAMETER[\"false_northing\",{6}],UNIT[\"Meter\",1]]",
                                 GetCentralMeridianScaleFactor(),
                                 PackedDMSToDouble(GetFirstStandardParallel()),
                                 PackedDMSToDouble(GetSecondStandardParallel()),
@@ -333,12 +334,12 @@ public class LambertConformalConicProjection
         // Parallels, meridian and origin are converted from packed DMS into decimal degrees here,
         // since proj4 expects decimal degrees.
         szParams = "+proj=lcc";
-        szParams += String.Format(" +lat_1={0:0.0000000000}", PackedDMSToDouble(GetFirstStandardParallel()));
-        szParams += String.Format(" +lat_2={0:0.0000000000}", PackedDMSToDouble(GetSecondStandardParallel()));
-        szParams += String.Format(" +lon_0={0:0.0000000000}", PackedDMSToDouble(GetCentralMeridian()));
-        szParams += String.Format(" +lat_0={0:0.0000000000}", PackedDMSToDouble(GetOriginLatitude()));
-        szParams += String.Format(" +x_0={0:0.0000000000}", GetFalseEasting());
-        szParams += String.Format(" +y_0={0:0.0000000000}", GetFalseNorthing());
+        szParams += String.Format(CultureInfo.InvariantCulture, " +lat_1={0:0.0000000000}", PackedDMSToDouble(GetFirstStandardParallel()));
+        szParams += String.Format(CultureInfo.InvariantCulture, " +lat_2={0:0.0000000000}", PackedDMSToDouble(GetSecondStandardParallel()));
+        szParams += String.Format(CultureInfo.InvariantCulture, " +lon_0={0:0.0000000000}", PackedDMSToDouble(GetCentralMeridian()));
+        szParams += String.Format(CultureInfo.InvariantCulture, " +lat_0={0:0.0000000000}", PackedDMSToDouble(GetOriginLatitude()));
+        szParams += String.Format(CultureInfo.InvariantCulture, " +x_0={0:0.0000000000}", GetFalseEasting());
+        szParams += String.Format(CultureInfo.InvariantCulture, " +y_0={0:0.0000000000}", GetFalseNorthing());
 
         szParams += " +no_defs";
 
