@@ -286,14 +286,12 @@ namespace WelvaZo.Core
                 Socket.Select(null, lSocketList, null, RequestTimeoutMS * 1000);
                 if (lSocketList.Count > 0)
                 {
-                    int lNumSent = mSocket.Send(mResponseInfo.mFrameBuf, mResponseInfo.mFrameLen, SocketFlags.None);
+                    int lNumSent = mSocket.Send(mResponseInfo.mFrameBuf, lFrameIdx, mResponseInfo.mFrameLen - lFrameIdx, SocketFlags.None);
                     
                     if (lNumSent == 0)
                         throw new Exception("Socket closed");
 
                     lFrameIdx += lNumSent;
-
-                    mResponseInfo.mNumFileByesSent += mResponseInfo.mNumFileBytesInFrame;
                 }
                 else
                 {
@@ -301,6 +299,8 @@ namespace WelvaZo.Core
                     return;
                 }
             }
+
+            mResponseInfo.mNumFileByesSent += mResponseInfo.mNumFileBytesInFrame;
 
             if (mResponseInfo.mNumFileByesSent == mResponseInfo.mFileSize)
                 mResponseInfo.mIsSendComplete = true;
@@ -730,6 +730,8 @@ namespace WelvaZo.Core
             if (!mResponseInfo.mFile.OpenReadOnlyFile(mResponseInfo.mLocalFileName))
             {
                 FailTransaction(ErrorType.FileDoesNotExist);
+                mResponseInfo.mFrameLen = 0;
+                mResponseInfo.mFileSize = 0;
                 BuildNak();
                 return;
             }
@@ -778,6 +780,8 @@ namespace WelvaZo.Core
             if (!mResponseInfo.mFile.OpenReadOnlyFile(mResponseInfo.mLocalFileName))
             {
                 FailTransaction(ErrorType.FileDoesNotExist);
+                mResponseInfo.mFrameLen = 0;
+                mResponseInfo.mFileSize = 0;
                 BuildNak();
                 return;
             }
@@ -864,6 +868,8 @@ namespace WelvaZo.Core
             if (!mResponseInfo.mFile.OpenReadOnlyFile(mResponseInfo.mLocalFileName))
             {
                 FailTransaction(ErrorType.FileDoesNotExist);
+                mResponseInfo.mFrameLen = 0;
+                mResponseInfo.mFileSize = 0;
                 BuildNak();
                 return;
             }
@@ -933,7 +939,7 @@ namespace WelvaZo.Core
                     lAndroidPath = FileSysUtils.InternalStoragePath;
                 else if (aSubDirectoryName == FileSysUtils.FriendlyExternalStorageDirectory)
                     lAndroidPath = FileSysUtils.ExternalStoragePath;
-                else
+                else if (IsPlainFileName(aSubDirectoryName))
                     lAndroidPath = FileSysUtils.GetMapDirectory() + FileSysUtils.GetDirectorySeparator() + aSubDirectoryName;
 
                 if (FileSysUtils.DirectoryExists(lAndroidPath))
