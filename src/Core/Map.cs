@@ -416,7 +416,10 @@ namespace WelvaZo.Core
                                     }
                                 }
 
-                                mOverlays.AddRange(overlays);
+                                lock (mOverlaysLock)
+                                {
+                                    mOverlays.AddRange(overlays);
+                                }
                                 mFeatureTemplateMap = gmp.GetFeatureTemplateMap();
                                 // If data was loaded, host may already be doing incremental
                                 // redraw while parsing in another thread. Don't update the
@@ -444,7 +447,10 @@ namespace WelvaZo.Core
 
                             if (success)
                             {
-                                mOverlays.AddRange(gpkg.GetOverlayList());
+                                lock (mOverlaysLock)
+                                {
+                                    mOverlays.AddRange(gpkg.GetOverlayList());
+                                }
                             }
                             break;
                         }
@@ -461,7 +467,10 @@ namespace WelvaZo.Core
 
                                 if (success)
                                 {
-                                    mOverlays.AddRange(gpdf.GetOverlayList());
+                                    lock (mOverlaysLock)
+                                    {
+                                        mOverlays.AddRange(gpdf.GetOverlayList());
+                                    }
                                 }
 
                                 gpdf.Close();
