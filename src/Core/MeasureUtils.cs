@@ -468,9 +468,9 @@ namespace WelvaZo.Core
         // always computes on demand with current data since it happens infrequently
         public static double GetMetersPerPixel(bool aGetExportIfAvailable, bool aForScaleBarOrFont = false)
         {
-            // aGetExportIfAvailable has no effect here: the viewport bounds are passed as both the
-            // world rectangle and its pixel size.
-            return GetMetersPerPixel(Map.CoordinateMapper.GetViewportBounds(), Map.CoordinateMapper.GetViewportBounds().Width(), Map.CoordinateMapper.GetViewportBounds().Height(), null, false, aForScaleBarOrFont);
+            // aGetExportIfAvailable has no effect here: the map view's world bounds are used with
+            // the viewport bounds as the pixel size.
+            return GetMetersPerPixel(Map.CoordinateMapper.GetWorldBounds(), Math.Abs(Map.CoordinateMapper.GetViewportBounds().Width()), Math.Abs(Map.CoordinateMapper.GetViewportBounds().Height()), null, false, aForScaleBarOrFont);
         }
 
         // Returns the rect that results from expanding the input rect so that its perimeter is
