@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace WelvaZo.Core
 {
@@ -169,7 +170,7 @@ public class MercatorProjection
         exc.Assert(Datum.WGS_84 == this.GetDatum());
         exc.Assert(Unit.METERS == this.GetUnit());
 
-        return String.Format("PROJCS[\"WGS_84_World_Mercator\",GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS84\",SPHEROID[\"WGS84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.017453292519943295]],PROJECTION[\"Mercator\"],PARAMETER[\"central_meridian\",{0}],PARAMETER[\"latitude_of_origin\",{1}],PARAMETER[\"false_easting\",{2}],PARAMETER[\"false_northing\",{3}],PARAMETER[\"standard_parallel_1\",0],UNIT[\"Meter\",1]]",
+        return String.Format(CultureInfo.InvariantCulture, "PROJCS[\"WGS_84_World_Mercator\",GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS84\",SPHEROID[\"WGS84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.017453292519943295]],PROJECTION[\"Mercator\"],PARAMETER[\"central_meridian\",{0}],PARAMETER[\"latitude_of_origin\",{1}],PARAMETER[\"false_easting\",{2}],PARAMETER[\"false_northing\",{3}],PARAMETER[\"standard_parallel_1\",0],UNIT[\"Meter\",1]]",
                                 PackedDMSToDouble(GetCentralMeridian()),
                                 PackedDMSToDouble(GetOriginLatitude()),
                                 GetFalseEasting(),
@@ -232,11 +233,14 @@ public class MercatorProjection
         ProjectionUtils.ConvertValue(ref aY, GetUnit(), Unit.METERS);
 
         // do the projection
-        mProjInfo.Over = true;
-        // Over keeps the inverse result unwrapped, so the central-meridian range check below
-        // decides what is valid.
-        ProjectPoint(ref aX, ref aY, mProjInfo, DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984);
-        mProjInfo.Over = false;
+        lock (GetCriticalSection())
+        {
+            mProjInfo.Over = true;
+            // Over keeps the inverse result unwrapped, so the central-meridian range check below
+            // decides what is valid.
+            ProjectPoint(ref aX, ref aY, mProjInfo, DotSpatial.Projections.KnownCoordinateSystems.Geographic.World.WGS1984);
+            mProjInfo.Over = false;
+        }
 
         // make sure we have a valid number and that the longitude is in range
         if (double.IsInfinity(aX) || double.IsInfinity(aY) ||
@@ -395,19 +399,19 @@ public class MercatorProjection
                                        ref lSphere);
 
         szParams = "+proj=merc";
-        szParams += String.Format(" +a={0:0.000}", lSemiMajor);
-        szParams += String.Format(" +b={0:0.000}", lSemiMinor);
+        szParams += String.Format(CultureInfo.InvariantCulture, " +a={0:0.000}", lSemiMajor);
+        szParams += String.Format(CultureInfo.InvariantCulture, " +b={0:0.000}", lSemiMinor);
 
         // A scale factor other than 1 is passed as +k; otherwise the origin latitude is used as
         // the latitude of true scale. The two are never sent together.
         if (1.0 != this.GetCentralMeridianScaleFactor())
-            szParams += String.Format(" +k={0:0.0000000000}", GetCentralMeridianScaleFactor());
+            szParams += String.Format(CultureInfo.InvariantCulture, " +k={0:0.0000000000}", GetCentralMeridianScaleFactor());
         else
-            szParams += String.Format(" +lat_ts={0:0.0000000000}", PackedDMSToDouble(GetOriginLatitude()));
+            szParams += String.Format(CultureInfo.InvariantCulture, " +lat_ts={0:0.0000000000}", PackedDMSToDouble(GetOriginLatitude()));
 
-        szParams += String.Format(" +lon_0={0:0.0000000000}", PackedDMSToDouble(GetCentralMeridian()));
-        szParams += String.Format(" +x_0={0:0.0000000000}", GetFalseEasting());
-        szParams += String.Format(" +y_0={0:0.0000000000}", GetFalseNorthing());
+        szParams += String.Format(CultureInfo.InvariantCulture, " +lon_0={0:0.0000000000}", PackedDMSToDouble(GetCentralMeridian()));
+        szParams += String.Format(CultureInfo.InvariantCulture, " +x_0={0:0.0000000000}", GetFalseEasting());
+        szParams += String.Format(CultureInfo.InvariantCulture, " +y_0={0:0.0000000000}", GetFalseNorthing());
 
         szParams += " +no_defs";
 
