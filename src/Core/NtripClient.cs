@@ -69,13 +69,15 @@ namespace WelvaZo.Core
 
                 Thread.Sleep(1000);
 
-                while (mSocket.Available > 0)
+                // The table is read until its end marker; a caster that stops sending without
+                // closing fails the download after the same 6 s that Connect waits.
+                mSocket.ReceiveTimeout = 6000;
+                byte[] rxData = new byte[4096];
+                int numRecv;
+                while (!sourceTableRsp.Contains("ENDSOURCETABLE")
+                    && (numRecv = mSocket.Receive(rxData)) > 0)
                 {
-                    byte[] rxData = new byte[mSocket.Available];
-                    mSocket.Receive(rxData);
-                    sourceTableRsp += Encoding.ASCII.GetString(rxData, 0, rxData.Length);
-
-                    Thread.Sleep(100);
+                    sourceTableRsp += Encoding.ASCII.GetString(rxData, 0, numRecv);
                 }
 
                 success = true;
@@ -154,8 +156,6 @@ namespace WelvaZo.Core
 
         public void Stop()
         {
-            Disconnect();
-
             if (mPositionUpdateThread != null)
             {
                 mCancelPositionUpdateThreadEvent.Set();
@@ -163,6 +163,8 @@ namespace WelvaZo.Core
                 mPositionUpdateThread.Join();
                 mPositionUpdateThread = null;
             }
+
+            Disconnect();
         }
 
         public bool IsRunning()
@@ -432,8 +434,15 @@ namespace WelvaZo.Core
 
         private void SendPositionUpdate(string aGGA)
         {
-            byte[] txData = CreateDataRequest(aGGA);
-            mSocket.Send(txData);
+            try
+            {
+                byte[] txData = Encoding.ASCII.GetBytes(aGGA + "\r\n");
+                mSocket.Send(txData);
+            }
+            catch (Exception e)
+            {
+                exc.ReportException(e);
+            }
         }
 
         private string ToBase64(string aStr)
