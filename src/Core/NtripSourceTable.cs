@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace WelvaZo.Core
 {
@@ -100,8 +101,8 @@ namespace WelvaZo.Core
                     mNavSystem = lineParts[6];
                     mNetwork = lineParts[7];
                     mCountry = lineParts[8];
-                    double.TryParse(lineParts[9], out mLatitude);
-                    double.TryParse(lineParts[10], out mLongitude);
+                    double.TryParse(lineParts[9], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mLatitude);
+                    double.TryParse(lineParts[10], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mLongitude);
 
                     if (lineParts[11] == "1")
                     {
@@ -184,8 +185,8 @@ namespace WelvaZo.Core
                 output += mNavSystem + ";";
                 output += mNetwork + ";";
                 output += mCountry + ";";
-                output += string.Format("{0:0.##};", mLatitude);
-                output += string.Format("{0:0.##};", mLongitude);
+                output += string.Format(CultureInfo.InvariantCulture, "{0:0.##};", mLatitude);
+                output += string.Format(CultureInfo.InvariantCulture, "{0:0.##};", mLongitude);
                 if (mNMEA)
                 {
                     output += "1;";
@@ -390,8 +391,8 @@ namespace WelvaZo.Core
                         mNMEA = true;
                     }
                     mCountry = lineParts[6];
-                    double.TryParse(lineParts[7], out mLatitude);
-                    double.TryParse(lineParts[8], out mLongitude);
+                    double.TryParse(lineParts[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mLatitude);
+                    double.TryParse(lineParts[8], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out mLongitude);
                     mMiscellaneous = lineParts[9];
 
                     return true;
@@ -422,8 +423,8 @@ namespace WelvaZo.Core
                 }
 
                 output += mCountry + ";";
-                output += string.Format("{0:0.##};", mLatitude);
-                output += string.Format("{0:0.##};", mLongitude);
+                output += string.Format(CultureInfo.InvariantCulture, "{0:0.##};", mLatitude);
+                output += string.Format(CultureInfo.InvariantCulture, "{0:0.##};", mLongitude);
                 output += mMiscellaneous;
 
                 return output;
