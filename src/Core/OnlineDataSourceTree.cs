@@ -217,13 +217,13 @@ namespace WelvaZo.Core
 			if (mRoot == null)
 				mRoot = new Node();
 			// Only the new source is imported, so existing nodes are kept. In AddSavedSource the
-			// flat list drops older entries with the same name, but any tree node still showing
-			// them is not touched.
+			// flat list drops older entries with the same name, and the tree drops them as well.
 			mRoot.Import(new_list); // re-import to get tree updated
 		}
 
 		public void AddSavedSource(OnlineDataSource aSource)
 		{
+			List<OnlineDataSource> old_sources = mSourceList.ToList();
 			mSourceList.AddSavedSource(aSource);
 
 			// update group tree object
@@ -231,7 +231,24 @@ namespace WelvaZo.Core
 			new_list.Add(aSource);
 			if (mRoot == null)
 				mRoot = new Node();
+			foreach (OnlineDataSource old_src in old_sources)
+			{
+				if (!mSourceList.Any(s => ReferenceEquals(s, old_src)))
+					RemoveFromTree(mRoot, old_src);
+			}
 			mRoot.Import(new_list); // re-import to get tree updated
+		}
+
+		private void RemoveFromTree(Node aNode, OnlineDataSource aSource)
+		{
+			aNode.mDataSources.Remove(aSource);
+			for (int sub_idx = aNode.mSubGroups.Count - 1; sub_idx >= 0; sub_idx--)
+			{
+				Node sub_node = aNode.mSubGroups[sub_idx];
+				RemoveFromTree(sub_node, aSource);
+				if (sub_node.mDataSources.IsEmpty() && sub_node.mSubGroups.IsEmpty())
+					aNode.mSubGroups.RemoveAt(sub_idx);
+			}
 		}
 
 		public void DeleteSource(Node aNode, int aSourceIdx)
