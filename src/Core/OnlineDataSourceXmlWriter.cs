@@ -349,7 +349,7 @@ internal class OnlineDataSourceXmlWriter
 				// rounded to two decimals, so 0.5 is written as "0.50" and 1.234 as "1.23".
 				if ( String.IsNullOrEmpty(aSource.mWCSCoverageName) )
 				{
-					lineOut = String.Format("  <MaxZoomMetersPerPixel>{0:0.00}</MaxZoomMetersPerPixel>",
+					lineOut = String.Format(System.Globalization.CultureInfo.InvariantCulture, "  <MaxZoomMetersPerPixel>{0:0.00}</MaxZoomMetersPerPixel>",
 															aSource.mMaxZoomMetersPerPixel);
 					aFile.WriteLine( lineOut );
 				}
@@ -372,7 +372,7 @@ internal class OnlineDataSourceXmlWriter
 		// Only saved sources carry the saved name and saved zoom range. Built-in and custom
 		// sources add nothing here.
 		case OnlineDataSource.SubType.Saved:
-				lineOut = String.Format("  <SavedDataName>{0}</SavedDataName>", aSource.mSavedDataName );
+				lineOut = String.Format("  <SavedDataName>{0}</SavedDataName>", ExportUtils.FixupXmlString(aSource.mSavedDataName, false, false) );
 				aFile.WriteLine( lineOut );
 
 				lineOut = String.Format("  <SavedMinZoomLevel>{0}</SavedMinZoomLevel>", aSource.mSavedMinZoomLevel );
