@@ -107,9 +107,10 @@ namespace WelvaZo.Core
 		/// </summary>
 		public static bool IsValidType(String aFilename)
 		{
+			MemoryMappedFile tmpMem = null;
 			try
 			{
-				var tmpMem = new MemoryMappedFile();
+				tmpMem = new MemoryMappedFile();
 				if (tmpMem.OpenReadOnlyFile(aFilename))
 				{
 					// All eight signature bytes must match; a shorter file is rejected.
@@ -130,6 +131,10 @@ namespace WelvaZo.Core
 			}
 			catch
 			{
+			}
+			finally
+			{
+				if (tmpMem != null) tmpMem.Close();
 			}
 			// An open or read error is treated as not this format rather than being reported.
 			return false;
