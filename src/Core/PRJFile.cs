@@ -32,8 +32,8 @@ namespace WelvaZo.Core
             new StringVal("CASSINI_SOLDNER",        (int)ProjSys.RSO_MALAYSIA ),
             new StringVal("EQUIDISTANT_CYLINDRICAL",(int)ProjSys.CYLINDRICAL_EQUAL_AREA),
             new StringVal("EQUIRECTANGULAR",        (int)ProjSys.CYLINDRICAL_EQUAL_AREA),
-            new StringVal("EQUIDISTANT_CONIC",      (int)ProjSys.EQUIDC_B ),
             new StringVal("EQUIDISTANT_CONIC",      (int)ProjSys.EQUIDC_A ),  
+            new StringVal("EQUIDISTANT_CONIC",      (int)ProjSys.EQUIDC_B ),
             new StringVal("GAUSS BOAGA (ITALY)",    (int)ProjSys.GAUSS_BOAGA_FOGLIO ),
             new StringVal("GAUSS KRUEGER (3 DEGREE ZONES)", (int)ProjSys.GAUSS_KRUEGER ),
             new StringVal("GAUSS KRUEGER GERMANY (3 DEGREE ZONES)", (int)ProjSys.GAUSS_KRUEGER ),
@@ -1043,10 +1043,11 @@ namespace WelvaZo.Core
                 }
             }
 
-            ProjSys paramProjSys = ProjSys.UNKNOWN;
+            ProjSys paramProjSys = aProjSys;
             // Parameters are parsed into aProjAttrs. Any projection system refinement made there
-            // stays in paramProjSys, and aProjSys keeps the name-table result.
+            // is returned in aProjSys.
             GetPRJParameters(lines, aProjAttrs, ref paramProjSys);
+            aProjSys = paramProjSys;
 
             if (aProjSys == ProjSys.UNKNOWN || aDatum == Datum.UNKNOWN || aUnit == Unit.UNKNOWN)
                 return false;
