@@ -730,9 +730,9 @@ namespace WelvaZo.Core
         }
 	
         /// <summary>
-        /// Gives each vertex a mu from 0 at the first point to 1 at the last. Note the weights are
-        /// squared segment lengths, not lengths. For vertices (0,0), (3,4), (3,5) the squared
-        /// lengths are 25 and 1, so the mu values are 0, 25/26 and 1, not 5/6.
+        /// Gives each vertex a mu from 0 at the first point to 1 at the last. The weights are
+        /// segment lengths. For vertices (0,0), (3,4), (3,5) the
+        /// lengths are 5 and 1, so the mu values are 0, 5/6 and 1.
         /// </summary>
         private static void FindSegmentPositions(PolyPoint aLine, LinePosList aSegmentPositions)
         {
@@ -760,7 +760,7 @@ namespace WelvaZo.Core
                 diffX = aSegmentPositions[point].X - aSegmentPositions[point - 1].X;
                 diffY = aSegmentPositions[point].Y - aSegmentPositions[point - 1].Y;
                 // ... and store it in the list
-                aSegmentPositions[point].mu = (diffX * diffX) + (diffY * diffY);
+                aSegmentPositions[point].mu = Math.Sqrt((diffX * diffX) + (diffY * diffY));
                 dist += aSegmentPositions[point].mu;
             }
 
