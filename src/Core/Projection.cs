@@ -878,11 +878,9 @@ namespace WelvaZo.Core
                 AttrSet aLonAttrSet = new AttrSet();
                 aLonAttrSet.Add(ProjAttr.CENTRAL_LONGITUDE);
                 aLonAttrSet.Add(ProjAttr.CENTRAL_MERIDIAN);
-                // STANDARD_PARALLEL is in both this group and the standard-parallel group.
                 // TRUE_SCALE_LATITUDE is in both the latitude and standard-parallel groups. Alias
                 // resolution uses the first group whose intersection with the permitted set has
                 // exactly one member.
-                aLonAttrSet.Add(ProjAttr.STANDARD_PARALLEL);
                 aLonAttrSet.Add(ProjAttr.AZIMUTH_CENTRAL_LONGITUDE);
                 aLonAttrSet.Add(ProjAttr.LON_POLE);
 
