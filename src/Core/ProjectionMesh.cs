@@ -351,6 +351,12 @@ namespace WelvaZo.Core {
         }
       }
 
+      // Start from invalid nodes so none keep a result from an earlier calculation
+      for (int i = 0; i < mMeshWidth * mMeshHeight; i++) {
+        mNodes[i].SetXY(0.0, 0.0);
+        mNodes[i].SetValid(false);
+      }
+
       // Calculate the mesh in a fast way
       CalcProjMeshThreadFunc(new TheadInfo(this, 0, mMeshHeight));
 
