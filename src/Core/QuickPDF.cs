@@ -1590,27 +1590,27 @@ namespace WelvaZo.Core
 
 
 		/// <summary>
-		/// Builds the character array passed to every native call that takes text. Each byte of the
-		/// UTF-16 encoding becomes one char element, followed by two zero chars. For example, "AB"
-		/// encodes to 4 bytes, so the array holds 6 chars: 4 copied bytes and 2 zeros. A null
+		/// Builds the character array passed to every native call that takes text. Each pair of bytes
+		/// of the UTF-32 encoding becomes one char element, followed by two zero chars. For example,
+		/// "AB" encodes to 8 bytes, so the array holds 6 chars: 4 packed byte pairs and 2 zeros. A null
 		/// aParam makes GetBytes throw ArgumentNullException before any native call, so callers
 		/// must pass "" rather than null, including for an empty password.
 		/// </summary>
 		private static unsafe char[] WideStringParam(string aParam)
 		{
 			// Convert a string into a NULL terminated WIDE string
-			byte[] _result = UnicodeEncoding.Unicode.GetBytes(aParam);
-			// The array length is counted in bytes, not characters, plus the two trailing zero
+			byte[] _result = UTF32Encoding.UTF32.GetBytes(aParam);
+			// The array length is counted in byte pairs, not characters, plus the two trailing zero
 			// elements.
-			char[] _cResult = new char[_result.Length + 2];
-			for (int i = 0; i < _result.Length; i++)
+			char[] _cResult = new char[_result.Length / 2 + 2];
+			for (int i = 0; i < _result.Length / 2; i++)
 			{
-				_cResult[i] = (char)_result[i];
+				_cResult[i] = (char)(_result[2 * i] | (_result[2 * i + 1] << 8));
 			}
 			// These two zero elements end the text for the native side. Without them the library
 			// would read past the copied data.
-			_cResult[_result.Length] = '\0';
-			_cResult[_result.Length + 1] = '\0';
+			_cResult[_result.Length / 2] = '\0';
+			_cResult[_result.Length / 2 + 1] = '\0';
 			return _cResult;
 		}
 
