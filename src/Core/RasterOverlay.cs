@@ -596,6 +596,13 @@ namespace WelvaZo.Core
                 double vDist = 0.0;
 
                 // handle nonlinear rasters and project coordinates
+                if (!aNativeUnits)
+                {
+                    ProjectGlobalToNative (ref ptLat1, ref ptLon1);
+                    ProjectGlobalToNative (ref ptLat2, ref ptLon2);
+                    ProjectGlobalToNative (ref ptLat3, ref ptLon3);
+                    ProjectGlobalToNative (ref ptLat4, ref ptLon4);
+                }
                 NativeProjectionToRowCol (ref ptLat1, ref ptLon1);
                 NativeProjectionToRowCol (ref ptLat2, ref ptLon2);
                 NativeProjectionToRowCol (ref ptLat3, ref ptLon3);
