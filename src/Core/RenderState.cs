@@ -18,6 +18,7 @@ namespace WelvaZo.Core
             // The graphics context and label placer are shared with the source, while both
             // rectangles are copied so that a copy can change its bounds on its own.
             mGC = aState.mGC;
+            mLabelPlacer = aState.mLabelPlacer;
             mGlobalBounds = new Rectangle2Dd(aState.mGlobalBounds);
             mPixelBounds = new Rectangle2Di(aState.mPixelBounds);
         }
