@@ -1549,9 +1549,10 @@ namespace WelvaZo.Core
             // The fraction keeps its leading dot, so ".25" parses to 0.25, which is 250 ms. An
             // empty fraction parses to 0.
             int milliSecond = (int)(1000.0f * milliSecondFloat);
-            // GGA and GST carry no date, so today's local date from the device is combined with
+            // GGA and GST carry no date, so today's UTC date from the device is combined with
             // the UTC time of day.
-            return new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 
+            DateTime todayUTC = DateTime.UtcNow;
+            return new DateTime(todayUTC.Year, todayUTC.Month, todayUTC.Day, 
                                 hour, minute, second, milliSecond);
         }
         
