@@ -102,8 +102,8 @@ namespace WelvaZo.Core
         /// </summary>
         public override void Deactivate()
         {
-            // As in Activate, the list is emptied without unselecting the features.
-            mSelectedFeatures.Clear();
+            // Unlike Activate, the features are unselected before the list is emptied.
+            UnselectFeatures();
 
             base.Deactivate();
         }
