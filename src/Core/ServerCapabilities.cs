@@ -54,7 +54,9 @@ namespace WelvaZo.Core
             mVersion = aOther.mVersion;
             mURL = aOther.mURL;
             mServiceName = aOther.mServiceName;
+            mServiceException = aOther.mServiceException;
             mGetFeatureInfoURL = aOther.mGetFeatureInfoURL;
+            mLoginNeeded = aOther.mLoginNeeded;
             mUserName = aOther.mUserName;
             mPassword = aOther.mPassword;
         }
