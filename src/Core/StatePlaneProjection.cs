@@ -170,7 +170,11 @@ namespace WelvaZo.Core
             {
                 // Datum and unit are pushed into the cached source projection on every call, so a
                 // change made through the base class since the cache was built still reaches the
-                // projection.
+                // projection. A datum change that selects the other zone parameter set rebuilds it.
+                if (UseNAD83(mSourceProj.GetDatum()) != UseNAD83(GetDatum()))
+                    mSourceProj = GetSourceProjection();
+                if (mSourceProj == null)
+                    return false;
                 mSourceProj.SetDatum(GetDatum());
                 mSourceProj.SetUnit(GetUnit());
 
@@ -219,6 +223,10 @@ namespace WelvaZo.Core
             {
                 // As in the forward direction, datum and unit are re-applied before each
                 // conversion.
+                if (UseNAD83(mSourceProj.GetDatum()) != UseNAD83(GetDatum()))
+                    mSourceProj = GetSourceProjection();
+                if (mSourceProj == null)
+                    return false;
                 mSourceProj.SetDatum(GetDatum());
                 mSourceProj.SetUnit(GetUnit());
                 double unitConversionFactor = ProjectionUtils.GetUnitConversionFactor(Unit.METERS, GetUnit());
