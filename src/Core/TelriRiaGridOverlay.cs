@@ -766,10 +766,10 @@ namespace WelvaZo.Core
           uint aDstSumNum = 0;
           uint offset = aDstRowCount << aLayer.mShift;
           uint aSrcRow = offset;
-          uint aSrcRowEndAt = aSrcRow + (uint)(1 << Math.Min(aLayer.mShift, aHdr.mTilePowerX));
+          uint aSrcRowEndAt = aSrcRow + (uint)(1 << Math.Min(aLayer.mShift, aHdr.mTilePowerY));
 
           uint aSrcColStart = aDstColCount << aLayer.mShift;
-          uint aSrcColEndAt = aSrcColStart + (uint)(1 << Math.Min(aLayer.mShift, aHdr.mTilePowerY));
+          uint aSrcColEndAt = aSrcColStart + (uint)(1 << Math.Min(aLayer.mShift, aHdr.mTilePowerX));
 
           for (; aSrcRow < aSrcRowEndAt; aSrcRow++)
           {
