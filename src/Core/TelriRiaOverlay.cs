@@ -516,10 +516,8 @@ namespace WelvaZo.Core
 							lStrings.Add(FeaturePoint.GetLabelFont(lFeature.GetClassification()).PackedValue());
 						}
 
-						if(!lIsCompatExportFlagSet || lFeature.IsStyleModified() || lFeature.IsNew() || (aExportFlags & ExportFlags.eKeepAllStyles) != 0)
-						{
-							lStrings.Add(GetSymbolName(lFeature.GetSymbol(), lFile, lHeader, lImageOffsetSizeMap));
-						}
+						// Point records always store the symbol name, so it is added for every written point.
+						lStrings.Add(GetSymbolName(lFeature.GetSymbol(), lFile, lHeader, lImageOffsetSizeMap));
 					}
 				}
 				if(lProgressReporter.IsCancelRequested())
@@ -544,7 +542,7 @@ namespace WelvaZo.Core
 				// Create label table and reverse mappings
 				exc.LogMessage(Configuration.LogLevel.Debug, "Build reverse mapping of strings");
 				// Label table ids are byte offsets into the table, not ordinal positions. Each
-				// string takes its length plus one for the terminating NUL. For example, "" takes
+				// string takes its encoded byte length plus one for the terminating NUL. For example, "" takes
 				// offset 0 (1 byte) and "Road" then takes offset 1 (5 bytes), making the table
 				// size 6.
 				ExportTables lTables = new ExportTables(0);
@@ -558,7 +556,7 @@ namespace WelvaZo.Core
 					lTables.mLabelTable[lStr] = lHeader.mLabelTableSize;
 					// mLabelTableSize must be final before any record size is computed, because it
 					// fixes the width of every label id written afterward.
-					lHeader.mLabelTableSize += (UInt32)(lStr.Length + 1);
+					lHeader.mLabelTableSize += GetEncodedByteCount(lStr, lHeader.mCodePage) + 1;
 				}
 				// ExportTables keeps its own copy of the table size, since the record writers only
 				// receive the tables and need it for GetBytesRequired.
@@ -624,7 +622,7 @@ namespace WelvaZo.Core
 						// bits above them are not part of the length.
 						SzFlgs lSize = GetAreaRecordSize(lFeature, lVertices, lIsCompatExportFlagSet,
                             lHeader.mLabelTableSize, lUseSinglePrecisionCoords, ref lExFlags, false, lDiscardAttributes);
-						if(!lIsCompatExportFlagSet || lFeature.IsModified(false) || lFeature.IsNew())
+						if(lCurAreaPoints.Count > 0 || !lIsCompatExportFlagSet || lFeature.IsModified(false) || lFeature.IsNew())
 							lHeader.mAreaTableSize += BitUtils.GetBits((UInt32)lSize, 0, 23);	//add size and flags
 
 						// Additional polygon records to list points and islands
@@ -955,6 +953,10 @@ namespace WelvaZo.Core
 						WritePointRecord(lPoint, (UInt32)lPointIdx, lIsCompatExportFlagSet, ref lOffset, lFile, lTables, !lUseElevInLineVertices, lUseSinglePrecisionCoords, lDiscardAttributes, lHeader, lImageOffsetSizeMap);
 					}
 				}
+
+				// Area fill images were embedded from the raster offset, so later tables start after them.
+				foreach(ImageOffsetSize lAreaImage in lAreaImageOffsetSizeMap.Values)
+					lOffset += lAreaImage.Item2;
 
 				// Images
 				exc.LogMessage(Configuration.LogLevel.Debug, "Write associated images");
@@ -2104,6 +2106,21 @@ namespace WelvaZo.Core
 		#endregion Unpack TelriRiaOverlay
 
 		#region Export TelriRiaOverlay
+		private static UInt32 GetEncodedByteCount(String aStr, Int32 aCodePage)
+		{
+			// As WriteStringInCodePage writes them: the Encoding.Default bytes when no code page is set.
+			if(aCodePage == -1)
+				return (UInt32)Encoding.Default.GetByteCount(aStr);
+			try
+			{
+				return (UInt32)Encoding.GetEncoding(aCodePage).GetByteCount(aStr);
+			}
+			catch
+			{
+				return (UInt32)aStr.Length;
+			}
+		}
+
 		private static UInt32 GetBytesRequired(UInt32 aValueSpaceSize)
 		{
 			if(aValueSpaceSize < 0x00000100) return 1;
