@@ -378,7 +378,7 @@ namespace WelvaZo.Core
                     (-1 != server.IndexOf("keyhole.com")) ||
                     (-1 != server.IndexOf("google.com")))
                 {
-                    string fullParam = String.Format("{0}&x={1}&y={2}&z={3}", mExtraURLParams, aTileId.mTileCol, tileRow, aTileId.mZoomScale);
+                    string fullParam = String.Format("{0}&x={1}&y={2}&z={3}", extraParam, aTileId.mTileCol, tileRow, aTileId.mZoomScale);
                     addExtraParams = false;
 
                     // Google-style requests rewrite any v=100 to v=746 in the query to v=747. The
