@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DotSpatial.Projections;
 
 namespace WelvaZo.Core;
@@ -50,7 +51,7 @@ public class TransverseMercatorProjection : MercatorProjection
 		// would be written out wrongly.
 		exc.Assert(GetDatum() == Datum.WGS_84);
 		exc.Assert(GetUnit() == Unit.METERS);
-		return String.Format("PROJCS[\"Transverse_Mercator\",GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS84\",SPHEROID[\"WGS84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.017453292519943295]],PROJECTION[\"Transverse_Mercator\"],PARAMETER[\"scale_factor\",{0}],PARAMETER[\"central_meridian\",{1}],PARAMETER[\"latitude_of_origin\",{2}],PARAMETER[\"false_easting\",{3}],PARAMETER[\"false_northing\",{4}],UNIT[\"Meter\",1]]",
+		return String.Format(CultureInfo.InvariantCulture, "PROJCS[\"Transverse_Mercator\",GEOGCS[\"GCS_WGS_1984\",DATUM[\"D_WGS84\",SPHEROID[\"WGS84\",6378137,298.257223563]],PRIMEM[\"Greenwich\",0],UNIT[\"Degree\",0.017453292519943295]],PROJECTION[\"Transverse_Mercator\"],PARAMETER[\"scale_factor\",{0}],PARAMETER[\"central_meridian\",{1}],PARAMETER[\"latitude_of_origin\",{2}],PARAMETER[\"false_easting\",{3}],PARAMETER[\"false_northing\",{4}],UNIT[\"Meter\",1]]",
 						GetCentralMeridianScaleFactor(),
 						Projection.PackedDMSToDouble(GetCentralMeridian()),
 						Projection.PackedDMSToDouble(GetOriginLatitude()),
@@ -108,12 +109,12 @@ public class TransverseMercatorProjection : MercatorProjection
 	protected override void SetupProj()
 	{
 		String lStr = "+proj=tmerc";
-		lStr += String.Format(" +lat_0={0:0.0000000000}", Projection.PackedDMSToDouble(GetOriginLatitude()));
-		lStr += String.Format(" +lon_0={0:0.0000000000}", Projection.PackedDMSToDouble(GetCentralMeridian()));
-		lStr += String.Format(" +k={0:0.0000000000}", GetCentralMeridianScaleFactor());
+		lStr += String.Format(CultureInfo.InvariantCulture, " +lat_0={0:0.0000000000}", Projection.PackedDMSToDouble(GetOriginLatitude()));
+		lStr += String.Format(CultureInfo.InvariantCulture, " +lon_0={0:0.0000000000}", Projection.PackedDMSToDouble(GetCentralMeridian()));
+		lStr += String.Format(CultureInfo.InvariantCulture, " +k={0:0.0000000000}", GetCentralMeridianScaleFactor());
 
-		lStr += String.Format(" +x_0={0:0.0000000000}", GetFalseEasting());
-		lStr += String.Format(" +y_0={0:0.0000000000}", GetFalseNorthing());
+		lStr += String.Format(CultureInfo.InvariantCulture, " +x_0={0:0.0000000000}", GetFalseEasting());
+		lStr += String.Format(CultureInfo.InvariantCulture, " +y_0={0:0.0000000000}", GetFalseNorthing());
 
 		lStr += " +ellps=WGS84 +datum=WGS84 +units=m";
 		lStr += " +no_defs";
