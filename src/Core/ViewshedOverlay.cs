@@ -409,9 +409,9 @@ namespace WelvaZo.Core
                 // Just in case we're slightly off
                 distFromCenter = Math.Min(distFromCenter, aDistFromCenter);
 
-                // Sight-line height goes linearly from recHeight at step 0 toward transHeight. For
-                // example with 11 steps, step 5 sits halfway.
-                float expectedTestElev = recHeight + deltaHeight * stepIdx / (steps - 1);
+                // Sight-line height goes linearly from recHeight at the pixel toward transHeight at
+                // the center, matching the sampled position. For example with 11 steps, step 4 sits halfway.
+                float expectedTestElev = recHeight + deltaHeight * Math.Min(stepIdx + 1, steps - 1) / (steps - 1);
 
                 float testPointElev = 0;
                 if (GetInterpolatedElevation(incRow, incCol, ref testPointElev))
