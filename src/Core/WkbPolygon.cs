@@ -149,6 +149,8 @@ namespace WelvaZo.Core
         public override WkbGeometry.Envelope GetEnvelope()
         {
             WkbGeometry.Envelope lEnv = new WkbGeometry.Envelope();
+            bool lFirstXY = true;
+            bool lFirstZ = true;
 
             foreach (Ring lRing in mRings)
             {
@@ -156,8 +158,9 @@ namespace WelvaZo.Core
 
                 for (int i = 0; i < lVerticesXY.Count; ++i)
                 {
-                    if (i == 0)
+                    if (lFirstXY)
                     {
+                        lFirstXY = false;
                         lEnv.mMinX = lVerticesXY[i].X;
                         lEnv.mMaxX = lVerticesXY[i].X;
                         lEnv.mMinY = lVerticesXY[i].Y;
@@ -180,8 +183,9 @@ namespace WelvaZo.Core
 
                     for (int i = 0; i < lVerticesZ.Count; ++i)
                     {
-                        if (i == 0)
+                        if (lFirstZ)
                         {
+                            lFirstZ = false;
                             lEnv.mMinZ = lVerticesZ[i];
                             lEnv.mMaxZ = lVerticesZ[i];
                         }
