@@ -327,8 +327,8 @@ namespace WelvaZo.Core
             mGetMapPath = mGetMapPath.Substring(1); // We'll force a slash at the end of our URL
          }
 
-         // Always uses https with the parsed port, whatever scheme the capabilities URL has.
-         string https_url = "https://" + server + ":" + port + "/";
+         // Uses the scheme of the capabilities URL with the parsed port.
+         string https_url = (service_type == WebUtils.ServiceType.HTTPS ? "https://" : "http://") + server + ":" + port + "/";
 
          mTileDownloader.SetBaseURL(https_url);
          mTileDownloader.SetTimeoutMS(30000);
