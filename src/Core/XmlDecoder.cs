@@ -245,6 +245,8 @@ namespace WelvaZo.Core
 		/// </summary>
 		private bool ParseFile(string aFilename)
 		{
+			mElementStack = new ElementList();
+
 			try
 			{
 				using (XmlReader reader = XmlReader.Create(aFilename))
