@@ -96,11 +96,11 @@ namespace WelvaZo.Droid
                 try
                 {
                     mQuitRecordThread = false;
-                    // The reader thread starts before StartRecording, so its first Read may run
-                    // before capture has begun.
+                    // The reader thread starts after StartRecording, so its first Read runs
+                    // once capture has begun.
+                    mRecorder.StartRecording();
                     mRecordThread = new Thread(new ThreadStart(RecordThreadProc));
                     mRecordThread.Start();
-                    mRecorder.StartRecording();
                 }
                 catch(Exception e)
                 {
