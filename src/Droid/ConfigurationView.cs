@@ -629,8 +629,8 @@ namespace WelvaZo.Droid
 
         public ConfigurationView() : base(MainActivity.Instance)
         {
-            // Paired with SetConfigShowing(false) in OnBack. Closing the popup any other way
-            // leaves the flag set.
+            // Paired with SetConfigShowing(false), which runs whenever the popup is dismissed,
+            // including by the system back key.
             MainActivity.Instance.MainView.SetConfigShowing(true);
 
             // Runs before the adapter is built, so the pro module rows reflect the current option
@@ -1917,12 +1917,17 @@ namespace WelvaZo.Droid
                 MainActivity.Instance.MainView.UpdateLocationDisplay();
                 MainActivity.Instance.MainView.UpdateScaleViewOverlay();
                 MainActivity.Instance.MainView.UpdateShortcutBar();
+                MainActivity.Instance.MainView.SetCoordinateInfoViewLocation(WelvaZo.Core.Map.Configuration.CoordinateInfoViewLocation);
+                MainActivity.Instance.MainView.SetScaleViewLocation(WelvaZo.Core.Map.Configuration.ScaleViewLocation);
+                MainActivity.Instance.MainView.SetCompassViewLocation(WelvaZo.Core.Map.Configuration.CompassViewLocation);
+                MainActivity.Instance.SetMapOrientation(WelvaZo.Core.Map.Configuration.MapOrientation);
+                WelvaZo.Core.RasterOverlay.SetSharedShader(WelvaZo.Core.Map.Configuration.ShaderName);
                 MainActivity.Instance.MainView.EnableDataManagementDiscovery(WelvaZo.Core.Map.Configuration.EnableDeviceDiscovery);
                 WelvaZo.Core.Map.Instance.EnableAutoSave(WelvaZo.Core.Map.Configuration.EnableAutoSave);
                 WelvaZo.Core.Map.UsageTracker.Enable(WelvaZo.Core.Map.Configuration.TrackUsage);
 
                 // The final redraw picks up the reset display options on the map.
-                MainActivity.Instance.MainView.RedrawNeeded(false, false, true);
+                MainActivity.Instance.MainView.RedrawNeeded(true, false, true);
             }
         }
 
@@ -1931,8 +1936,13 @@ namespace WelvaZo.Droid
         /// </summary>
         private void OnBack(object aSender, EventArgs aArgs)
         {
-            MainActivity.Instance.MainView.SetConfigShowing(false);
             Dismiss();
+        }
+
+        public override void Dismiss()
+        {
+            MainActivity.Instance.MainView.SetConfigShowing(false);
+            base.Dismiss();
         }
 
         // Private members ********************************************************
