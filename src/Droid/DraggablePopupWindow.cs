@@ -98,8 +98,8 @@ namespace WelvaZo.Droid
                     int windowHeight = screen.Height();
 
                     // Calculate the height of the content
-                    mParentView.Measure(0, 0);
-                    int contentHeight = mParentView.MeasuredHeight;
+                    ContentView.Measure(0, 0);
+                    int contentHeight = ContentView.MeasuredHeight;
 
                     int x = 0;
                     int y = (windowHeight - contentHeight) / 2;
