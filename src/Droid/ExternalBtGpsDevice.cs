@@ -142,14 +142,14 @@ namespace WelvaZo.Droid
             }
         }
 
-        private async void ConnectThreadProc()
+        private void ConnectThreadProc()
         {
             do
             {
                 DisconnectDevice();
 
                 System.Console.WriteLine("Attempting to reconnect...");
-                if (await ConnectDeviceAsync())
+                if (ConnectDeviceAsync().GetAwaiter().GetResult())
                 {
                     MainActivity.Instance.RunOnUiThread(() =>
                     {
