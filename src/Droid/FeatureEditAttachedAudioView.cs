@@ -613,9 +613,16 @@ public class FeatureEditAttachedAudioView : PopupWindow
       return false;
    }
 
+   public override void Dismiss()
+   {
+      Release();
+      base.Dismiss();
+   }
+
    /// <summary>
    /// Stops any active transport, then frees both the player and the recorder. Every close path
-   /// (OK, Cancel, Delete) must call this before Dismiss.
+   /// (OK, Cancel, Delete) must call this before Dismiss; Dismiss calls it too, so closing by
+   /// back or an outside tap also releases.
    /// </summary>
    void Release()
    {
