@@ -58,10 +58,10 @@ namespace WelvaZo.Droid {
             bool isNewAttr = ( mIdx == -1 || mRequiredAttrNames != null );
 
             AttrValue av;
-            // With no existing row the name and value start from a default AttrValue, so template
-            // matching below runs against that default name.
+            // With no existing row the name starts from the required attribute name, if any,
+            // otherwise from a default AttrValue, and template matching below runs against it.
             if ( mIdx == -1 ) {
-                 av = new AttrValue();
+                 av = ( mRequiredAttrNames != null ) ? new AttrValue( mRequiredAttrNames[mRequiredAttrNameIdx],"" ) : new AttrValue();
             } else {
                  av = mFeatureEditView.GetAttrVal( mIdx );
             }
