@@ -168,6 +168,7 @@ namespace WelvaZo.Droid
 				// index here.
 				mVertexListAdapter.DeleteSelectedVertex();
 				mModified = true;
+				EnableButtons();
 			}
 		}
         private void OnAddTooltip(object aSender, View.LongClickEventArgs aArgs)
