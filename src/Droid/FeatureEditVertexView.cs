@@ -89,9 +89,9 @@ namespace WelvaZo.Droid
 
 			mTextX = ContentView.FindViewById<EditText>(Resource.Id.FEVX);
 			mTextX.SetTextColor(AppPalette.ViewText);
-			// ClassNumber restricts the soft keyboard to digits, so the values are still checked
+			// ClassNumber restricts the soft keyboard to numeric entry, so the values are still checked
 			// again in ValidateData.
-			mTextX.InputType = InputTypes.ClassNumber;
+			mTextX.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal | InputTypes.NumberFlagSigned;
 			mTextX.Text = StringUtils.FormatLatLon(theX);
 
 			TextView theLabelY = ContentView.FindViewById<TextView>(Resource.Id.FEVYLabel);
@@ -101,7 +101,7 @@ namespace WelvaZo.Droid
 
 			mTextY = ContentView.FindViewById<EditText>(Resource.Id.FEVY);
 			mTextY.SetTextColor(AppPalette.ViewText);
-			mTextY.InputType = InputTypes.ClassNumber;
+			mTextY.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal | InputTypes.NumberFlagSigned;
 			mTextY.Text = StringUtils.FormatLatLon(theY);
 
 			TextView theLabelZ = ContentView.FindViewById<TextView>(Resource.Id.FEVZLabel);
@@ -115,7 +115,7 @@ namespace WelvaZo.Droid
 			mTextZ = ContentView.FindViewById<EditText>(Resource.Id.FEVZ);
 			mTextZ.SetTextColor(AppPalette.ViewText);
 			mTextZ.Visibility = theHasElev ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Invisible;
-			mTextZ.InputType = InputTypes.ClassNumber;
+			mTextZ.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal | InputTypes.NumberFlagSigned;
 			mTextZ.Text = StringUtils.FormatElevation(theZ);
 
 			View theOKLabel = (View)ContentView.FindViewById<Button>(Resource.Id.FEVOK);
