@@ -334,31 +334,35 @@ namespace WelvaZo.Droid
             float startAngle = 0;
             if (x != 0)
             {
-                startAngle = (float)MathUtils.RadToDeg(System.Math.Atan((double)y/x));
+                startAngle = (float)MathUtils.RadToDeg(System.Math.Atan2((double)y,(double)x));
             }
             else if (y >= 0)
             {
-                startAngle = 270;
+                startAngle = 90;
             }
             else
             {
-                startAngle = 90;
+                startAngle = 270;
             }
 			x = aEnd.X - center.X;
 			y = aEnd.Y - center.Y;
 			float sweepAngle = 0;
 			if (x != 0)
 			{
-			    sweepAngle = (float)MathUtils.RadToDeg(System.Math.Atan((double)y/x));
+			    sweepAngle = (float)MathUtils.RadToDeg(System.Math.Atan2((double)y,(double)x));
 			}
 			else if (y >= 0)
 			{
-			    sweepAngle = 180;
+			    sweepAngle = 90;
 			}
 			else
 			{
-			    sweepAngle = 0;
+			    sweepAngle = 270;
 			}
+			// The sweep runs clockwise on the screen from the start to the end angle.
+			sweepAngle -= startAngle;
+			if (sweepAngle < 0)
+			    sweepAngle += 360;
             Paint paint = (mBrush.Style == IGraphicsContext.Brush.BrushStyle.BS_NULL ? mPaintPen : mPaintBrush);
 			mCanvas.DrawArc(new RectF(aRect.Left,aRect.Bottom,aRect.Right,aRect.Top),startAngle,sweepAngle,true,paint);
 		}
