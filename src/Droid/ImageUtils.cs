@@ -115,7 +115,8 @@ namespace WelvaZo.Droid
 			        Bitmap newBitmap = Bitmap.CreateScaledBitmap(origBitmap, (int)newWidth, (int)newHeight, false);
 					// The full-size original is released as soon as the scaled copy exists, to
 					// limit peak memory.
-					origBitmap.Recycle();
+					if (newBitmap != origBitmap)
+						origBitmap.Recycle();
 
 					if (aNormalize)
 						{
@@ -216,10 +217,12 @@ namespace WelvaZo.Droid
 					if (rotation > 0)
 						{
 						Bitmap bitmap = BitmapFactory.DecodeFile(aFilename);
+						Bitmap unrotated = bitmap;
 						RotateImage(ref bitmap, rotation);
 
 						// FileMode.Create truncates the file, overwriting the original with the
 						// upright image and dropping its old orientation.
+						if (bitmap != unrotated)
 						using (FileStream stream = new FileStream(aFilename, FileMode.Create))
 							{
 							// Re-encoding at quality 95 loses some image quality each time a
