@@ -1074,14 +1074,14 @@ namespace WelvaZo.Droid
 
         /// <summary>
         /// Exports on a worker thread. Writing over the loaded read-only file is refused without a
-        /// message, by comparing only the file name part.
+        /// message, by comparing the full path.
         /// </summary>
         public void Export(string aFilename, ExportOptions aOptions, OverlayList aOverlays)
         {
             if (mReadOnly)
             {
                 string curFilename = GetCurrentFilename();
-                if (FileSysUtils.GetFileName(aFilename, true).CompareTo(curFilename) == 0)
+                if (string.Compare(aFilename, curFilename, true) == 0)
                 {
                     return; // can't replace currently loaded read-only file
                 }
