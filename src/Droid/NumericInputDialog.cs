@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.OS;
 using Android.Content;
 using Android.App;
@@ -107,7 +108,8 @@ namespace WelvaZo.Droid
 			double val;
 			// Text that does not parse leaves the dialog open with no message; only parsed values
 			// outside the range show the range hint.
-			if (double.TryParse( mEditValue.Text, out val ))
+			if (double.TryParse( mEditValue.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out val ) ||
+				double.TryParse( mEditValue.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out val ))
 			{
 				// Inclusive check: with min 0 and max 100, both 0 and 100 are accepted and 100.5
 				// is refused.
