@@ -479,6 +479,7 @@ namespace WelvaZo.Droid {
                 // increment progress, so the bar can end short of 100%.
                 ProgressWindow.SetRange ( 0, PhotoFilenames.Count );
 
+                ItemDataList    NewItems = new ItemDataList();
                 foreach ( string PhotoFilename in PhotoFilenames )
                 {
                     ItemData    NewItem = new ItemData ( PhotoFilename, null );
@@ -501,10 +502,10 @@ namespace WelvaZo.Droid {
                     }
 
                     // Load first 100
-                    if ( mItems.Count < 100 )
+                    if ( NewItems.Count < 100 )
                         NewItem.mThumbnail = CreateThumbnail ( NewItem.mPicturePointInfo.GetImageFilename() );
 
-                    mItems .Add ( NewItem );
+                    NewItems .Add ( NewItem );
 
                     ProgressWindow.IncrementProgress ( 1 ); 
                         
@@ -516,10 +517,16 @@ namespace WelvaZo.Droid {
 
                 // Sorted after loading so the lazy-thumbnail windows and GetItemId positions refer
                 // to the final order.
-                mItems.Sort (); // Sort by timestamp
+                NewItems.Sort (); // Sort by timestamp
 
                 // The progress window must be closed on every path, or its timer keeps firing.
                 ProgressWindow.Close();
+
+                MainActivity.Instance.RunOnUiThread ( () =>
+                {
+                    mItems = NewItems;
+                    this.NotifyDataSetChanged();
+                });
 
                 if ( aLoadPhotosComplete != null )
                     aLoadPhotosComplete();
@@ -591,7 +598,11 @@ namespace WelvaZo.Droid {
 
             private void GetPhotoMetadata ( PicturePointInfo aInfo )
             {
-                Android.Media.ExifInterface     ExifInterface = new Android.Media.ExifInterface ( aInfo.GetImageFilename() );
+                Android.Media.ExifInterface     ExifInterface;
+                try
+                {
+                    ExifInterface = new Android.Media.ExifInterface ( aInfo.GetImageFilename() );
+                } catch { return; }
 
                 string      TimestampStr = ExifInterface.GetAttribute ( "DateTime" );
                 if ( !string.IsNullOrEmpty ( TimestampStr ) )
