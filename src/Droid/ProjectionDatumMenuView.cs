@@ -248,11 +248,18 @@ namespace WelvaZo.Droid
 			if ( mPickComplete != null )
 			{
 				int selItem = mDatumAdapter.GetSelItem();
-				// If nothing was ticked and no row was clicked, the index is -1 and this indexer
-				// throws.
-				Datum selDatum = mDatumAdapter[selItem].mDatum;
+				// If nothing was ticked and no row was clicked, the index is -1 and there is no
+				// choice to return.
+				if ( selItem < 0 )
+				{
+					mPickComplete( ReturnCode.eCancel, Datum.ADINDAN );
+				}
+				else
+				{
+					Datum selDatum = mDatumAdapter[selItem].mDatum;
 
-				mPickComplete( ReturnCode.eOK, selDatum );
+					mPickComplete( ReturnCode.eOK, selDatum );
+				}
 			}
 
 			// Dismiss runs after the callback, whether or not a callback was supplied.
