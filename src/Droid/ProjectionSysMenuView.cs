@@ -244,10 +244,17 @@ namespace WelvaZo.Droid
 			if ( mPickComplete != null )
 			{
 				int selItem = mProjSysAdapter.GetSelItem();
-				// With no tick and no click the index is -1 and this indexer throws.
-				ProjSys selMapProjSys = mProjSysAdapter[selItem].mProjSys;
+				// With no tick and no click the index is -1 and nothing was picked.
+				if ( selItem < 0 )
+				{
+					mPickComplete( ReturnCode.eCancel, ProjSys.GEO );
+				}
+				else
+				{
+					ProjSys selMapProjSys = mProjSysAdapter[selItem].mProjSys;
 
-				mPickComplete( ReturnCode.eOK, selMapProjSys );
+					mPickComplete( ReturnCode.eOK, selMapProjSys );
+				}
 			}
 
 			// Dismiss runs after the callback, whether or not a callback was supplied.
