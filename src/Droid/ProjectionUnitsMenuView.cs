@@ -234,10 +234,17 @@ namespace WelvaZo.Droid
 			if ( mPickComplete != null )
 			{
 				int selItem = mUnitsAdapter.GetSelItem();
-				// With no tick and no click the index is -1 and this indexer throws.
-				Unit selUnit = mUnitsAdapter[selItem].mUnit;
+				// With no tick and no click the index is -1, so nothing was chosen.
+				if ( selItem >= 0 )
+				{
+					Unit selUnit = mUnitsAdapter[selItem].mUnit;
 
-				mPickComplete( ReturnCode.eOK, selUnit );
+					mPickComplete( ReturnCode.eOK, selUnit );
+				}
+				else
+				{
+					mPickComplete( ReturnCode.eCancel, Unit.RADIANS );
+				}
 			}
 
 			// Dismiss runs after the callback, whether or not a callback was supplied.
