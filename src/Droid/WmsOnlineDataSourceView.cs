@@ -286,6 +286,8 @@ namespace WelvaZo.Droid
                 // This is the adapter's own source object, so the parameters appended below change
                 // the adapter's stored service name as well.
                 OnlineDataSource source = mSourceAdapter.GetSource();
+                if(!IsSourceValid(source))
+                    return;
 
                 // append projection
                 String proj = mSourceAdapter.GetProjection();
@@ -369,6 +371,7 @@ namespace WelvaZo.Droid
 
                 // assign back
                 mSourceAdapter.SetServiceName(serviceName);
+                mSourceAdapter.SetGetCapsURL(serverURL);
             }
 
             // A login is requested only when the server reports it needs one; otherwise the
@@ -882,6 +885,7 @@ namespace WelvaZo.Droid
             {
                 mItems.Clear();
                 mSelLayerPos = -1;
+                mSource.mLayerNameStyleList.Clear();
 
                 mItems.Add(new ItemData("Server URL (Get Capabilities)", RowContent.GetCapsURL, ItemViewType.Property));
                 mItems.Add(new ItemData(String.Format(Localization.GetString("fmt_service_name_most_use"), GetDefaultServiceName()), RowContent.ServiceName, ItemViewType.Property));
