@@ -6,7 +6,8 @@ namespace WelvaZo.Core
     public class TextFile
     {
         public TextFile() { mReader = null; mWriter = null; mIsOpen = false; }
-        ~TextFile() { Close(); }
+        // The writer's stream may already have been finalized, so a failed flush is ignored here.
+        ~TextFile() { try { Close(); } catch (Exception) { } }
 
 
         public bool IsOpen()
