@@ -1388,7 +1388,7 @@ namespace WelvaZo.Core
                     return aY >= lineY - aEpsilon && aY <= lineY + aEpsilon;
                 }
             }
-            else if (aX == aStartX)
+            else if (Math.Abs(aX - aStartX) <= aEpsilon)
             {
                 // vertical line
                 double minY = 0.0;
