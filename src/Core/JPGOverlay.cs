@@ -99,9 +99,10 @@ namespace WelvaZo.Core
 		/// </summary>
 		public static bool IsValidType(String aFilename)
 		{
+			MemoryMappedFile tmpMem = null;
 			try
 			{
-				var tmpMem = new MemoryMappedFile();
+				tmpMem = new MemoryMappedFile();
 				if (tmpMem.OpenReadOnlyFile(aFilename))
 				{
 					// Only the first two bytes are compared; a file shorter than that is rejected.
@@ -121,6 +122,10 @@ namespace WelvaZo.Core
 			}
 			catch
 			{
+			}
+			finally
+			{
+				if (tmpMem != null) tmpMem.Close();
 			}
 			return false;
 		}
