@@ -571,7 +571,7 @@ namespace WelvaZo.Core
       WebUtils.ParseURL(mServerCaps.GetGetMapURL(), ref sourceServiceType, ref hostStr, ref mGetMapPath, ref port);
       while (!string.IsNullOrEmpty(mGetMapPath) && '/' == (mGetMapPath)[0]) mGetMapPath = mGetMapPath.Substring(1);
 
-      string sourceURLString = string.Format("https://{0}:{1}/", hostStr, port);
+      string sourceURLString = string.Format("{0}://{1}:{2}/", sourceServiceType == WebUtils.ServiceType.HTTPS ? "https" : "http", hostStr, port);
 
       mTileDownloader.SetBaseURL(sourceURLString);
       mTileDownloader.SetTimeoutMS(30000);
