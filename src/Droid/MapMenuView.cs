@@ -306,11 +306,15 @@ namespace WelvaZo.Droid
 
         private void Close()
         {
-            // Re-enables main view processing before dismissing and requests a redraw of the map
-            // underneath.
-            MainActivity.Instance.MainView.SetMapMenuShowing(false);
+            // Requests a redraw of the map underneath; Dismiss re-enables main view processing.
             MainActivity.Instance.MainView.RedrawNeeded(false, false, true);
             Dismiss();
+        }
+
+        public override void Dismiss()
+        {
+            MainActivity.Instance.MainView.SetMapMenuShowing(false);
+            base.Dismiss();
         }
 
         private class BrowseItemAdapter : BaseAdapter<ItemData>
