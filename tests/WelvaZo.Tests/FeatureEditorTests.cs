@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using WelvaZo.Core;
 using Xunit;
 using static WelvaZo.Tests.TestMaps;
@@ -58,6 +59,9 @@ namespace WelvaZo.Tests
 				string lOut = lApp.Run("item list_popup_feature_edit 4", "item vertexListView 0", "tap editButton", "text FEVX 10.001", "text FEVY 50.002", "tap FEVOK",
 					"tap addButton", "text FEVX 9.999", "text FEVY 49.999", "tap FEVOK", "item vertexListView 3", "tap deleteButton", "dump", "tap button1", "dump");
 				Assert.Contains("Delete the selected vertex?", lOut);
+				// no vertex is selected after the delete, so edit and delete wait for one
+				Assert.False(lApp.Host.FindView("deleteButton").Enabled);
+				Assert.False(lApp.Host.FindView("editButton").Enabled);
 				lApp.Run("tap buttonOK", "item list_popup_feature_edit 2", "text TextEditValue Track", "tap OK", "tap fe_button_ok");
 				SaveAndReopen(lApp, "tracks");
 
@@ -184,6 +188,11 @@ namespace WelvaZo.Tests
 				lOut = lApp.Run("touch 360 640", "wait 400", "touch 360 640", "wait 400", "item list_popup_feature_edit 6", "tap transport_play", "wait 300", "dump");
 				Assert.Contains("\"Attached audio\"", lOut);
 				Assert.Contains("\"Playing (", lOut);
+				// closed by the back key while recording, the recording is finished all the same
+				lApp.Run("back", "tap fe_button_audio", "tap transport_record", "wait 600", "back");
+				lWav = File.ReadAllBytes(new DirectoryInfo(FileSysUtils.GetTempDirectory()).GetFiles("*.wav").OrderBy(aFile => aFile.LastWriteTimeUtc).Last().FullName);
+				Assert.True(lWav.Length > 44);
+				Assert.Equal(lWav.Length - 44, BitConverter.ToInt32(lWav, 40));
 			}
 		}
 

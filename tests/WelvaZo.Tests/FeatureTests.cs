@@ -74,6 +74,21 @@ namespace WelvaZo.Tests
 			}
 		}
 
+		// A name of letters that take two bytes in the package keeps its place among the other names.
+		[Fact]
+		public void AccentedNameSurvivesSaveAndReopen()
+		{
+			using (AppSession lApp = new AppSession())
+			{
+				StartDigitizer(lApp, 0);
+				lApp.Run("touch 360 640", "wait 400", "item list_popup_feature_edit 2", "text TextEditValue Café Žuža", "tap OK", "tap fe_button_ok",
+					"touch 200 400", "wait 400", "item list_popup_feature_edit 2", "text TextEditValue Well B", "tap OK", "tap fe_button_ok");
+				SaveAndReopen(lApp, "cafes");
+				Assert.NotNull(FindFeature("Café Žuža"));
+				Assert.NotNull(FindFeature("Well B"));
+			}
+		}
+
 		// A package keeps a point's symbol by its name: each built-in symbol's name reads back as that symbol.
 		[Fact]
 		public void EveryBuiltInSymbolNameReadsBackAsItsSymbol()

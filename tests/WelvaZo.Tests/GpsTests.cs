@@ -47,6 +47,24 @@ namespace WelvaZo.Tests
 			}
 		}
 
+		[Fact]
+		public void IpReceiverThatClosesItsConnectionIsConnectedAgain()
+		{
+			int lConnections = 0;
+			int lPort = Serve(2, aClient => { Interlocked.Increment(ref lConnections); SendFix(aClient, 1); });
+			using (AppSession lApp = OpenMap())
+			{
+				MainActivity.Instance.ConfigureIpGpsDevices();
+				lApp.Run("tap agidl_add", "text text_name Rx2", "tap btn_nmea_port", "text text_host 127.0.0.1", "text text_port " + lPort,
+					"tap btn_ok", "tap btn_ok", "tap agidl_ok");
+				MainActivity.Instance.ConnectAdvancedGpsDevice();
+				lApp.Run("item select_dialog_listview " + Row(lApp.Run("dump"), "Rx2"), "wait 3000");
+				Assert.Equal(2, lConnections);
+				MainActivity.Instance.DisconnectAdvancedGpsDevice();
+				lApp.Run("wait 100");
+			}
+		}
+
 		// The row of the list in aDump whose first text is aName.
 		private static int Row(string aDump, string aName)
 		{
@@ -369,6 +387,8 @@ namespace WelvaZo.Tests
 			Map.Configuration.SetRtkConfig(lSaved);
 			Thread.Sleep(300);
 			Assert.Contains("GET /MP1 HTTP/1.1", lRequests);
+			// the stream is asked for once; later positions go into it as GGA sentences alone
+			Assert.Equal(lRequests.IndexOf("GET /MP1 "), lRequests.LastIndexOf("GET /MP1 "));
 			Assert.Contains("$GPGGA,120000.00,4724.0000,N", lRequests);
 			Assert.StartsWith("\u00d3\0\u0003\u0001", lRtcm);
 		}

@@ -190,7 +190,7 @@ namespace WelvaZo.Tests
 				Assert.Contains("window opened: WmsOnlineDataSourceView", lOut);
 				Assert.Contains("\"Get layers\"", lOut);
 				lOut = lApp.Run("tap button1", "item wms_source_content 0", "text TextEditValue " + lServer.Url + "wms?map=x", "tap OK",
-					"tap wms_source_connect_button", "dump");
+					"tap wms_source_connect_button", "tap wms_source_connect_button", "dump");
 				Assert.Contains("\"Root | Roads\"", lOut);
 				Assert.Contains(lServer.Requests, r => r.Contains("REQUEST=GetCapabilities", StringComparison.OrdinalIgnoreCase) && r.Contains("map=x"));
 				lOut = lApp.Run("item wms_source_content 7", "tap nav_bar_ok_button", "text TextEditValue My WMS", "tap OK", "dump");
@@ -198,6 +198,8 @@ namespace WelvaZo.Tests
 				string lXml = File.ReadAllText(FileSysUtils.GetCustomOnlineDataSourceFilename());
 				Assert.Contains("My WMS", lXml);
 				Assert.Contains("roads", lXml);
+				// connecting twice keeps the address's query once
+				Assert.DoesNotContain("map=x&map=x", lXml);
 
 				// the layer made from the saved entry asks the GetMap address for its tiles
 				OnlineDataSource lSource = new OnlineDataSource();
@@ -333,7 +335,7 @@ namespace WelvaZo.Tests
 					return new byte[0];
 				}
 				aResponse.ContentType = "application/xml";
-				return lCaps;
+				return aRequest.Url.AbsolutePath.EndsWith("/http") ? System.Text.Encoding.UTF8.GetBytes(WmtsCaps.Replace("https:", "http:")) : lCaps;
 			}))
 			using (AppSession lApp = NewApp())
 			{
@@ -358,6 +360,10 @@ namespace WelvaZo.Tests
 				Assert.Contains("REQUEST=GetTile", lUrl);
 				Assert.Contains("LAYER=rivers", lUrl);
 				Assert.Contains("TILEMATRIX=1&", lUrl);
+				// capabilities that give a plain http address get their tiles over http
+				lSource.mGetCapsURL = lServer.Url + "svc/WMTS/http";
+				Assert.True(MainActivity.Instance.MainView.AddOnlineDataLayer(lSource, FullBounds(lSource)));
+				Assert.StartsWith("http://127.0.0.1:9/wmts?", TileUrl(Map.Instance.GetOnlineOverlays(true)[1], 1));
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using WelvaZo.Core;
 using Xunit;
 
@@ -48,6 +49,24 @@ namespace WelvaZo.Tests
 			Assert.True(lOregon.ProjectPointFromLatLon(ref lX, ref lY));
 			Assert.Equal(2343713.7059, lX, 3);
 			Assert.Equal(205658.8801, lY, 3);
+		}
+
+		// A phone set to a language that writes decimal commas projects the same points and writes the same WKT.
+		[Fact]
+		public void ProjectionsGiveTheSameResultsUnderADecimalCommaCulture()
+		{
+			CultureInfo lSaved = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				UtmAndWebMercatorReprojectAPointAndBack();
+				StatePlaneZonesProjectKnownPoints();
+				PrjTextAndWktRoundTripAProjection();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = lSaved;
+			}
 		}
 
 		[Fact]

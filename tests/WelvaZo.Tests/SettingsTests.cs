@@ -198,7 +198,8 @@ namespace WelvaZo.Tests
 		{
 			using (AppSession lApp = new AppSession())
 			{
-				lApp.Run("tap ConfigurationButton", "item list 5", "item list 60", "item list 10", "item DialogList 1", "tap DialogOK");
+				lApp.Run("tap ConfigurationButton", "item list 5", "item list 60", "item list 10", "item DialogList 1", "tap DialogOK",
+					"item list 4", "item DialogList 1", "tap DialogOK");
 				Assert.Contains("TrackUsage,False", Cfg(lApp));
 				// "No" keeps them, "Yes" restores.
 				lApp.Run("item list 61", "tap button2");
@@ -209,6 +210,10 @@ namespace WelvaZo.Tests
 				Assert.Contains("\"Meters\" \"Linear units\"", lOut);
 				Assert.Contains("ShowFilename,True", Cfg(lApp));
 				Assert.Contains("MapViewLinearUnits,0", Cfg(lApp));
+				// the restored orientation is applied at once; the back key closes the settings, which no longer keep the screen on
+				Assert.Equal(ScreenOrientation.Unspecified, lApp.Host.Activity.RequestedOrientation);
+				lApp.Run("back");
+				Assert.False(lApp.Host.Activity.Window.Attributes.Flags.HasFlag(WindowManagerFlags.KeepScreenOn));
 			}
 		}
 
