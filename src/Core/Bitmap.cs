@@ -151,17 +151,17 @@ namespace WelvaZo.Core
 		
 		
 		//===================================================
-		// BufferStack - this class does not copy data, so
+		// BufferQueue - this class does not copy data, so
 		// it should only be used to keep track of buffers
 		// that should otherwise stay in scope
 		//===================================================
-		private class BufferStack
+		private class BufferQueue
 		{
             List<byte[]> mBufList;
 			int mMaxSize;
 			
 			//=== Constructors ===
-			public BufferStack(int aMaxSize)
+			public BufferQueue(int aMaxSize)
 			{
 				mMaxSize = aMaxSize;
 				mBufList = new List<byte[]>();
@@ -173,8 +173,7 @@ namespace WelvaZo.Core
 			{
 				mBufList.Add(aBuf);
 				
-				// Despite the name, this behaves as a FIFO. The oldest buffer is dropped silently
-				// once mMaxSize is exceeded.
+				// The oldest buffer is dropped silently once mMaxSize is exceeded.
 				if (mBufList.Count > mMaxSize)
 				{
 					mBufList.RemoveAt(0);
@@ -1362,10 +1361,10 @@ namespace WelvaZo.Core
             // Note: We need a delay buffer here since if the source bitmap
             // is the same as the destination bitmap.
             const int DELAY_SIZE = 3;
-            BufferStack lStackR = new BufferStack(DELAY_SIZE);
-            BufferStack lStackG = new BufferStack(DELAY_SIZE);
-            BufferStack lStackB = new BufferStack(DELAY_SIZE);
-            BufferStack lStackA = new BufferStack(DELAY_SIZE);
+            BufferQueue lStackR = new BufferQueue(DELAY_SIZE);
+            BufferQueue lStackG = new BufferQueue(DELAY_SIZE);
+            BufferQueue lStackB = new BufferQueue(DELAY_SIZE);
+            BufferQueue lStackA = new BufferQueue(DELAY_SIZE);
 
             // Blurred rows go back into the same buffers the kernel reads from. Row i - 3 is
             // written only at step i, and the next step reads rows i - 1 and below no further, so

@@ -199,9 +199,7 @@ namespace WelvaZo.Core
             double vw = mViewportBounds.Width();        //width of viewport on screen in device coordinates
             double vh = mViewportBounds.Height();       //height of viewport on screen in device coordinates
             double vl = mViewportBounds.Left;           //left edge of viewport in device coordinates
-            // vr holds the viewport's bottom edge even though the name suggests right; Y is offset
-            // from the bottom edge.
-            double vr = mViewportBounds.Bottom;         //bottom edge of viewport in device coordinates
+            double vb = mViewportBounds.Bottom;         //bottom edge of viewport in device coordinates
             double wl = mWorldBounds.Left;              //left edge of world bounds coordinate space
             double wb = mWorldBounds.Bottom;            //bottom edge of world bounds cooridnate space
 
@@ -224,7 +222,7 @@ namespace WelvaZo.Core
             if (vh != 0.0)
             {
                 //compute translation of the y coords
-                y = (aPoint.Y - vr) * (mWorldBounds.Height() / vh) + wb;
+                y = (aPoint.Y - vb) * (mWorldBounds.Height() / vh) + wb;
             }
             else
             {

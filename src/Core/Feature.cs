@@ -890,7 +890,7 @@ namespace WelvaZo.Core
             mFlags = BitUtils.PutBits((uint)(aSet ? 1 : 0), mFlags, (int)(uint)aFlag, 1);
         }
 
-        public abstract void Render(IGraphicsContext aGC, LabelPlacer aLablePlacer);
+        public abstract void Render(IGraphicsContext aGC, LabelPlacer aLabelPlacer);
 
         public abstract void RenderHighlighted(IGraphicsContext aGC);
     }

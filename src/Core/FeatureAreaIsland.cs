@@ -36,7 +36,7 @@ namespace WelvaZo.Core
         /// <summary>
         /// Only a selected island is drawn, and then only highlighted.
         /// </summary>
-        public override void Render(IGraphicsContext aGC, LabelPlacer aLablePlacer)
+        public override void Render(IGraphicsContext aGC, LabelPlacer aLabelPlacer)
         {
             if(IsSelected())RenderHighlighted(aGC);
         }

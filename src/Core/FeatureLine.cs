@@ -37,7 +37,7 @@ namespace WelvaZo.Core
 				SetVertexElevations(aElevList, ElevUnits.Unknown);
 
 			if (aTimeList != null && aTimeList.Count == aPoints.Count)
-				SetVertextTimes(aTimeList);
+				SetVertexTimes(aTimeList);
 
 			if (aLookAtList != null && aLookAtList.Count == aPoints.Count)
 				SetVertexLookAtList(aLookAtList);

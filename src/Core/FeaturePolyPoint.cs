@@ -83,7 +83,7 @@ namespace WelvaZo.Core
 			mVertexList.SetElevList(aVertexElev);
 		}
 		
-		public void SetVertextTimes(TimeList aTimeList)
+		public void SetVertexTimes(TimeList aTimeList)
 		{
 			mVertexList.SetTimeList(aTimeList);
 		}

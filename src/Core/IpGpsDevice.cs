@@ -15,10 +15,10 @@ namespace WelvaZo.Core
   /// </summary>
   public class IpGpsDevice
   {
-    public IpGpsDevice(IpGpsDeviceConfig aConfig, ReceiveNMEA aOnReveiveNMEA)
+    public IpGpsDevice(IpGpsDeviceConfig aConfig, ReceiveNMEA aOnReceiveNMEA)
     {
       mConfiguration = aConfig;
-      mOnReveiveNMEA = aOnReveiveNMEA;
+      mOnReceiveNMEA = aOnReceiveNMEA;
       mNmeaSocket = null;
       mNmeaThread = null;
       mNmeaState = ConnectionState.Disconnected;
@@ -319,7 +319,7 @@ namespace WelvaZo.Core
           if (aBytesReceived > 0)
           {
             string aReceivedString = Encoding.ASCII.GetString(aBuf, 0, aBytesReceived);
-            mOnReveiveNMEA(aReceivedString);
+            mOnReceiveNMEA(aReceivedString);
           }
         }
         catch (SocketException)
@@ -539,7 +539,7 @@ namespace WelvaZo.Core
 
     //------------------------------------------------------------------------
     private readonly IpGpsDeviceConfig mConfiguration;
-    private readonly ReceiveNMEA mOnReveiveNMEA;
+    private readonly ReceiveNMEA mOnReceiveNMEA;
     private Socket mNmeaSocket;
     private Thread mNmeaThread;
     private ConnectionState mNmeaState;

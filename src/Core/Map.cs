@@ -1318,7 +1318,7 @@ namespace WelvaZo.Core
             return projSysList;
         }
 
-        public MeshBasedProjection GetAvailableMeshBasedProjetion(ProjSys aProjSys)
+        public MeshBasedProjection GetAvailableMeshBasedProjection(ProjSys aProjSys)
         {
             // Create an instance of the projection's class using the system's id by finding first overlay with that projection system
             foreach (GeographicOverlay overlay in mOverlays)

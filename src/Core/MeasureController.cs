@@ -14,12 +14,12 @@ namespace WelvaZo.Core
     public class MeasureController : Controller
     {
         /// <summary>
-        /// mPoints must be allocated before StartMeasurment runs, since StartMeasurment clears it.
+        /// mPoints must be allocated before StartMeasurement runs, since StartMeasurement clears it.
         /// </summary>
         public MeasureController()
         {
             mPoints = new PolyPoint();
-            StartMeasurment();
+            StartMeasurement();
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace WelvaZo.Core
         {
             // Only the state changes here; the points and lengths are kept, so PostDraw still
             // draws the finished line until a new tap clears it.
-            StopMeasurment();
+            StopMeasurement();
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace WelvaZo.Core
         public override void Activate()
         {
             // Each activation begins with an empty measurement in the Measuring state.
-            StartMeasurment();
+            StartMeasurement();
 
             base.Activate();
         }
@@ -94,7 +94,7 @@ namespace WelvaZo.Core
         {
             // Deactivation also clears the points and lengths, so nothing from this session is
             // drawn or reported after the controller is detached.
-            StartMeasurment();
+            StartMeasurement();
 
             base.Deactivate();
         }
@@ -115,7 +115,7 @@ namespace WelvaZo.Core
         {
             // make sure our measurment is started
             if (mState == State.Stopped)
-                StartMeasurment();
+                StartMeasurement();
 
             // add the new point at the end of the measurement
             AddVertex(aScreenPos);
@@ -156,7 +156,7 @@ namespace WelvaZo.Core
         }
 
         // Start the current measurment
-        private void StartMeasurment()
+        private void StartMeasurement()
         {
             mState = State.Measuring;
             mPoints.Clear();
@@ -168,7 +168,7 @@ namespace WelvaZo.Core
 
 
         // Stop measuring and finish this measurment, any future taps will continue a new measurment
-        private void StopMeasurment()
+        private void StopMeasurement()
         {
             mState = State.Stopped;
         }
@@ -293,7 +293,7 @@ namespace WelvaZo.Core
 
         /// <summary>
         /// This default is overwritten straight away, because the constructor calls
-        /// StartMeasurment.
+        /// StartMeasurement.
         /// </summary>
         private State mState = State.Measuring; // the current measurment state
         private PolyPoint mPoints;              // the list of measured points in world coords

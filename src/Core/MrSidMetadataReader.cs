@@ -132,7 +132,7 @@ namespace WelvaZo.Core
 
 					for ( uint i = 0; i < recordCount; ++i )
 					{
-						uint resultata = 0;
+						uint recordResult = 0;
 						IntPtr tagPtr = IntPtr.Zero;
 						uint metadataDataType = 0;
 						uint tagSize = 0;
@@ -140,7 +140,7 @@ namespace WelvaZo.Core
 						byte[] dataPtr = null;
 
 						// First call with nulls to get data sizes
-						resultata = MrSidRasterLib.GetMetadataRecord(
+						recordResult = MrSidRasterLib.GetMetadataRecord(
 							imagePtr,
 							i,
 							out tagPtr,
@@ -148,13 +148,13 @@ namespace WelvaZo.Core
 							out tagSize,
 							out pDataCountPerTag,
 							out dataPtr );
-						if ( resultata == 0 )
+						if ( recordResult == 0 )
 						{
 							// The first call reports the tag count in tagSize; the array is sized
 							// to it before asking for the per-tag value counts.
 							pDataCountPerTag = new uint[tagSize];
 							// Get the actual record for this one
-							resultata = MrSidRasterLib.GetMetadataRecord(
+							recordResult = MrSidRasterLib.GetMetadataRecord(
 								imagePtr,
 								i,
 								out tagPtr,
@@ -164,7 +164,7 @@ namespace WelvaZo.Core
 								out dataPtr );
 							// Only records with exactly one tag holding exactly one value are
 							// kept; arrays and multi-value records are skipped.
-							if ( ( resultata == 0 ) && ( tagSize == 1 ) && ( pDataCountPerTag[0] == 1 ) )
+							if ( ( recordResult == 0 ) && ( tagSize == 1 ) && ( pDataCountPerTag[0] == 1 ) )
 							{
 								MrSidRasterLib.MetadataDataType dataType = (MrSidRasterLib.MetadataDataType)( (int)metadataDataType );
 
@@ -182,7 +182,7 @@ namespace WelvaZo.Core
 											// Allocate memory for these
 											dataPtr = new byte[8];
 											// Final data structure load
-											resultata = MrSidRasterLib.GetMetadataRecord(
+											recordResult = MrSidRasterLib.GetMetadataRecord(
 												imagePtr,
 												i,
 												out tagPtr,
@@ -192,7 +192,7 @@ namespace WelvaZo.Core
 												out dataPtr );
 											// Records without a tag name are not kept, because
 											// lookups match by tag.
-											if ( ( resultata == 0 ) && ( tagPtr != IntPtr.Zero ) )
+											if ( ( recordResult == 0 ) && ( tagPtr != IntPtr.Zero ) )
 											{
 												MetadataRecord record = new MetadataRecord(
 													Marshal.PtrToStringAnsi( tagPtr ), dataType, dataPtr );

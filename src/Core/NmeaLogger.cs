@@ -17,7 +17,7 @@ namespace WelvaZo.Core {
 			this.mLock = new object();
 			// The buffer is flushed once it reaches this size, so memory use stays bounded during
 			// long recordings.
-			this.mSentenceBuffer = new StringList( NmeaLogger.MaxBuffererSize );
+			this.mSentenceBuffer = new StringList( NmeaLogger.MaxBufferSize );
 			this.mNumSentences = 0;
 
 		}
@@ -70,8 +70,8 @@ namespace WelvaZo.Core {
 					// buffer.
 					++this.mNumSentences;
 					// The equality check works because each flush empties the buffer, so Count can
-					// never pass MaxBuffererSize.
-					if( this.mSentenceBuffer.Count == MaxBuffererSize ) {
+					// never pass MaxBufferSize.
+					if( this.mSentenceBuffer.Count == MaxBufferSize ) {
 						SaveBuffer();
 					}
 
@@ -192,7 +192,7 @@ namespace WelvaZo.Core {
 
 		/////////////////////////////////////////////////////////////////////////////
 		// Protected Member variables
-		private const int MaxBuffererSize = 1024;
+		private const int MaxBufferSize = 1024;
 		private bool mIsEnabled;
 		private Object mLock;
 		private StringList mSentenceBuffer;

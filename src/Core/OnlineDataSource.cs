@@ -403,7 +403,7 @@ namespace WelvaZo.Core
             mFlagUseOptimalViewProj = false;
             mFlagIgnoreLegendLayer = false;
             mFlagHideUrlFromUser = false;
-            mFlagUseExlicitRefreshTime = false;
+            mFlagUseExplicitRefreshTime = false;
             mFlagIsTerrain = false;
             mBaseURL = "";
             mFileExt = "png";
@@ -473,7 +473,7 @@ namespace WelvaZo.Core
             mFlagUseOptimalViewProj = aOther.mFlagUseOptimalViewProj;
             mFlagIgnoreLegendLayer = aOther.mFlagIgnoreLegendLayer;
             mFlagHideUrlFromUser = aOther.mFlagHideUrlFromUser;
-            mFlagUseExlicitRefreshTime = aOther.mFlagUseExlicitRefreshTime;
+            mFlagUseExplicitRefreshTime = aOther.mFlagUseExplicitRefreshTime;
             mFlagIsTerrain = aOther.mFlagIsTerrain;
             mBaseURL = aOther.mBaseURL;
             mFileExt = aOther.mFileExt;
@@ -531,10 +531,10 @@ namespace WelvaZo.Core
                 mContact = aServerLimitsSource.mContact;
             // The refresh time is copied only when the server marks it explicit, so an unset
             // server value of 0 is not taken over.
-            if (!mFlagUseExlicitRefreshTime && aServerLimitsSource.mFlagUseExlicitRefreshTime)
+            if (!mFlagUseExplicitRefreshTime && aServerLimitsSource.mFlagUseExplicitRefreshTime)
             {
                 mRefreshTimeMinutes = aServerLimitsSource.mRefreshTimeMinutes;
-                mFlagUseExlicitRefreshTime = true;
+                mFlagUseExplicitRefreshTime = true;
             }
             if (!mFlagHideUrlFromUser && aServerLimitsSource.mFlagHideUrlFromUser)
                 mFlagHideUrlFromUser = aServerLimitsSource.mFlagHideUrlFromUser;
@@ -565,7 +565,7 @@ namespace WelvaZo.Core
         /// </summary>
         public uint GetRefreshTimeMinutes()
         {
-            if (mFlagUseExlicitRefreshTime)
+            if (mFlagUseExplicitRefreshTime)
                 return mRefreshTimeMinutes;
 
             uint lRetVal = 0;
@@ -785,7 +785,7 @@ namespace WelvaZo.Core
                 // A percentage of the current view, from 0 to 100, used only by GPS mode.
                 mGpsPercentView = 100;
                 mBounds = new Rectangle2Dd();
-                mIsBoundsVald = false;
+                mIsBoundsValid = false;
             }
 
             /// <summary>
@@ -798,7 +798,7 @@ namespace WelvaZo.Core
             {
                 mBoundsType = mType;
                 mGpsPercentView = System.Math.Min(aGpsPercentView, 100);
-                mIsBoundsVald = false;
+                mIsBoundsValid = false;
 
                 switch (mBoundsType)
                 {
@@ -807,7 +807,7 @@ namespace WelvaZo.Core
                         // View mode always succeeds and loads exactly the current world bounds of
                         // the map.
                         mBounds.SetRect(Map.CoordinateMapper.GetWorldBounds());
-                        mIsBoundsVald = true;
+                        mIsBoundsValid = true;
                     }
                     break;
 
@@ -816,7 +816,7 @@ namespace WelvaZo.Core
                         // Source mode uses the source's lat/lon extent projected into the global
                         // projection.
                         mBounds.SetRect(aSource.GetGlobalBounds());
-                        mIsBoundsVald = true;
+                        mIsBoundsValid = true;
                     }
                     break;
 
@@ -850,14 +850,14 @@ namespace WelvaZo.Core
                             return false;
 
                         mBounds.SetRect(lGpsBounds);
-                        mIsBoundsVald = true;
+                        mIsBoundsValid = true;
                     }
                     break;
 
                     // Any value outside the three bounds types is treated as a programming error.
                     default: exc.Assert(false); return false; // Unsupported bounds type
                 }
-                return mIsBoundsVald;
+                return mIsBoundsValid;
             }
 
             public LoadBoundsType GetBoundsType()
@@ -872,7 +872,7 @@ namespace WelvaZo.Core
 
             public bool IsBoundsValid()
             {
-                return mIsBoundsVald;
+                return mIsBoundsValid;
             }
 
             public Rectangle2Dd GetBounds()
@@ -883,7 +883,7 @@ namespace WelvaZo.Core
             LoadBoundsType mBoundsType;
             uint mGpsPercentView;
             Rectangle2Dd mBounds;
-            bool mIsBoundsVald;
+            bool mIsBoundsValid;
         };
 
         // MEMBERS
@@ -922,7 +922,7 @@ namespace WelvaZo.Core
         public bool mFlagUseOptimalViewProj;
         public bool mFlagIgnoreLegendLayer;             // True to prevent checking for legend layer in WMS
         public bool mFlagHideUrlFromUser;               // True to prevent URL from being shown
-        public bool mFlagUseExlicitRefreshTime;         // True if mRefreshTimeMinutes set
+        public bool mFlagUseExplicitRefreshTime;         // True if mRefreshTimeMinutes set
         public bool mFlagIsTerrain;                     // True if this is DSM or DTM map
 
         // General source parameters

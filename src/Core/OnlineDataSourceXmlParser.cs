@@ -221,7 +221,7 @@ namespace WelvaZo.Core
 			else if (String.Compare(aElement.mName, "RefreshTimeMinutes", true) == 0)
 			{
 				mCurSource.mRefreshTimeMinutes = StringUtils.GetUInt32(aElement.mText);
-				mCurSource.mFlagUseExlicitRefreshTime = true;
+				mCurSource.mFlagUseExplicitRefreshTime = true;
 			}
             else if(String.Compare(aElement.mName, "TransColor", true) == 0)
             { } // ignored

@@ -175,24 +175,24 @@ internal class OnlineDataSourceXmlWriter
 		
 			foreach ( string group in aSource.mGroupList )
 			{
-				string wurtGroup = group;
+				string groupToWrite = group;
 				// Strips the "<sub>" + default sub group suffix from the end of each group. With
 				// default sub group "X", the group "Roads<sub>X" is written as "Roads". The strict
 				// Length check keeps a group equal to exactly "<sub>X" whole rather than leaving
 				// it empty.
-				if ( !String.IsNullOrEmpty(skipGroup) && wurtGroup.Length > skipGroup.Length &&
-					wurtGroup.Substring(wurtGroup.Length-skipGroup.Length) == skipGroup )
+				if ( !String.IsNullOrEmpty(skipGroup) && groupToWrite.Length > skipGroup.Length &&
+					groupToWrite.Substring(groupToWrite.Length-skipGroup.Length) == skipGroup )
 				{
 					// strip skip group off end since it gets added mAutoAppendSourceName
-					wurtGroup = wurtGroup.Substring(0, wurtGroup.Length-skipGroup.Length );
+					groupToWrite = groupToWrite.Substring(0, groupToWrite.Length-skipGroup.Length );
 				}
 				
-				lineOut = String.Format("    <group>{0}</group>", ExportUtils.FixupXmlString(wurtGroup, true, false) );
+				lineOut = String.Format("    <group>{0}</group>", ExportUtils.FixupXmlString(groupToWrite, true, false) );
 				aFile.WriteLine( lineOut );	
 				
 				// The legacy check runs on the stripped name, so a suffix that came only from the
 				// default sub group does not by itself force a MinVersion.
-				if ( wurtGroup.IndexOf("<sub>") != -1 )
+				if ( groupToWrite.IndexOf("<sub>") != -1 )
 					legacySubSrc = true;
 			}
 		
@@ -430,7 +430,7 @@ internal class OnlineDataSourceXmlWriter
 
 		// The refresh time is written only when the explicit flag is set, even if
 		// mRefreshTimeMinutes holds a value.
-		if ( aSource.mFlagUseExlicitRefreshTime )
+		if ( aSource.mFlagUseExplicitRefreshTime )
 		{
 			lineOut = String.Format("  <RefreshTimeMinutes>{0}</RefreshTimeMinutes>", aSource.mRefreshTimeMinutes );
 			aFile.WriteLine( lineOut );

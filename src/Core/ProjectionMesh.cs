@@ -81,7 +81,7 @@ namespace WelvaZo.Core {
     /// <summary>
     /// Structure used to track mesh information passed to a thread.
     /// </summary>
-    protected struct TheadInfo {
+    protected struct ThreadInfo {
       /// <summary>
       /// Each instance holds its own Clone() of both projections, so workers do not share
       /// projection objects. mRowStart is inclusive and mRowStop is exclusive.
@@ -97,7 +97,7 @@ namespace WelvaZo.Core {
       /// This reads aProjMesh.mFromProj and mToProj, so they must be assigned before construction.
       /// CalculateMesh assigns them first.
       /// </summary>
-      public TheadInfo(ProjectionMesh aProjMesh, int aRowStart, int aRowStop) {
+      public ThreadInfo(ProjectionMesh aProjMesh, int aRowStart, int aRowStop) {
         mProjMesh = aProjMesh;
         mSourceProj = aProjMesh.mFromProj.Clone();
         mDestProj = aProjMesh.mToProj.Clone();
@@ -322,7 +322,7 @@ namespace WelvaZo.Core {
 
       // Set the projections
       mFromProj = aSourceProj.Clone();
-      // These must be set before the TheadInfo below, because its constructor clones mFromProj and
+      // These must be set before the ThreadInfo below, because its constructor clones mFromProj and
       // mToProj.
       mToProj = aDestProj.Clone();
 
@@ -358,7 +358,7 @@ namespace WelvaZo.Core {
       }
 
       // Calculate the mesh in a fast way
-      CalcProjMeshThreadFunc(new TheadInfo(this, 0, mMeshHeight));
+      CalcProjMeshThreadFunc(new ThreadInfo(this, 0, mMeshHeight));
 
       //// For joins that are not z-ordered, we may need to retry the mesh at a higher resolution,
       //// unless we've already failed at creating a dense mesh
@@ -1303,7 +1303,7 @@ namespace WelvaZo.Core {
     /// Fills rows mRowStart through mRowStop - 1 with projected source coordinates. A node whose
     /// projection fails is left as it was. mCancel is read before each row.
     /// </summary>
-    protected static void CalcProjMeshThreadFunc(TheadInfo aThreadInfo) {
+    protected static void CalcProjMeshThreadFunc(ThreadInfo aThreadInfo) {
       exc.Assert(aThreadInfo.mDestProj != null);
       exc.Assert(aThreadInfo.mSourceProj != null);
 

@@ -278,10 +278,10 @@ namespace WelvaZo.Core
                 {
                     // Waits for whichever request finishes first so its slot can be refilled at
                     // once rather than waiting for the whole batch.
-                    Task<bool> finshedTask = await Task.WhenAny(downloadTasks);
-                    downloadTasks.Remove(finshedTask);
+                    Task<bool> finishedTask = await Task.WhenAny(downloadTasks);
+                    downloadTasks.Remove(finishedTask);
 
-                    bool downloadSuccessful = finshedTask.Result;
+                    bool downloadSuccessful = finishedTask.Result;
                 }
             } while (downloadTasks.Count > 0 || lNextTileIdx < mTileDownloadInfoList.Count);
 

@@ -42,7 +42,7 @@ namespace WelvaZo.Core {
 		/// </summary>
 		public UsageTracker() {
 			// Null means no analytics object is set, so every Report method does nothing until
-			// Initalize is given one.
+			// Initialize is given one.
 			this.mGA = null;
 		}
 
@@ -51,7 +51,7 @@ namespace WelvaZo.Core {
 		/// object for the platform.  A nil value indicates no tracking will be performed.
 		/// </summary>
 		/// <param name="aGA">Object implementing the IGoogleAnalytics interface.</param>
-		public void Initalize( IGoogleAnalytics aGA ) {
+		public void Initialize( IGoogleAnalytics aGA ) {
 			// Passing null turns tracking off again, because every method checks mGA before using
 			// it.
 			this.mGA = aGA;
@@ -112,7 +112,7 @@ namespace WelvaZo.Core {
 		/// <summary>
 		/// Reports the specified email receive event.
 		/// </summary>
-		public void ReportEmailPackageRecieve() {
+		public void ReportEmailPackageReceive() {
 			
 			if( this.mGA != null ) {
 				// Events with no extra detail send an empty label instead of null.

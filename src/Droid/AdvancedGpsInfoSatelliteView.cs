@@ -129,7 +129,7 @@ namespace WelvaZo.Droid
 		/// Returns false for an unknown system ID after the assert, so such a system is neither
 		/// plotted nor listed.
 		/// </summary>
-		private bool IsSytemShowing (SatelliteData.SatelliteSystemID aSystemID)
+		private bool IsSystemShowing (SatelliteData.SatelliteSystemID aSystemID)
 		{
 			bool is_showing = false;
 
@@ -435,7 +435,7 @@ namespace WelvaZo.Droid
 					SatelliteData.SatelliteSystemID.Galileo,
 					SatelliteData.SatelliteSystemID.QZSS
 				}) {
-					if (!mInfoView.IsSytemShowing (system_id)) {
+					if (!mInfoView.IsSystemShowing (system_id)) {
 						continue;
 					}
 
@@ -873,7 +873,7 @@ namespace WelvaZo.Droid
 
 							// System is not being shown:
 							
-							if (!mInfoView.IsSytemShowing (system_id)) {
+							if (!mInfoView.IsSystemShowing (system_id)) {
 								continue;
 							}
 

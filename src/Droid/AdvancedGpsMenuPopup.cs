@@ -121,11 +121,11 @@ namespace WelvaZo.Droid
 		/// </summary>
 		private void OnTestCompatibility()
 		{
-			bool	compatibile = MainActivity.Instance.IsAdvancedGpsInternalDeviceCompatible();
+			bool	compatible = MainActivity.Instance.IsAdvancedGpsInternalDeviceCompatible();
 
 			MessageDialog	dlg = new MessageDialog( 
 				Localization.GetString( "pro_module" ),
-				compatibile ? Localization.GetString( "adv_internal_gps_supported" ) :
+				compatible ? Localization.GetString( "adv_internal_gps_supported" ) :
 							  Localization.GetString( "adv_internal_gps_not_supported" ) );
 			dlg.Show();
 		}

@@ -1801,13 +1801,13 @@ namespace WelvaZo.Droid
         {
             int lStatusHeight = MainActivity.Instance.GetStatusBarHeight();
 
-            MapFolderView lPickerView = new MapFolderView(OnMapFilderSelectComplete);
+            MapFolderView lPickerView = new MapFolderView(OnMapFolderSelectComplete);
             lPickerView.Width = MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
             lPickerView.Height = MainActivity.Instance.Resources.DisplayMetrics.HeightPixels - lStatusHeight;
             lPickerView.ShowAtLocation(lPickerView.ContentView, GravityFlags.Center, 0, 0);
         }
 
-        private void OnMapFilderSelectComplete(bool aIsModified)
+        private void OnMapFolderSelectComplete(bool aIsModified)
         {
             if (aIsModified)
             {

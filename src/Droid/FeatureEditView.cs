@@ -401,9 +401,8 @@ namespace WelvaZo.Droid
             mNewFeatureOverlay                      = aNewFeatureOverlay;
             mIsNewFeature                           = null != mNewFeatureOverlay;
 
-            // An existing feature can be deleted; a new one cannot. Despite the name, this flag
-            // means "not new" and is never about templates.
-            bool isTemplatedFeature                 = false == mIsNewFeature;
+            // An existing feature can be deleted; a new one cannot.
+            bool isExistingFeature                 = false == mIsNewFeature;
 
             mIsDismissAllowed                       = false;
 
@@ -453,7 +452,7 @@ namespace WelvaZo.Droid
 
             Button deleteBtn                         = contentView.FindViewById<Button>( Resource.Id.fe_button_delete );
             deleteBtn.SetBackgroundColor( AppPalette.ButtonBackground );
-            deleteBtn.Visibility                    = isTemplatedFeature ? ViewStates.Visible : ViewStates.Invisible;
+            deleteBtn.Visibility                    = isExistingFeature ? ViewStates.Visible : ViewStates.Invisible;
             deleteBtn.Click                         += OnDelete;
 
             ImageButton notationBtn                 = contentView.FindViewById<ImageButton>( Resource.Id.fe_button_notation );

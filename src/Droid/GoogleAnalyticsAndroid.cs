@@ -48,14 +48,14 @@ namespace WelvaZo.Droid
             }
         }
 
-        public void ReportEvent(string aCatagory, string aAction, string aLabel)
+        public void ReportEvent(string aCategory, string aAction, string aLabel)
         {
             if (mFirebaseAnalytics != null)
             {
                 Android.OS.Bundle b = new Android.OS.Bundle();
                 // These parameter keys, including the spelling of "catagory", must match what the
                 // analytics reports expect.
-                b.PutString("catagory", aCatagory);
+                b.PutString("catagory", aCategory);
                 b.PutString("action", aAction);
                 b.PutString("label", aLabel);
                 mFirebaseAnalytics.LogEvent("gmm_event", b);

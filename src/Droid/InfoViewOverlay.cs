@@ -85,7 +85,7 @@ namespace WelvaZo.Droid
             this.Visibility = ViewStates.Invisible;
         }
 
-        public int GetMaxLineLenth ()
+        public int GetMaxLineLength ()
         {
             return mMaxLineLen;
         }

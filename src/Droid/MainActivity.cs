@@ -35,7 +35,7 @@ namespace WelvaZo.Droid
             base.OnCreate(aSavedInstanceState);
             Instance = this;
 
-            Map.UsageTracker.Initalize(new GoogleAnalyticsAndroid());
+            Map.UsageTracker.Initialize(new GoogleAnalyticsAndroid());
 
             // Inflating the layout creates MainView, whose Initialize creates the Map.
             SetContentView(Resource.Layout.main);
@@ -93,7 +93,7 @@ namespace WelvaZo.Droid
         {
             if (aIntent != null && aIntent.Action == Intent.ActionView && aIntent.Data != null)
             {
-                Map.UsageTracker.ReportEmailPackageRecieve();
+                Map.UsageTracker.ReportEmailPackageReceive();
                 string lPath = aIntent.Data.Path;
                 // As "Open map file" (not "Add layers", a Pro job): the map is replaced, asking first when it has changes.
                 if (MainView.BlockOnExpiredVersion())

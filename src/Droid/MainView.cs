@@ -1351,9 +1351,9 @@ namespace WelvaZo.Droid
             return Map.Instance.GetAvailableMeshBasedProjectionSystems();
         }
 
-        public MeshBasedProjection GetAvailableMeshBasedProjetion(ProjSys aProjSys)
+        public MeshBasedProjection GetAvailableMeshBasedProjection(ProjSys aProjSys)
         {
-            return Map.Instance.GetAvailableMeshBasedProjetion(aProjSys);
+            return Map.Instance.GetAvailableMeshBasedProjection(aProjSys);
         }
 
         #endregion
@@ -1750,7 +1750,7 @@ namespace WelvaZo.Droid
             {
                 // The shorter of the configured and viewable line lengths is used, so coordinate
                 // lines wrap to what fits on screen.
-                int maxLineLength = Math.Min(mCoordinateInfoViewOverlay.GetMaxLineLenth(),
+                int maxLineLength = Math.Min(mCoordinateInfoViewOverlay.GetMaxLineLength(),
                                              mCoordinateInfoViewOverlay.GetMaxViewableLineLength());
                 AttributedStringList infoStrings = new AttributedStringList();
 

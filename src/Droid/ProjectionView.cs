@@ -345,7 +345,7 @@ namespace WelvaZo.Droid
                 // never applied.
                 if (mIsMeshBased)
                 {
-                    MeshBasedProjection meshBasedProj = MainActivity.Instance.MainView.GetAvailableMeshBasedProjetion(mProjSys);
+                    MeshBasedProjection meshBasedProj = MainActivity.Instance.MainView.GetAvailableMeshBasedProjection(mProjSys);
                     exc.Assert(meshBasedProj != null);
                     if (meshBasedProj != null)
                     {
@@ -434,7 +434,7 @@ namespace WelvaZo.Droid
                 Projection proj;
                 if (mIsMeshBased)
                 {
-                    proj = MainActivity.Instance.MainView.GetAvailableMeshBasedProjetion(mProjSys);
+                    proj = MainActivity.Instance.MainView.GetAvailableMeshBasedProjection(mProjSys);
                 }
                 else
                 {
@@ -1022,7 +1022,7 @@ namespace WelvaZo.Droid
             if (mProjectionAdapter.IsMeshBased())
             {
                 // projection with mesh data
-                proj = MainActivity.Instance.MainView.GetAvailableMeshBasedProjetion(projSys);
+                proj = MainActivity.Instance.MainView.GetAvailableMeshBasedProjection(projSys);
             }
             else
             {

@@ -69,7 +69,7 @@ namespace WelvaZo.Droid {
 		}
 
 		private void OnSaveOnlineImagery() {
-			SaveOnlineImagryStart();
+			SaveOnlineImageryStart();
 		}
 
 		#region Save Map
@@ -319,7 +319,7 @@ namespace WelvaZo.Droid {
 		/// Dismisses before the licence check so the popup is gone even when the Pro module dialog
 		/// is shown; the pending info is only reset once the licence passes.
 		/// </summary>
-		void SaveOnlineImagryStart() {
+		void SaveOnlineImageryStart() {
 			Dismiss();
 
 			if ( !ProModule.IsLicenseValid() ) {
@@ -332,10 +332,10 @@ namespace WelvaZo.Droid {
 			// Initialize runs only after the licence check passes, so a refused attempt leaves the
 			// pending info as it was.
 			mPendingExportInfo.Initialize( ExportUtils.ExportInfo.ExportType.SaveOnlineImagery );
-			SaveOnlineImagryGetLayer();
+			SaveOnlineImageryGetLayer();
 		}
 
-		void SaveOnlineImagryGetLayer() {
+		void SaveOnlineImageryGetLayer() {
 			// The list is fetched again in the layer callback, so the item ID stored in the menu
 			// is an index into this list and relies on the same call giving the same order.
 			OnlineRasterOverlayList onlineRasterOverlays = MainActivity.Instance.MainView.GetOnlineOverlays( false );
@@ -390,13 +390,13 @@ namespace WelvaZo.Droid {
 				// The dialog's range keeps the value from 1 to 4, so the cast to uint cannot wrap
 				// negative.
 				mPendingExportInfo.mNumOnlineZoomLevels = ( uint )aValue;
-				SaveOnlineImageyConfirmNumTiles();
+				SaveOnlineImageryConfirmNumTiles();
 			}
 			else
 				SaveOnlineImageryComplete( false );
 		}
 
-		void SaveOnlineImageyConfirmNumTiles() {
+		void SaveOnlineImageryConfirmNumTiles() {
 			int numDataTiles = mPendingExportInfo.mOnlineLayer.GetNumSavedDataTiles( mPendingExportInfo.mNumOnlineZoomLevels );
 			// More than 1000 data tiles prompts the user to confirm a long download; up to 1000
 			// proceeds without asking.
@@ -405,14 +405,14 @@ namespace WelvaZo.Droid {
 				string msg = string.Format(Localization.GetString("fmt_tile_download_time_continue"), numDataTiles);
 
 
-				MessageDialog msgDlg = new MessageDialog( msg, "", MessageDialog.Type.YesNo, false, 0, OnSaveOnlineImageyConfirmNumTilesComplete );
+				MessageDialog msgDlg = new MessageDialog( msg, "", MessageDialog.Type.YesNo, false, 0, OnSaveOnlineImageryConfirmNumTilesComplete );
 				msgDlg.Show();
 			}
 			else
-				OnSaveOnlineImageyConfirmNumTilesComplete( MessageDialog.ReturnCode.Yes, 0 );
+				OnSaveOnlineImageryConfirmNumTilesComplete( MessageDialog.ReturnCode.Yes, 0 );
 		}
 
-		void OnSaveOnlineImageyConfirmNumTilesComplete( MessageDialog.ReturnCode aCode, int aInstance ) {
+		void OnSaveOnlineImageryConfirmNumTilesComplete( MessageDialog.ReturnCode aCode, int aInstance ) {
 			if ( aCode == MessageDialog.ReturnCode.Yes )
 				SaveOnlineImageryGetSourceName();
 			else

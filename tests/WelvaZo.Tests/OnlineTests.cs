@@ -269,7 +269,7 @@ namespace WelvaZo.Tests
 					// what the check guards: layer, zoom levels, name, then the tiles are stored
 					object lInfo = lSaveMenu.GetType().GetField("mPendingExportInfo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lSaveMenu);
 					lInfo.GetType().GetMethod("Initialize").Invoke(lInfo, new object[] { ExportUtils.ExportInfo.ExportType.SaveOnlineImagery });
-					lSaveMenu.GetType().GetMethod("SaveOnlineImagryGetLayer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lSaveMenu, null);
+					lSaveMenu.GetType().GetMethod("SaveOnlineImageryGetLayer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lSaveMenu, null);
 					lOut = lApp.Run("text edit_value 2", "tap button_ok", "text TextEditValue " + FreeOsmName, "tap OK", "wait 3000");
 					Assert.Contains("window closed: TextInputDialog", lOut);
 					for (int i = 0; i < 50 && !File.Exists(FileSysUtils.GetSavedOnlineDataSourceFilename()); i++)
