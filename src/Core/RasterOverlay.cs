@@ -333,7 +333,7 @@ namespace WelvaZo.Core
             // process all the overlays
             foreach (RasterOverlay overlay in mLoadedOverlays)
             {
-                // #3693 ignore child rasters
+                // ignore child rasters
                 if (overlay != null && !overlay.IsChildLayer () && overlay.HasMinMaxElevation ())
                 {
                     float overlayMinElev = 0;
@@ -473,7 +473,6 @@ namespace WelvaZo.Core
         {
             mNativePixFactors.mIsValid = false;
 
-            // #2628
             if (GetNativeBoundingRect().IsEmpty())
             {
                 CalculateBoundingRect();
@@ -490,7 +489,7 @@ namespace WelvaZo.Core
             // out so a layer isn't counted twice while its parent loads.
             if (IsVertical ())
             {
-                // #2051 ignore child rasters
+                // ignore child rasters
                 // this fix was originally added to prevent elevation problems caused by driver implementations that
                 // do not properly distinguish between vertical layers and layer collections;
                 // it also prevents the same layer from being counted twice during a parent layer's load process
@@ -1544,7 +1543,7 @@ namespace WelvaZo.Core
             //  ------------------------------------------------
             // data members
             // ------------------------------------------------
-            public bool mIsValid;             // #3394 - lazy allocation; we might never use these, so wait till it the GlobalToPixel is called
+            public bool mIsValid;             // lazy allocation; we might never use these, so wait till it the GlobalToPixel is called
 	        public Point2Dd mNativeToPix;
 	        public Point2Dd mPixToNative;
         };

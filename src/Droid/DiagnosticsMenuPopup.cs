@@ -102,7 +102,7 @@ namespace WelvaZo.Droid
 
         void OnEmail()
         {
-            // GMM-6872 build a diagnostics zip and attach it
+            // build a diagnostics zip and attach it
             String tempDir = FileSysUtils.GetTempExportDirectory();
             // The zip goes into the temporary export directory, because it only needs to last
             // until the email app or upload takes it.
@@ -133,7 +133,7 @@ namespace WelvaZo.Droid
 
         void OnUpload()
         {
-            // GMM-6869 build a diagnostics zip and upload it
+            // build a diagnostics zip and upload it
             String tempDir = FileSysUtils.GetTempExportDirectory();
             String zipOfMapFolder = FileSysUtils.GetDiagnosticsFileName(tempDir);
             if (!CompressionUtils.CreateDiagnosticsZip(zipOfMapFolder))
@@ -155,7 +155,7 @@ namespace WelvaZo.Droid
         /// </summary>
         void OnMapFolder()
         {
-            // GMM-6871 build a diagnostics zip and store it in mapfolder
+            // build a diagnostics zip and store it in mapfolder
             if (!CompressionUtils.CreateDiagnosticsZip(FileSysUtils.GetDiagnosticsFileName(FileSysUtils.GetMapDirectory())))
             {
                 MessageDialog messageDialog = new MessageDialog(Localization.GetString("core_title_error"), Localization.GetString("failed_to_create_diagnostics_file"), MessageDialog.Type.OK, false);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WelvaZo.Tests
 {
-	// The information menu (jobs MISC-1 to MISC-6) and map files handed over by other apps (MISC-8).
+	// The information menu and map files handed over by other apps.
 	public class AboutTests
 	{
 		// A file of the app's assets, as packaged with it.

@@ -7,8 +7,7 @@ using static WelvaZo.Tests.TestMaps;
 
 namespace WelvaZo.Tests
 {
-	// Map files: open, import, manage, close, save (jobs FILE-1, FILE-2, FILE-4 to FILE-11, OUT-1, OUT-2, OUT-5;
-	// FILE-3 is in GeoPackageTests).
+	// Map files: open, import, manage, close, save (GeoPackage import is in GeoPackageTests).
 	public class FileTests
 	{
 		// Main menu "Open map file" (or "Add layers from file" when aMenuRow is 1), then row aRow of the map list.
