@@ -179,7 +179,7 @@ namespace WelvaZo.Core
 				const string lSql = "INSERT INTO gpkg_spatial_ref_sys VALUES (@p0, @p1, @p2, @p3, @p4, @p5)";
 				lDB.ExecuteNonQuery(lSql, "Undefined cartesian SRS", -1, "NONE", -1, "undefined", "undefined cartesian coordinate reference system");
 				lDB.ExecuteNonQuery(lSql, "Undefined geographic SRS", 0, "NONE", 0, "undefined", "undefined geographic coordinate reference system");
-				Projection lWgs84 = EpsgCodeMapper.GetProjFromEpsgCode(4326);
+				Projection lWgs84 = EpsgCodeMapper.GetProjFromEpsgCode(EpsgCodeMapper.LatLonWGS84);
 				lDB.ExecuteNonQuery(lSql, "WGS 84 geodetic", 4326, "EPSG", 4326, lWgs84 != null ? lWgs84.GetWktString() : "undefined", "longitude/latitude coordinates in decimal degrees on the WGS 84 spheroid");
 				lDB.Close();
 				return true;
@@ -276,7 +276,7 @@ namespace WelvaZo.Core
 		{
 			Projection lProj = null;
 			if (aInfo.mSrsID == 0)
-				return EpsgCodeMapper.GetProjFromEpsgCode(4326);
+				return EpsgCodeMapper.GetProjFromEpsgCode(EpsgCodeMapper.LatLonWGS84);
 			if (String.Compare(aInfo.mOrganization, "EPSG", true) == 0 && aInfo.mOrgCoordSysID > 0)
 				lProj = EpsgCodeMapper.GetProjFromEpsgCode((uint)aInfo.mOrgCoordSysID);
 			if (lProj == null && !String.IsNullOrEmpty(aInfo.mDefinition) && String.Compare(aInfo.mDefinition, "undefined", true) != 0)

@@ -536,7 +536,7 @@ namespace WelvaZo.Core
 
       // Make linework easier to read by increasing priority of labels
       // placed at 0, 90, or 270 degrees
-      if (0 == newLabel.mAngle || DegTenths_90 == newLabel.mAngle || DegTenths_270 == newLabel.mAngle)
+      if (DegTenths_0 == newLabel.mAngle || DegTenths_90 == newLabel.mAngle || DegTenths_270 == newLabel.mAngle)
         newLabel.mPriority += 1;
 
       // The three right-angle cases build the box directly and keep mIsRectangular true. Every
@@ -1858,12 +1858,12 @@ namespace WelvaZo.Core
     {
       // Radians become tenths of a degree, truncated toward zero. For example pi/4 gives 450 and
       // -pi/2 gives -900.
-      return (int)(aRad * 1800.0 / Math.PI);
+      return (int)(aRad * DegTenths_180 / Math.PI);
     }
 
     static private double DegTenthsToRad(int aDegTenths)
     {
-      return (double)((aDegTenths) * Math.PI / 1800.0);
+      return (double)((aDegTenths) * Math.PI / DegTenths_180);
     }
   }
 }

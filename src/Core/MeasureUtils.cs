@@ -434,7 +434,7 @@ namespace WelvaZo.Core
                     ProjectionUtils.ConvertValue(ref lHeight, lUnitBase, Unit.ARC_DEGREES);
                     // Meters per degree of latitude on an authalic sphere or on the equator; only
                     // height is converted, since longitude degrees shrink with latitude.
-                    lHeight *= aUseAuthalicDist ? 111195.05230826487 : 111319.49079327358;  // just for setting the range, close enough
+                    lHeight *= aUseAuthalicDist ? CoordinateTransforms.DegreesToMetersAuthalic : CoordinateTransforms.DegreesToMeters;  // just for setting the range, close enough
                 }
 
                 // Height per pixel is preferred; the diagonal below is a fallback for zero height
@@ -519,7 +519,7 @@ namespace WelvaZo.Core
                 double lCenterLat = lDegreesRect.Center().Y;
 
                 // meters to degrees in latitude
-                double lDegExpandDistLat = aExpandDistM / 111319.49079327358;
+                double lDegExpandDistLat = aExpandDistM / CoordinateTransforms.DegreesToMeters;
 
                 // meters to degrees in longitude (convergence at higher latitudes)
                 double lCosLat = Math.Cos(MathUtils.DegToRad(lCenterLat));

@@ -552,10 +552,10 @@ namespace WelvaZo.Core
         {
             switch (mProjection)
             {
-                case Projection.LatLonWGS84: return 4326;
-                case Projection.WebMercator: return 3857;
-                case Projection.WorldMercator: return 3395;
-                default: exc.Assert(false); return 3857;
+                case Projection.LatLonWGS84: return EpsgCodeMapper.LatLonWGS84;
+                case Projection.WebMercator: return EpsgCodeMapper.WebMercator;
+                case Projection.WorldMercator: return EpsgCodeMapper.WorldMercator;
+                default: exc.Assert(false); return EpsgCodeMapper.WebMercator;
             }
         }
 

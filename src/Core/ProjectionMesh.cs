@@ -1205,7 +1205,7 @@ namespace WelvaZo.Core {
         ProjectionUtils.ConvertValue(ref xMax, mToProj.GetUnit(), Unit.METERS);
       } else {
         ProjectionUtils.ConvertValue(ref xMax, mToProj.GetUnit(), Unit.ARC_DEGREES);
-        xMax *= 111319.49079327358;	// Meters per degree at the equator
+        xMax *= CoordinateTransforms.DegreesToMeters;	// Meters per degree at the equator
       }
 
       return xMax;

@@ -399,7 +399,7 @@ namespace WelvaZo.Core
                 // Points on opposite sides of the equator with longitudes exactly pi apart leave
                 // the iteration without a unique path. Nudging the first latitude slightly breaks
                 // that tie.
-                if (aLat1 + aLat2 == 0.0 && Math.Abs(aLon1 - aLon2) == 3.1415926535897931)
+                if (aLat1 + aLat2 == 0.0 && Math.Abs(aLon1 - aLon2) == MathUtils.kPi)
                 {
                     aLat1 += 1E-05;
                 }
@@ -464,7 +464,7 @@ namespace WelvaZo.Core
                 // within one turn, and it is negated when stored in aBearing, so the bearing is in
                 // radians.
                 temp2 = Math.Atan2(temp2, temp3);
-                temp2 %= 6.283185307179586;
+                temp2 %= MathUtils.kTwoPi;
                 temp10 = Math.Sqrt((1 / (temp1 * temp1) - 1) * temp21 + 1);
                 temp10 = temp10 + 1;
                 temp10 = (temp10 - 2) / temp10;

@@ -42,7 +42,7 @@ namespace WelvaZo.Core
         /// </summary>
         private static Rectangle2Dd mLatLonLevel0Bounds = new Rectangle2Dd(-180.0, -270.0, 180.0, 90.0);
 
-        private static Rectangle2Dd mGoogleMapsLevel0Bounds = new Rectangle2Dd(-20037508.342789, -20037508.342789, 20037508.342789, 20037508.342789);
+        private static Rectangle2Dd mGoogleMapsLevel0Bounds = new Rectangle2Dd(-GoogleMapsX, -GoogleMapsY, GoogleMapsX, GoogleMapsY);
 
         private const double GoogleMapsX = 20037508.342789;
         private const double GoogleMapsY = 20037508.342789;

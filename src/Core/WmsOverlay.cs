@@ -149,7 +149,7 @@ namespace WelvaZo.Core
           if (mIsLandsat || mIsTiledSrtm || mIsTiledNed || mIsTiledGdem)
             requestedSRS = "EPSG:4326";
 
-          Projection latLonProj = EpsgCodeMapper.GetProjFromEpsgCode(4326);
+          Projection latLonProj = EpsgCodeMapper.GetProjFromEpsgCode(EpsgCodeMapper.LatLonWGS84);
           exc.Assert(latLonProj != null);
 
           // first search for the "default" box.  This is used to determine
