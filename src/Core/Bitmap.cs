@@ -221,7 +221,7 @@ namespace WelvaZo.Core
 		{
             // The copy has the same size and bit depth, and the pixel planes are copied element by
             // element rather than shared.
-            Create(aBM.Width(), aBM.Height(), (ushort)aBM.GetBitCount());
+            Create(aBM.Width(), aBM.Height(), aBM.GetBitCount());
             mInfoHeader.biHeight = aBM.mInfoHeader.biHeight;
 			
 			if (GetBitCount() == 24)
@@ -1319,7 +1319,7 @@ namespace WelvaZo.Core
             int lNewWidth = GetHalfWidth();
             int lNewHeight = GetHalfHeight();
 
-            uint lScanlineSize = CalculateScanlineSize(lNewWidth, (ushort)mInfoHeader.biBitCount);
+            uint lScanlineSize = CalculateScanlineSize(lNewWidth, mInfoHeader.biBitCount);
             mFileHeader.bfSize = mFileHeader.bfOffBits + (uint)(lScanlineSize * lNewHeight);
 
             mInfoHeader.biWidth = lNewWidth;

@@ -189,8 +189,8 @@ namespace WelvaZo.Core {
 
 					if (lMeshSize > 0)
 					{
-						aMeshWidth = (short)Math.Min(lMeshSize, aMeshWidth);
-						aMeshHeight = (short)Math.Min(lMeshSize, aMeshHeight);
+						aMeshWidth = Math.Min(lMeshSize, aMeshWidth);
+						aMeshHeight = Math.Min(lMeshSize, aMeshHeight);
 					}
 
 					break;
@@ -635,7 +635,7 @@ namespace WelvaZo.Core {
 
 			double lIgnoredResult = 0.0;
 
-			return ProjectionUtils.CalculateGreatCircleDistance((double) aLat1, (double) aLon1, (double) aLat2, (double) aLon2,
+			return ProjectionUtils.CalculateGreatCircleDistance(aLat1, aLon1, aLat2, aLon2,
 				lDatum, aReturnDistInRadians, ref lIgnoredResult);
 		}
 
@@ -663,9 +663,6 @@ namespace WelvaZo.Core {
 
 			double lDeltaX = aToPoint.X - aFromPoint.X;
 			double lDeltaY = aToPoint.Y - aFromPoint.Y;
-
-			//Default return value
-			double lDist = 0.0;
 
 			//Get points in degrees
 			double lX1Rad = 0.0, lX2Rad = 0.0, lY1Rad = 0.0, lY2Rad = 0.0;
@@ -753,9 +750,7 @@ namespace WelvaZo.Core {
 			//If we could not project the points assume they are already
 			//in the correct type of coordinates and use A^2 + B^2 = C^2
 			//to return approx distance (or exact if a cartesian projection)
-			lDist =  MathUtils.Hypot(lDeltaX*lXMetersPerProjUnit, lDeltaY*lYMetersPerProjUnit);
-
-			return lDist;
+			return MathUtils.Hypot(lDeltaX*lXMetersPerProjUnit, lDeltaY*lYMetersPerProjUnit);
 		}
 
 		//Returns the distance in meters between two points on the map in rectangular coordinates,

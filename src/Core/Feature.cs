@@ -879,7 +879,7 @@ namespace WelvaZo.Core
             // Flags are bit positions within a 32-bit word, not masks, so every value must be
             // below 32.
             exc.Assert((uint)aFlag < 32);
-            return BitUtils.GetBits(mFlags, (int)(uint)aFlag, 1) != (uint)0;
+            return BitUtils.GetBits(mFlags, (int)aFlag, 1) != (uint)0;
         }
 
         protected void SetFlagBit(Flags aFlag, bool aSet)
@@ -887,7 +887,7 @@ namespace WelvaZo.Core
             exc.Assert((uint)aFlag < 32);
             // Only the single bit at the flag's position is written. All other flags are kept as
             // they are.
-            mFlags = BitUtils.PutBits((uint)(aSet ? 1 : 0), mFlags, (int)(uint)aFlag, 1);
+            mFlags = BitUtils.PutBits((uint)(aSet ? 1 : 0), mFlags, (int)aFlag, 1);
         }
 
         public abstract void Render(IGraphicsContext aGC, LabelPlacer aLabelPlacer);

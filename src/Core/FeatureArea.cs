@@ -852,8 +852,7 @@ namespace WelvaZo.Core
 
         public static UIFactory.Font GetLabelFont(FeatureClass.AreaFeatureClass aType)
         {
-            UIFactory.Font labelFont = new UIFactory.Font();
-            return labelFont;
+            return new UIFactory.Font();
         }
 
         public static string GetDefaultDescription(FeatureClass.AreaFeatureClass aType)

@@ -1801,8 +1801,8 @@ namespace WelvaZo.Core
             int aWidthTiles = 1024;
             int aHeightTiles = 1024;
 
-            int aRowCount = (int) Math.Ceiling((double) Math.Abs(aViewportBounds.Height() / aHeightTiles));
-            int aColCount = (int) Math.Ceiling((double) Math.Abs(aViewportBounds.Width() / aWidthTiles));
+            int aRowCount = (int) Math.Ceiling(Math.Abs(aViewportBounds.Height() / aHeightTiles));
+            int aColCount = (int) Math.Ceiling(Math.Abs(aViewportBounds.Width() / aWidthTiles));
             exc.Assert(aColCount > 0);
             exc.Assert(aRowCount > 0);
 
@@ -1985,7 +1985,7 @@ namespace WelvaZo.Core
             {
                 aSymbol = IconFactory.BuildRotatedAndScaledSymbol(aSymbol,
                     IconFactory.GetSymbolRotationAngle(aSymbol), IconFactory.GetSymbolRotationSense(aSymbol),
-                    (float) (aScale * aExportState.mOptions.Layout.mSymbolScale));
+                    aScale * aExportState.mOptions.Layout.mSymbolScale);
             }
 
             Point2Dd aPos = aPoint.GetPositionGlobal();

@@ -355,9 +355,7 @@ if (!GetAngularUnits(aReader, ref eUnit))
 
 		private static Unit PromptForLinearUnits()
 		{
-			Unit eUnit = Unit.METERS;
-
-			return eUnit;
+			return Unit.METERS;
 		}
 
 		/// <summary>
@@ -666,16 +664,16 @@ if (!GetAngularUnits(aReader, ref eUnit))
 			// extract degrees
 			short sDec = (short)(aDMS);
 			aDMS -= sDec;
-			aDMS *= (double)(60.0);
+			aDMS *= 60.0;
 			
 			// extract minutes
 			short sMin = (short)(aDMS);
 			aDMS -= sMin;
-			aDMS *= (double)(60.0);
+			aDMS *= 60.0;
 			
 			// remaining precision in seconds - convert to new scale
-			aDMS = (double)(sDec * (double)1000000) + (double)(sMin * (double)1000) + (double)aDMS;
-			aDMS *= (double)dSign;
+			aDMS = sDec * (double)1000000 + sMin * (double)1000 + aDMS;
+			aDMS *= dSign;
 		}
 
 		#endregion //Protected Methods

@@ -984,8 +984,8 @@ namespace WelvaZo.Core
             switch (mMethod)
             {
                 case Method.Linear:
-                    aX = (double)mTopLeft.X + aX * mPixelSizeX;
-                    aY = (double)mTopLeft.Y - aY * mPixelSizeY;
+                    aX = mTopLeft.X + aX * mPixelSizeX;
+                    aY = mTopLeft.Y - aY * mPixelSizeY;
 
                     break;
 
@@ -1021,8 +1021,8 @@ namespace WelvaZo.Core
                     if (mPixelSizeX != 0.0 && mPixelSizeY != 0.0)
                     {
                         // use simple linear equation if pixel size is set
-                        aX = (double)(mTopLeft.X + aX * mPixelSizeX);
-                        aY = (double)mTopLeft.Y - aY * mPixelSizeY;
+                        aX = mTopLeft.X + aX * mPixelSizeX;
+                        aY = mTopLeft.Y - aY * mPixelSizeY;
                     }
                     else if (mForceAffine) 
                     {

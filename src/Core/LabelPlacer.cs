@@ -1863,7 +1863,7 @@ namespace WelvaZo.Core
 
     static private double DegTenthsToRad(int aDegTenths)
     {
-      return (double)((aDegTenths) * Math.PI / DegTenths_180);
+      return (aDegTenths) * Math.PI / DegTenths_180;
     }
   }
 }

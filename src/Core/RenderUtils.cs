@@ -86,7 +86,7 @@ namespace WelvaZo.Core
 
             // Apply a y offset based on the size of the point for a slightly friendlier label offset.
             int labelMagicNumber = 4;
-            int labelXOffset = (int)(lSampleTextSize.Width / 2);
+            int labelXOffset = lSampleTextSize.Width / 2;
             // The text is raised by half the symbol height plus 4 pixels, so for a 16 px symbol it
             // sits 12 px above the centre.
             int labelYOffset = (int)(lSymbolSize.Height / 2) + labelMagicNumber;
@@ -117,7 +117,7 @@ namespace WelvaZo.Core
 
             // Apply a small y offset for a slightly friendlier label offset.
             int lcm = 4;
-            int labelXOffset = (int)(lSampleTextSize.Width / 2);
+            int labelXOffset = lSampleTextSize.Width / 2;
             // The label sits 4 px above the line's y position.
             int labelYOffset = lcm;
             aGC.SelectPen(new UIFactory.Pen(UIFactory.Pen.PenStyle.SOLID, 1, aLabelFont.Color));
@@ -159,10 +159,10 @@ namespace WelvaZo.Core
             Size2Di lSampleTextSize = aGC.GetTextExtent(lSampleText);
 
             // Center the label within the area.
-            int labelXOffset = (int)(lSampleTextSize.Width / 2);
+            int labelXOffset = lSampleTextSize.Width / 2;
             // The offset is negative, so the y passed to TextOut is the centre plus half the text
             // height.
-            int labelYOffset = -(int)(lSampleTextSize.Height / 2);
+            int labelYOffset = -(lSampleTextSize.Height / 2);
             aGC.SelectPen(new UIFactory.Pen(UIFactory.Pen.PenStyle.SOLID, 1, aLabelFont.Color));
             aGC.SelectBrush(new UIFactory.Brush(UIFactory.Brush.BrushStyle.SOLID, aLabelFont.Color));
             aGC.TextOut((aGC.Width() / 2) - labelXOffset, (aGC.Height() / 2) - labelYOffset, lSampleText, 0.0f);

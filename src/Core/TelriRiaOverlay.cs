@@ -63,7 +63,7 @@ namespace WelvaZo.Core
 					// used only when the overlay has none.
 					if(lHeader.mCodePage != 0)
 					{
-						SetCodePage((Int32)lHeader.mCodePage);
+						SetCodePage(lHeader.mCodePage);
 					}
 					if(lHeader.mSystemCodePage != 0 && GetCodePage() == -1)
 					{
@@ -1512,7 +1512,7 @@ namespace WelvaZo.Core
 
 				System.Text.StringBuilder lStr = new System.Text.StringBuilder();
 				lOffset = (Int64)lPackedImageInfo.mFilenameOffset;
-				Char lNextChar = (Char)'\0';
+				Char lNextChar = '\0';
 				// The filename is read up to its stored size or the first NUL, whichever comes
 				// first. Only the bare file name is kept for the temp path.
 				for(UInt32 j = 0; j < lPackedImageInfo.mFilenameSize; j++)
@@ -1555,7 +1555,7 @@ namespace WelvaZo.Core
 
 				System.Text.StringBuilder lStr = new System.Text.StringBuilder();
 				lOffset = (Int64)lPackedAudioInfo.mFilenameOffset;
-				Char lNextChar = (Char)'\0';
+				Char lNextChar = '\0';
 				for(UInt32 j = 0; j < lPackedAudioInfo.mFilenameSize; j++)
 				{
 					aFile.Read(lOffset, ref lNextChar);
@@ -2643,7 +2643,7 @@ namespace WelvaZo.Core
 				Single lElev = 0;
 				for(Int32 i = 0; i < lNumPoints; i++)
 				{
-					lElev = (Single)aAreaPoints.GetElev(i);
+					lElev = aAreaPoints.GetElev(i);
 					aFile.Write(lElev);
 					aOffset += 4;
 				}
@@ -2800,7 +2800,7 @@ namespace WelvaZo.Core
 				Single lElev = 0;
 				for(Int32 i = 0; i < lNumPoints; i++)
 				{
-					lElev = (Single)aLinePoints.GetElev(i);
+					lElev = aLinePoints.GetElev(i);
 					aFile.Write(lElev);
 					aOffset += 4;
 				}
@@ -2826,7 +2826,7 @@ namespace WelvaZo.Core
 				UInt32 lTime = 0;
 				for(Int32 i = 0; i < lNumPoints; i++)
 				{
-					lTime = (UInt32)aLinePoints.GetTime(i);
+					lTime = aLinePoints.GetTime(i);
 					aFile.Write(lTime);
 					aOffset += 4;
 				}
@@ -3024,7 +3024,7 @@ namespace WelvaZo.Core
 					}
 					UInt64 lSizeToRead = FileSysUtils.GetFileSize(lImgFilename);
 
-					Int64 lWritePos = (Int64)lOffset;
+					Int64 lWritePos = lOffset;
 					Int64 lReadPos = 0;
 					Byte[] lByteArray = new Byte[4096];
 					while(lSizeToRead > 0)
@@ -3114,7 +3114,7 @@ namespace WelvaZo.Core
 					}
 					UInt64 lSizeToRead = FileSysUtils.GetFileSize(lAudioFilename);
 
-					Int64 lWritePos = (Int64)lOffset;
+					Int64 lWritePos = lOffset;
 					Int64 lReadPos = 0;
 					Byte[] lByteArray = new Byte[4096];
 					while(lSizeToRead > 0)

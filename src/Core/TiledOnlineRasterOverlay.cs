@@ -589,7 +589,7 @@ namespace WelvaZo.Core
                 // The minimum zoom rises to the deepest level that still has at most 64 tiles.
                 // With a 1x1 start, that is level 3.
                 if (((long)zoomLevel.mNumTileCols * zoomLevel.mNumTileRows) <= 64)
-                    mMinZoomLevel = (uint)Math.Max(mMinZoomLevel, i);
+                    mMinZoomLevel = Math.Max(mMinZoomLevel, i);
 
                 mZoomLevelList.Add(zoomLevel);
             }

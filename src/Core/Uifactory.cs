@@ -1208,7 +1208,7 @@ namespace WelvaZo.Core
                 if (fontParts.Count > 3)
                 {
                     // A negative height is stored as its absolute value.
-                    mFixedHeightMeters = (float)Math.Abs(StringUtils.GetFloat(fontParts[3]));
+                    mFixedHeightMeters = Math.Abs(StringUtils.GetFloat(fontParts[3]));
                 }
                 else
                 {

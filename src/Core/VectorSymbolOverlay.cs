@@ -104,7 +104,7 @@ namespace WelvaZo.Core
                 {
                     double x = StringUtils.GetDouble(fields[0]);
                     double y = StringUtils.GetDouble(fields[1]);
-                    aPoints.Add(new Point2Dd((double)x, (double)y));
+                    aPoints.Add(new Point2Dd(x, y));
                 }
                 return;
             }

@@ -117,8 +117,8 @@ namespace WelvaZo.Core
                 double pixelWidth = boundsRect.Width() / (double)mImageWidth;
                 double pixelHeight = boundsRect.Height() / (double)mImageHeight;
 
-                double centerLatDeg = (double)mParams.mCenterPoint.Y;
-                double centerLonDeg = (double)mParams.mCenterPoint.X;
+                double centerLatDeg = mParams.mCenterPoint.Y;
+                double centerLonDeg = mParams.mCenterPoint.X;
 
                 if (!projGlobal.ProjectPointToLatLon(ref centerLonDeg, ref centerLatDeg))
                 {
@@ -432,7 +432,7 @@ namespace WelvaZo.Core
 
             // Failed lookups up to a tenth of the steps are tolerated. With 30 steps, integer
             // division allows 3, and a fourth marks the pixel hidden.
-            if ((uint)failedLookups > steps / 10)
+            if (failedLookups > steps / 10)
             {
                 return false;
             }

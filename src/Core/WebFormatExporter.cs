@@ -135,7 +135,7 @@ namespace WelvaZo.Core
             // Each level halves the tile size. With Web Mercator at level 3, the width of about
             // 40075016.69 divided by 8 gives about 5009377 meters, or about 19568 meters per pixel
             // for 256-pixel tiles.
-            return ((aIsXDir ? fullBounds.Width() : fullBounds.Height()) / (UInt64)((UInt64)1 << (int)aLevel));
+            return ((aIsXDir ? fullBounds.Width() : fullBounds.Height()) / ((UInt64)1 << aLevel));
         }
 
         public static Rectangle2Dd GetGoogleMapsFullBounds(WebTileProj aProj)

@@ -26,7 +26,7 @@ namespace WelvaZo.Droid
       // versions; the palette colour also fills the popup edges.
       SetBackgroundDrawable(new ColorDrawable(AppPalette.PopupBackground));
 
-      ((View)ContentView.FindViewById<RelativeLayout>(Resource.Id.layRoot)).SetBackgroundColor(AppPalette.ViewBackground);
+      ContentView.FindViewById<RelativeLayout>(Resource.Id.layRoot).SetBackgroundColor(AppPalette.ViewBackground);
 
       View lToolBar = ContentView.FindViewById<View>(Resource.Id.toolBar);
       lToolBar.SetBackgroundColor(AppPalette.ToolBarBackground);

@@ -112,7 +112,7 @@ namespace WelvaZo.Droid
 
 			mLocationInfoListView = mLayout.FindViewById<ListView>(Resource.Id.locationInfoList);
 			mLocationInfoListView.Divider = new ColorDrawable(AppPalette.ViewListDivider);
-			mLocationInfoListView.DividerHeight = (int)AppPalette.ListViewDividerHeight;
+			mLocationInfoListView.DividerHeight = AppPalette.ListViewDividerHeight;
 
 			mLocationInfoAdapter = new LocationInfoAdapter();
 			mLocationInfoListView.Adapter = mLocationInfoAdapter;

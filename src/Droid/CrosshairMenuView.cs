@@ -49,7 +49,7 @@ namespace WelvaZo.Droid
             SetBackgroundDrawable(new Android.Graphics.Drawables.ColorDrawable(AppPalette.PopupBackground));
 
             // Set background colors
-            RelativeLayout rl = (RelativeLayout)ContentView.FindViewById<RelativeLayout>(Resource.Id.linearLayoutConment);
+            RelativeLayout rl = ContentView.FindViewById<RelativeLayout>(Resource.Id.linearLayoutConment);
             rl.SetBackgroundColor(AppPalette.ViewBackground);
 
             View viewHeader = ContentView.FindViewById<View>(Resource.Id.view_header);

@@ -75,7 +75,7 @@ namespace WelvaZo.Droid
           }
         }
         //Reposition the Crosshairs
-        View parentView = (View)MainActivity.Instance.FindViewById<RelativeLayout>( Resource.Id.viewContainer );
+        View parentView = MainActivity.Instance.FindViewById<RelativeLayout>( Resource.Id.viewContainer );
         int parentWidth = parentView.Width;
         int parentHeight = parentView.Height;
 

@@ -110,27 +110,27 @@ namespace WelvaZo.Droid {
             Focusable = true;
 		    SetBackgroundDrawable( new ColorDrawable( AppPalette.PopupBackground ) );
 
-            ( (View)ContentView.FindViewById<RelativeLayout>( Resource.Id.popup_layout ) ).SetBackgroundColor( AppPalette.ViewBackground );
+            ContentView.FindViewById<RelativeLayout>( Resource.Id.popup_layout ).SetBackgroundColor( AppPalette.ViewBackground );
 
             ContentView.FindViewById<View>( Resource.Id.hdr_divider ).SetBackgroundColor( AppPalette.ToolBarBackground );
             TextView title = ContentView.FindViewById<TextView>( Resource.Id.hdr_text );
-            ( (View)title ).SetBackgroundColor( AppPalette.ToolBarBackground );
+            title.SetBackgroundColor( AppPalette.ToolBarBackground );
             title.SetTextColor( AppPalette.PopupHeaderText );
             title.Text = isNewAttr ? Localization.GetString( "new_attribute" ) : Localization.GetString( "edit_attribute" );
 
             TextView nameLabel = ContentView.FindViewById<TextView>( Resource.Id.name_lbl );
-            ( (View)nameLabel ).SetBackgroundColor( AppPalette.ViewBackground );
+            nameLabel.SetBackgroundColor( AppPalette.ViewBackground );
             nameLabel.SetTextColor( AppPalette.ViewText );
             nameLabel.Text = isTemplatedAttr ? Localization.GetString( "name_template_constant" ) : Localization.GetString( "hdr_name" );
             mName = ContentView.FindViewById<EditText>( Resource.Id.name );
             mName.SetTextColor( AppPalette.ViewText );
-            ( (View)mName ).Focusable = !isTemplatedAttr;
+            mName.Focusable = !isTemplatedAttr;
             mName.SetSingleLine( true );
             mName.ImeOptions = ImeAction.Next;
             mName.Text = av.Name;
 
             TextView valueLabel = ContentView.FindViewById<TextView>( Resource.Id.value_lbl );
-            ( (View)valueLabel ).SetBackgroundColor( AppPalette.ViewBackground );
+            valueLabel.SetBackgroundColor( AppPalette.ViewBackground );
             valueLabel.SetTextColor( AppPalette.ViewText );
             valueLabel.Text = isValueEditable ? Localization.GetString( "hdr_value" ) : Localization.GetString( "value_template_constant" );
 
@@ -138,7 +138,7 @@ namespace WelvaZo.Droid {
                  ListView values = ContentView.FindViewById<ListView>( Resource.Id.value_list );
                  values.Divider = new ColorDrawable( AppPalette.ViewListDivider );
                  values.DividerHeight = AppPalette.ListViewDividerHeight;
-                 ( (View)values ).Focusable = isValueEditable;
+                 values.Focusable = isValueEditable;
                  // Exactly one of mValueListAdapter or mValue is set by this branch chain.
                  // OnValidateComplete relies on that to decide where the value comes from.
                  mValueListAdapter = new ValueAdapter( templateAttr.mAllowedValues,av.Value );
@@ -148,14 +148,14 @@ namespace WelvaZo.Droid {
                  ListView values = ContentView.FindViewById<ListView>( Resource.Id.value_list );
                  values.Divider = new ColorDrawable( AppPalette.ViewListDivider );
                  values.DividerHeight = AppPalette.ListViewDividerHeight;
-                 ( (View)values ).Focusable = isValueEditable;
+                 values.Focusable = isValueEditable;
                  mValueListAdapter = new ValueAdapter( templateAttr.GetStyleMapValues(),av.Value );
                  values.Adapter = mValueListAdapter;
                  values.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>( OnValueClicked );
             } else {
                  mValue = ContentView.FindViewById<EditText>( Resource.Id.value );
                  mValue.SetTextColor( AppPalette.ViewText );
-                 ( (View)mValue ).Focusable = isValueEditable;
+                 mValue.Focusable = isValueEditable;
                  mValue.SetSingleLine( true );
                  mValue.ImeOptions = ImeAction.Done;
                  mValue.Text = av.Value;
@@ -368,7 +368,7 @@ namespace WelvaZo.Droid {
                 }
 
 	            CheckedTextView tv = view.FindViewById<CheckedTextView>( Resource.Id.text1 );
-                ( (View)tv ).SetBackgroundColor( AppPalette.ViewBackground );
+                tv.SetBackgroundColor( AppPalette.ViewBackground );
                 tv.SetTextColor( AppPalette.ViewListEnabledText );
 	            tv.Text = item.mValue;
 	            tv.Checked = ( aPosition == mSelRow );

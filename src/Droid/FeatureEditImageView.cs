@@ -33,11 +33,11 @@ namespace WelvaZo.Droid {
             Focusable = true;
             SetBackgroundDrawable( new ColorDrawable( AppPalette.PopupBackground ) );
 
-            ( (View)ContentView.FindViewById<RelativeLayout>( Resource.Id.popup_layout ) ).SetBackgroundColor( AppPalette.ViewBackground );
+            ContentView.FindViewById<RelativeLayout>( Resource.Id.popup_layout ).SetBackgroundColor( AppPalette.ViewBackground );
             
             ContentView.FindViewById<View>( Resource.Id.hdr_divider ).SetBackgroundColor( AppPalette.ToolBarBackground );
             TextView title = ContentView.FindViewById<TextView>( Resource.Id.hdr_text );
-            ( (View)title ).SetBackgroundColor( AppPalette.ToolBarBackground );
+            title.SetBackgroundColor( AppPalette.ToolBarBackground );
             title.SetTextColor( AppPalette.PopupHeaderText );
             title.Text = Localization.GetString( "attached_image" );
 

@@ -35,11 +35,11 @@ namespace WelvaZo.Droid {
             Focusable = true;
 		    SetBackgroundDrawable( new ColorDrawable( AppPalette.PopupBackground ) );
 
-            ( (View)ContentView.FindViewById<RelativeLayout>( Resource.Id.popup_layout ) ).SetBackgroundColor( AppPalette.ViewBackground );
+            ContentView.FindViewById<RelativeLayout>( Resource.Id.popup_layout ).SetBackgroundColor( AppPalette.ViewBackground );
 
             ContentView.FindViewById<View>( Resource.Id.hdr_divider ).SetBackgroundColor( AppPalette.ToolBarBackground );
             TextView title = ContentView.FindViewById<TextView>( Resource.Id.hdr_text );
-            ( (View)title ).SetBackgroundColor( AppPalette.ToolBarBackground );
+            title.SetBackgroundColor( AppPalette.ToolBarBackground );
             title.SetTextColor( AppPalette.PopupHeaderText );
             title.Text = Localization.GetString( "select_feature_layer" );
 
@@ -237,7 +237,7 @@ namespace WelvaZo.Droid {
                 }
 
 	            CheckedTextView tv = view.FindViewById<CheckedTextView>( Resource.Id.text1 );
-                ( (View)tv ).SetBackgroundColor( AppPalette.ViewBackground );
+                tv.SetBackgroundColor( AppPalette.ViewBackground );
                 tv.SetTextColor( AppPalette.ViewListEnabledText );
                 tv.Text = mItems[aPosition].mDescription;
 	            tv.Checked = ( aPosition == mSelRow );

@@ -52,7 +52,7 @@ namespace WelvaZo.Droid
 
 			ListView lview = ContentView.FindViewById<ListView>(Resource.Id.typeListView);
 			lview.Divider = new ColorDrawable(AppPalette.ViewListDivider);
-			lview.DividerHeight = (int)AppPalette.ListViewDividerHeight;
+			lview.DividerHeight = AppPalette.ListViewDividerHeight;
 
 			mTypeListAdapter = new TypeAdapter(aFeatureType, aClassification, aLabelFont);
 			lview.Adapter = mTypeListAdapter;
@@ -73,7 +73,7 @@ namespace WelvaZo.Droid
 		{
 			// The adapter keeps no other selection state, so the list is redrawn to move the check
 			// mark.
-			mTypeListAdapter.SetSelRow((int)aArgs.Position);
+			mTypeListAdapter.SetSelRow(aArgs.Position);
 			mTypeListAdapter.NotifyDataSetChanged();
 		}
 

@@ -55,7 +55,7 @@ namespace WelvaZo.Droid
 
 			ListView lview = ContentView.FindViewById<ListView>(Resource.Id.vertexListView);
 			lview.Divider = new ColorDrawable(AppPalette.ViewListDivider);
-			lview.DividerHeight = (int)AppPalette.ListViewDividerHeight;
+			lview.DividerHeight = AppPalette.ListViewDividerHeight;
 
 			mVertexListAdapter = new VertexListAdapter(mVertices);
 			lview.Adapter = mVertexListAdapter;
@@ -91,7 +91,7 @@ namespace WelvaZo.Droid
 		
 		private void OnVertexClicked(object aSender, AdapterView.ItemClickEventArgs aArgs)
 		{
-			mVertexListAdapter.SetSelRow((int)aArgs.Position);
+			mVertexListAdapter.SetSelRow(aArgs.Position);
 			EnableButtons();
 		}
 
@@ -341,8 +341,7 @@ namespace WelvaZo.Droid
 					hasz = true;
 				}
 
-				ItemData newdata = new ItemData(vertex.X, vertex.Y, elev, hasz);
-				return newdata;
+				return new ItemData(vertex.X, vertex.Y, elev, hasz);
 			}
 		}
 

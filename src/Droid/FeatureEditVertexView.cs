@@ -118,11 +118,11 @@ namespace WelvaZo.Droid
 			mTextZ.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal | InputTypes.NumberFlagSigned;
 			mTextZ.Text = StringUtils.FormatElevation(theZ);
 
-			View theOKLabel = (View)ContentView.FindViewById<Button>(Resource.Id.FEVOK);
+			View theOKLabel = ContentView.FindViewById<Button>(Resource.Id.FEVOK);
 			theOKLabel.SetBackgroundColor(AppPalette.ButtonBackground);
 			theOKLabel.Click += OnOK;
 
-			View theCancelLabel = (View)ContentView.FindViewById<Button>(Resource.Id.FEVCancel);
+			View theCancelLabel = ContentView.FindViewById<Button>(Resource.Id.FEVCancel);
 			theCancelLabel.SetBackgroundColor(AppPalette.ButtonBackground);
 			theCancelLabel.Click += OnCancel;
 

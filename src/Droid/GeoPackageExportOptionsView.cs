@@ -143,7 +143,7 @@ namespace WelvaZo.Droid
             }
 
             GenericMenuView menu = new GenericMenuView(Localization.GetString("select_max_zoom_level"), items, currIndex, OnSelectRasterMaxZoomLevelComplete);
-            menu.Width = (int)MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
+            menu.Width = MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
             menu.Height = MainActivity.Instance.Resources.DisplayMetrics.HeightPixels - MainActivity.Instance.GetStatusBarHeight();
 
             // The menu is sized to the full screen minus the status bar, and shown at the top-left
@@ -213,7 +213,7 @@ namespace WelvaZo.Droid
             }
 
             GenericMenuView menu = new GenericMenuView(Localization.GetString("select_image_format"), items, currIndex, OnSelectRasterTileImageFormatComplete);
-            menu.Width = (int)MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
+            menu.Width = MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
             menu.Height = MainActivity.Instance.Resources.DisplayMetrics.HeightPixels - MainActivity.Instance.GetStatusBarHeight();
 
             menu.ShowAtLocation(menu.ContentView, GravityFlags.NoGravity, 0, 0);
@@ -249,7 +249,7 @@ namespace WelvaZo.Droid
             }
 
             GenericMenuView menu = new GenericMenuView(Localization.GetString("select_image_size"), items, currIndex, OnSelectRasterTileImageSizeComplete);
-            menu.Width = (int)MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
+            menu.Width = MainActivity.Instance.Resources.DisplayMetrics.WidthPixels;
             menu.Height = MainActivity.Instance.Resources.DisplayMetrics.HeightPixels - MainActivity.Instance.GetStatusBarHeight();
 
             menu.ShowAtLocation(menu.ContentView, GravityFlags.NoGravity, 0, 0);

@@ -113,9 +113,7 @@ namespace WelvaZo.Droid
 
                 int nIconWidth = (int)(64.0f * tDensity);
 
-                int nTotalNeededWidth = tMaxLabelWidth + nIconWidth;
-
-                return nTotalNeededWidth;
+                return tMaxLabelWidth + nIconWidth;
             }
 
 

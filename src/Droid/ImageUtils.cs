@@ -103,8 +103,8 @@ namespace WelvaZo.Droid
 					float imageHeight = origBitmap.Height;
 
 					// We allow scale up to 100% of original size...
-					float scaleW = (float)Math.Min((((float)aMaxWidth) / (float)imageWidth), 1.0f);
-		            float scaleH = (float)Math.Min((((float)aMaxHeight) / (float)imageHeight), 1.0f);
+					float scaleW = Math.Min((((float)aMaxWidth) / imageWidth), 1.0f);
+		            float scaleH = Math.Min((((float)aMaxHeight) / imageHeight), 1.0f);
 					// The smaller factor keeps both sides within their limits and preserves aspect
 					// ratio; e.g. 4000x3000 into 1000x1000 gives 0.25, so 1000x750.
 					float scaleFactor = Math.Min(scaleW, scaleH);

@@ -99,7 +99,7 @@ namespace WelvaZo.Droid
                 int nMinimumWidth = 0;
                 // This view is never shown. It only supplies a Paint with the same text size as
                 // the row labels in GetView, so the measured widths match what is drawn.
-                TextView pDummyView = new TextView((Context)MainActivity.Instance);
+                TextView pDummyView = new TextView(MainActivity.Instance);
                 // Keep this size equal to the one set on row labels in GetView, or the computed
                 // width will clip or overpad the labels.
                 pDummyView.SetTextSize(Android.Util.ComplexUnitType.Pt, AppPalette.MenuPopupLabelTextSizePt);
@@ -143,7 +143,7 @@ namespace WelvaZo.Droid
                 // every call, or stale text and colour from another item will show.
                 if(pView == null)
                 {
-                    LayoutInflater pInflater = (LayoutInflater)((Context)MainActivity.Instance).GetSystemService(Context.LayoutInflaterService);
+                    LayoutInflater pInflater = (LayoutInflater)MainActivity.Instance.GetSystemService(Context.LayoutInflaterService);
                     exc.Assert(pInflater != null, "D:\\Development\\SELVOVAN\\GMM_Trunk\\WelvaZo.Android\\MainMenuPopup.cs", "GetView", 229);
                     pView = pInflater.Inflate(Resource.Layout.MainMenuPopupRow, null);
                 }
@@ -169,13 +169,13 @@ namespace WelvaZo.Droid
         //********************************************
         //     Constructor
         //********************************************
-        public MainMenuPopup(View aAnchorView) : base((Context)MainActivity.Instance)
+        public MainMenuPopup(View aAnchorView) : base(MainActivity.Instance)
         {
             // Stored for placing the follow-up popups. If it is null, the Save, Export, Advanced
             // GPS and Info actions do nothing.
             mAnchorView = aAnchorView;
 
-            LayoutInflater pInflater = (LayoutInflater)((Context)MainActivity.Instance).GetSystemService(Context.LayoutInflaterService);
+            LayoutInflater pInflater = (LayoutInflater)MainActivity.Instance.GetSystemService(Context.LayoutInflaterService);
             exc.Assert(pInflater != null, "D:\\Development\\SELVOVAN\\GMM_Trunk\\WelvaZo.Android\\MainMenuPopup.cs", ".ctor", 260);
             View pView = pInflater.Inflate(Resource.Layout.MainMenuPopup, null);
             ContentView = pView;

@@ -142,7 +142,7 @@ namespace WelvaZo.Droid
         private void OnInfoOption(object aSender, AdapterView.ItemClickEventArgs aArgs)
         {
             // get the content in the selected row
-            RowContent rowContent = mOptionsAdapter[(int)aArgs.Position].mRowContent;
+            RowContent rowContent = mOptionsAdapter[aArgs.Position].mRowContent;
 
             // pass the selection to the parent
             switch (rowContent)

@@ -44,7 +44,7 @@ namespace WelvaZo.Droid
 
 			mInfoList = ContentView.FindViewById<ListView>(Resource.Id.info_table);
 			mInfoList.Divider = new ColorDrawable(AppPalette.PopupListDivider);
-			mInfoList.DividerHeight = (int)AppPalette.ListViewDividerHeight;
+			mInfoList.DividerHeight = AppPalette.ListViewDividerHeight;
 
 			// Create list adapter
 			mInfoList.Adapter = new PackageInfoAdapter(aFilename);

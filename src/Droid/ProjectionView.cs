@@ -739,7 +739,7 @@ namespace WelvaZo.Droid
             Focusable = true;
             SetBackgroundDrawable(new ColorDrawable(AppPalette.PopupBackground));
 
-            ((RelativeLayout)ContentView.FindViewById<RelativeLayout>(Resource.Id.projection_layout_root)).SetBackgroundColor(AppPalette.ViewBackground);
+            ContentView.FindViewById<RelativeLayout>(Resource.Id.projection_layout_root).SetBackgroundColor(AppPalette.ViewBackground);
 
             // view title bar
             {
