@@ -24,8 +24,7 @@ namespace WelvaZo.Core
 
         public RotatedRectangle2Dd(RotatedRectangle2Dd aRect)
         {
-            // Unlike the rectangle constructor, this copies the corner references rather than
-            // building new points.
+            // Point2Dd is a struct, so these assignments copy the corners.
             ll = aRect.ll;
             lr = aRect.lr;
             ul = aRect.ul;
