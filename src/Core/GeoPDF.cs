@@ -1809,7 +1809,7 @@ namespace WelvaZo.Core
             double aWorldTileWidth = aExportState.mBounds.Width() / aColCount;
             double aWorldTileHeight = aExportState.mBounds.Height() / aRowCount;
 
-            int aNewTargetTranslucency = 512; // 0 = Solid, 512 = transparent
+            int aNewTargetTranslucency = 512; // 512 = solid, 0 = transparent
 
             bool aTranslucencyIsState = false;
             int aStatePrevTrans = 0;
