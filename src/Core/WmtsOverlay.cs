@@ -328,9 +328,9 @@ namespace WelvaZo.Core
          }
 
          // Uses the scheme of the capabilities URL with the parsed port.
-         string https_url = (service_type == WebUtils.ServiceType.HTTPS ? "https://" : "http://") + server + ":" + port + "/";
+         string base_url = (service_type == WebUtils.ServiceType.HTTPS ? "https://" : "http://") + server + ":" + port + "/";
 
-         mTileDownloader.SetBaseURL(https_url);
+         mTileDownloader.SetBaseURL(base_url);
          mTileDownloader.SetTimeoutMS(30000);
          // The downloader does not retry on its own; retries are handled by this code.
          mTileDownloader.SetRetries(0); // Do our own retires
