@@ -286,6 +286,8 @@ namespace WelvaZo.Droid
                 // This is the adapter's own source object, so the parameters appended below change
                 // the adapter's stored service name as well.
                 OnlineDataSource source = mSourceAdapter.GetSource();
+                // The popup stays open and the callback is not fired unless a layer has been
+                // chosen; nothing is appended to the service name before that.
                 if(!IsSourceValid(source))
                     return;
 
@@ -316,13 +318,8 @@ namespace WelvaZo.Droid
                         source.mServiceName += "&VERSION=1.1.1";
                 }
 
-                // The popup stays open and the callback is not fired unless a layer has been
-                // chosen.
-                if(IsSourceValid(source))
-                {
-                    mEditComplete(ReturnCode.eOK, source);
-                    Dismiss();
-                }
+                mEditComplete(ReturnCode.eOK, source);
+                Dismiss();
             }
         }
 
