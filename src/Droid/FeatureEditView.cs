@@ -402,7 +402,7 @@ namespace WelvaZo.Droid
             mIsNewFeature                           = null != mNewFeatureOverlay;
 
             // An existing feature can be deleted; a new one cannot.
-            bool isExistingFeature                 = false == mIsNewFeature;
+            bool isExistingFeature                  = false == mIsNewFeature;
 
             mIsDismissAllowed                       = false;
 

@@ -221,13 +221,16 @@ namespace WelvaZo.Droid
 						RotateImage(ref bitmap, rotation);
 
 						// FileMode.Create truncates the file, overwriting the original with the
-						// upright image and dropping its old orientation.
+						// upright image and dropping its old orientation. A failed rotation
+						// leaves the file as it was.
 						if (bitmap != unrotated)
-						using (FileStream stream = new FileStream(aFilename, FileMode.Create))
 							{
-							// Re-encoding at quality 95 loses some image quality each time a
-							// rotated file is normalized.
-							bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, stream);
+							using (FileStream stream = new FileStream(aFilename, FileMode.Create))
+								{
+								// Re-encoding at quality 95 loses some image quality each time a
+								// rotated file is normalized.
+								bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, stream);
+								}
 							}
 
 						bitmap.Recycle();
