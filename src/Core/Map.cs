@@ -420,7 +420,11 @@ namespace WelvaZo.Core
                                 {
                                     mOverlays.AddRange(overlays);
                                 }
-                                mFeatureTemplateMap = gmp.GetFeatureTemplateMap();
+                                // The package's templates join those already in the map, and a
+                                // name already there keeps its template, as in FeatureTemplateOverlay.
+                                FeatureTemplateMap packageTemplates = gmp.GetFeatureTemplateMap();
+                                foreach (string templateName in packageTemplates.GetFeatureTemplateNames())
+                                    mFeatureTemplateMap.AddTemplate(packageTemplates.GetTemplate(templateName));
                                 // If data was loaded, host may already be doing incremental
                                 // redraw while parsing in another thread. Don't update the
                                 // bounds in this case

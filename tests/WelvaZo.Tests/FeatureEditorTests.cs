@@ -259,6 +259,11 @@ namespace WelvaZo.Tests
 				Assert.Equal("Trees", lTree.GetParent().GetDescription());
 				Assert.Equal("12", lTree.GetAttributeValue("HEIGHT"));
 				Assert.Equal("dead", lTree.GetAttributeValue("STATE"));
+
+				// a package added to the map keeps the templates already there
+				WelvaZo.Droid.MainActivity.Instance.MainView.LoadFile(PutMap("Other.gmmp"));
+				lApp.Run("wait 500");
+				Assert.NotNull(Map.Instance.GetFeatureTemplateMap().GetTemplate("Trees"));
 			}
 		}
 
