@@ -323,18 +323,18 @@ namespace WelvaZo.Core
 			return name;
 		}
 
-		// returns 0 if template does not use custom classifications
-		public static ushort GetCustomFeatureClassificationByName(Template aTemplate, string aName)
+		// returns 0 if aClass, the template's or a style map item's class, is not a custom classification
+		public static ushort GetCustomFeatureClassificationByName(Template aTemplate, ushort aClass, string aName)
 		{
 			ushort featureClass = 0;
-			// Below 512 the template uses built-in classes and 0 is returned. An unmatched name
-			// falls back to a fixed class per geometry type.
-			if (aTemplate.mDefaultFeatureClassification >= 512)
+			// Below 512 the class is a built-in one and 0 is returned. An unmatched name falls
+			// back to a fixed class per geometry type.
+			if (aClass >= 512)
 			{
 				var ot = aTemplate.mType;
 				if (ot == TemplateType.Point)
 				{
-					FeatureClass.PointFeatureClass pc = (FeatureClass.PointFeatureClass)aTemplate.mDefaultFeatureClassification;
+					FeatureClass.PointFeatureClass pc = (FeatureClass.PointFeatureClass)aClass;
 					if (FeaturePoint.GetTypeByName(aName, ref pc))
 					{
 						featureClass = (ushort)pc;
@@ -347,7 +347,7 @@ namespace WelvaZo.Core
 				}
 				else if (ot == TemplateType.Line)
 				{
-					FeatureClass.LineFeatureClass lc = (FeatureClass.LineFeatureClass)aTemplate.mDefaultFeatureClassification;
+					FeatureClass.LineFeatureClass lc = (FeatureClass.LineFeatureClass)aClass;
 					if (FeatureLine.GetTypeByName(aName, ref lc))
 					{
 						featureClass = (ushort)lc;
@@ -360,7 +360,7 @@ namespace WelvaZo.Core
 				}
 				else if (ot == TemplateType.Area)
 				{
-					FeatureClass.AreaFeatureClass ac = (FeatureClass.AreaFeatureClass)aTemplate.mDefaultFeatureClassification;
+					FeatureClass.AreaFeatureClass ac = (FeatureClass.AreaFeatureClass)aClass;
 					if (FeatureArea.GetTypeByName(aName, ref ac))
 					{
 						featureClass = (ushort)ac;

@@ -156,9 +156,8 @@ namespace WelvaZo.Core
 								tStr = String.Format("                  <FeatureClassification>{0}</FeatureClassification>" + "\r\n", tItemClass);
 								tFile.Write(tStr, false);
 
-								// The check uses the template's default classification, not the
-								// item's own class. The reader applies the same rule.
-								if (tTemplate.mDefaultFeatureClassification >= 512)
+								// The item's own class decides, and the reader applies the same rule.
+								if (tItemClass >= 512)
 								{
 									String tClassName = FeatureTemplateMap.GetCustomFeatureClassificationName(tTemplate.mType, tItemClass);
 									tStr = String.Format("                  <CustomFeatureClassificationName>{0}</CustomFeatureClassificationName>" + "\r\n", ExportUtils.FixupXmlString(tClassName, false, false));
@@ -393,12 +392,13 @@ namespace WelvaZo.Core
 				}
 				else if (String.Compare(aName, "CustomFeatureClassificationName", StringComparison.OrdinalIgnoreCase) == 0)
 				{
-					// The same gate as the writer: the template default must already be 512 or
-					// more, so FeatureClassification has to come before
-					// CustomFeatureClassificationName.
-					if (mCurrentTemplate != null && mCurrentTemplate.mDefaultFeatureClassification >= 512)
+					// The same gate as the writer: the class of the open item, or else the template
+					// default, must already be 512 or more, so FeatureClassification has to come
+					// before CustomFeatureClassificationName.
+					ushort tCurrentClass = mCurrentStyleMapItem != null ? mCurrentStyleMapItem.mClass : (mCurrentTemplate != null ? mCurrentTemplate.mDefaultFeatureClassification : (ushort)0);
+					if (mCurrentTemplate != null && tCurrentClass >= 512)
 					{
-						ushort tFeatureClass = FeatureTemplateMap.GetCustomFeatureClassificationByName(mCurrentTemplate, mCurElemText);
+						ushort tFeatureClass = FeatureTemplateMap.GetCustomFeatureClassificationByName(mCurrentTemplate, tCurrentClass, mCurElemText);
 
 						if (mCurrentStyleMapItem != null)
 							mCurrentStyleMapItem.mClass = tFeatureClass;

@@ -264,6 +264,23 @@ namespace WelvaZo.Tests
 				WelvaZo.Droid.MainActivity.Instance.MainView.LoadFile(PutMap("Other.gmmp"));
 				lApp.Run("wait 500");
 				Assert.NotNull(Map.Instance.GetFeatureTemplateMap().GetTemplate("Trees"));
+
+				// a style map item keeps its built-in class under a template of a custom class
+				FeatureTemplateMap.Template lBoxes = new FeatureTemplateMap.Template();
+				lBoxes.mName = "Boxes";
+				lBoxes.mType = FeatureTemplateMap.TemplateType.Point;
+				lBoxes.mDefaultFeatureClassification = (ushort)FeaturePoint.AddPointType(new FeaturePoint.PointTypeInfo(255, PointSymbolType.Dot, "Nest box"), new UIFactory.Font());
+				lBoxes.mFeatureAttributes.Add(new FeatureTemplateMap.Attribute());
+				lBoxes.mFeatureAttributes[0].mName = "SITE";
+				lBoxes.mFeatureAttributes[0].mStyleMap.Add("tree", (ushort)FeatureClass.PointFeatureClass.PFC_TREE);
+				FeatureTemplateMap.TemplateList lTemplates = new FeatureTemplateMap.TemplateList();
+				lTemplates.Add(lBoxes);
+				string lXml = Path.Combine(lApp.DataDir, "boxes.xml");
+				Assert.True(FeatureTemplateMap.SaveTemplatesToXmlFile(lXml, lTemplates));
+				lTemplates.Clear();
+				Assert.True(FeatureTemplateMap.LoadTemplatesFromXmlFile(lXml, ref lTemplates));
+				Assert.Equal(lBoxes.mDefaultFeatureClassification, lTemplates[0].mDefaultFeatureClassification);
+				Assert.Equal((ushort)FeatureClass.PointFeatureClass.PFC_TREE, lTemplates[0].mFeatureAttributes[0].mStyleMap["tree"]);
 			}
 		}
 
