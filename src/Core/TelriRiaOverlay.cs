@@ -1767,6 +1767,32 @@ namespace WelvaZo.Core
 				UInt32 lDataID = GetLabelID(aFile, aHeader, ref aOffset);
 				aLine.mDescIdx = (Int32)GetLabelIndex(aFile, aHeader, lDataID);
 			}
+			if(BitUtils.IsBitSet((Byte)aLine.mExFlags, (UInt32)ExFlags.EX_FLAGS_TIME_LIST_PRESENT))
+			{
+				UInt32 lTimeCount = 0;
+				aOffset += aFile.Read(aOffset, ref lTimeCount);
+				UInt32 lTime = 0;
+				for(UInt32 i = 0; i < lTimeCount; i++)
+				{
+					aOffset += aFile.Read(aOffset, ref lTime);
+					aLine.mTimeList.Add(lTime);
+				}
+			}
+			if(BitUtils.IsBitSet((Byte)aLine.mExFlags, (UInt32)ExFlags.EX_FLAGS_LOOKAT_LIST_PRESENT))
+			{
+				UInt32 lExtLookAtFlags = 0;
+				aOffset += aFile.Read(aOffset, ref lExtLookAtFlags);
+				UInt32 lLookAtCount = 0;
+				aOffset += aFile.Read(aOffset, ref lLookAtCount);
+				for(UInt32 i = 0; i < lLookAtCount; i++)
+				{
+					LookAt lNext = new LookAt();
+					aOffset += aFile.Read(aOffset, ref lNext.mCamHeading);
+					aOffset += aFile.Read(aOffset, ref lNext.mCamPitch);
+					aOffset += aFile.Read(aOffset, ref lNext.mTime);
+					aLine.mLookAtList.Add(lNext);
+				}
+			}
 			if(BitUtils.IsBitSet((Byte)aLine.mExFlags, (UInt32)ExFlags.EX_FLAGS_ALTITUDE_MODE_PRESENT))
 			{
 				Byte lInt8 = 0;

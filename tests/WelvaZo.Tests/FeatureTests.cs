@@ -89,6 +89,38 @@ namespace WelvaZo.Tests
 			}
 		}
 
+		// A line's time and camera view at each vertex, which a package can hold, are read back with it.
+		[Fact]
+		public void LineTimesAndViewsSurviveExportAndLoad()
+		{
+			using (AppSession lApp = new AppSession())
+			{
+				string lFile = Path.Combine(lApp.DataDir, "track.tmp");
+				VectorOverlayList lOverlays = new VectorOverlayList();
+				lOverlays.Add(new UserFeaturesOverlay("Track", CoordinateTransforms.GlobalProjection));
+				PolyPoint lPoints = new PolyPoint();
+				lPoints.Add(new Point2Dd(10.0, 50.0));
+				lPoints.Add(new Point2Dd(10.01, 50.01));
+				TimeList lTimes = new TimeList();
+				lTimes.Add(100);
+				lTimes.Add(200);
+				LookAtList lViews = new LookAtList();
+				lViews.Add(new LookAt { mCamHeading = 90, mCamPitch = 45, mTime = 100 });
+				lViews.Add(new LookAt { mCamHeading = 180, mCamPitch = 30, mTime = 200 });
+				lOverlays[0].AddFeature(new FeatureLine(lOverlays[0], lPoints, FeatureClass.LineFeatureClass.LFC_TRAIL, -1, -1, null, null, null, lTimes, lViews));
+				Assert.True(TelriRiaOverlay.Export(lOverlays, lFile, new Rectangle2Dd(-180, -90, 180, 90), 0, 0, "Track"));
+
+				TelriRiaOverlay lRead = new TelriRiaOverlay(lFile);
+				Assert.True(lRead.Load());
+				VertexList lVertices = lRead.GetLines()[0].GetVertexList();
+				Assert.True(lVertices.HasTimeList());
+				Assert.Equal(200u, lVertices.GetTime(1));
+				Assert.True(lVertices.HasLookAtList());
+				Assert.Equal(180f, lVertices.GetLookAt(1).mCamHeading);
+				Assert.Equal(200u, lVertices.GetLookAt(1).mTime);
+			}
+		}
+
 		// A package keeps a point's symbol by its name: each built-in symbol's name reads back as that symbol.
 		[Fact]
 		public void EveryBuiltInSymbolNameReadsBackAsItsSymbol()
