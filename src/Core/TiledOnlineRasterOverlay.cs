@@ -39,13 +39,14 @@ namespace WelvaZo.Core
             {
                 mSourceLatLonBounds = mSource.mLatLonBounds;
             }
-            if (OnlineDataSource.Type.VWorldDEM == mSource.mType)
+            // A latitude/longitude grid spans the source's bounds, which GetTileBoundsLatLon
+            // divides by the level 0 counts.
+            if (OnlineDataSource.Type.VWorldDEM == mSource.mType || OnlineDataSource.Projection.LatLonWGS84 == mSource.mProjection)
                 mEntireLayerBounds = mSource.mLatLonBounds;
             else
             {
-                // The level 0 tile at row 0, col 0 spans the whole layer, because
-                // GetTileBoundsLatLon divides by the level 0 counts, so this yields the full
-                // extent.
+                // The Mercator level 0 tile at row 0, col 0 spans the whole world, so this yields
+                // the full extent.
                 mEntireLayerBounds = GetTileBounds(0, 0, 0, ref w, ref h);
 
                 //do intersection with this to clip it to covered area...

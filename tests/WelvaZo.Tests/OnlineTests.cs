@@ -47,10 +47,10 @@ namespace WelvaZo.Tests
 			});
 		}
 
-		private static void WriteSources(string aFile, string aName, string aBaseUrl)
+		private static void WriteSources(string aFile, string aName, string aBaseUrl, string aMore = "")
 		{
 			File.WriteAllText(aFile, "<?xml version=\"1.0\"?>\n<source_list>\n<source type=\"OSM\">\n<name>" + aName +
-				"</name>\n<group_list><group>TEST</group></group_list>\n<BaseURL>" + aBaseUrl + "</BaseURL>\n</source>\n</source_list>\n");
+				"</name>\n<group_list><group>TEST</group></group_list>\n<BaseURL>" + aBaseUrl + "</BaseURL>\n" + aMore + "</source>\n</source_list>\n");
 		}
 
 		private const string WmsCaps = "<?xml version=\"1.0\"?>\n<WMT_MS_Capabilities version=\"1.1.1\"><Service><Name>WMS</Name><Title>Test</Title></Service>" +
@@ -132,6 +132,28 @@ namespace WelvaZo.Tests
 				Assert.Equal(Color.Red.ToArgb(), Pixel(lMap, 360, 500));
 				Assert.Equal(Color.Blue.ToArgb(), Pixel(lMap, 360, 800));
 				Assert.Equal(Color.Red.ToArgb(), Pixel(lMap, 10, 500));
+			}
+		}
+
+		// A source in latitude and longitude, two tiles wide at level 0, is tiled over its bounds (the world).
+		[Fact]
+		public void LatLonSourceIsTiledOverItsBounds()
+		{
+			using (LoopbackServer lServer = TileServer())
+			using (AppSession lApp = NewApp())
+			{
+				WriteSources(FileSysUtils.GetCustomOnlineDataSourceFilename(), FreeOsmName, lServer.Url + "%z/%x/%y.png",
+					"<NativeProj>EPSG:4326</NativeProj>\n<Level0TileCols>2</Level0TileCols>\n<Level0TileRows>1</Level0TileRows>\n");
+				OpenSources(lApp);
+				lApp.Run("item layout_online_data_source_list 0", "item layout_online_data_source_list 0", "tap button_ok", "wait 3000");
+				Assert.Single(Map.Instance.GetOnlineOverlays(true));
+
+				// northern tiles (red) above southern ones (blue)
+				string lShot = System.IO.Path.Combine(lApp.DataDir, "map.png");
+				lApp.Run("shot " + lShot);
+				Bitmap lMap = BitmapFactory.DecodeFile(lShot);
+				Assert.Equal(Color.Red.ToArgb(), Pixel(lMap, 360, 560));
+				Assert.Equal(Color.Blue.ToArgb(), Pixel(lMap, 360, 720));
 			}
 		}
 
