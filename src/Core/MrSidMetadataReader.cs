@@ -136,10 +136,10 @@ namespace WelvaZo.Core
 						IntPtr tagPtr = IntPtr.Zero;
 						uint metadataDataType = 0;
 						uint tagSize = 0;
-						uint[] pDataCountPerTag = null;
-						byte[] dataPtr = null;
+						IntPtr pDataCountPerTag = IntPtr.Zero;
+						IntPtr dataPtr = IntPtr.Zero;
 
-						// First call with nulls to get data sizes
+						// First call to get data sizes; the arrays it gives stay the library's own
 						recordResult = MrSidRasterLib.GetMetadataRecord(
 							imagePtr,
 							i,
@@ -150,9 +150,6 @@ namespace WelvaZo.Core
 							out dataPtr );
 						if ( recordResult == 0 )
 						{
-							// The first call reports the tag count in tagSize; the array is sized
-							// to it before asking for the per-tag value counts.
-							pDataCountPerTag = new uint[tagSize];
 							// Get the actual record for this one
 							recordResult = MrSidRasterLib.GetMetadataRecord(
 								imagePtr,
@@ -164,7 +161,7 @@ namespace WelvaZo.Core
 								out dataPtr );
 							// Only records with exactly one tag holding exactly one value are
 							// kept; arrays and multi-value records are skipped.
-							if ( ( recordResult == 0 ) && ( tagSize == 1 ) && ( pDataCountPerTag[0] == 1 ) )
+							if ( ( recordResult == 0 ) && ( tagSize == 1 ) && ( Marshal.ReadInt32( pDataCountPerTag ) == 1 ) )
 							{
 								MrSidRasterLib.MetadataDataType dataType = (MrSidRasterLib.MetadataDataType)( (int)metadataDataType );
 
@@ -180,7 +177,7 @@ namespace WelvaZo.Core
 									case MrSidRasterLib.MetadataDataType.LTI_METADATA_DATATYPE_FLOAT64_DMS:
 										{
 											// Allocate memory for these
-											dataPtr = new byte[8];
+											byte[] data = new byte[8];
 											// Final data structure load
 											recordResult = MrSidRasterLib.GetMetadataRecord(
 												imagePtr,
@@ -194,8 +191,12 @@ namespace WelvaZo.Core
 											// lookups match by tag.
 											if ( ( recordResult == 0 ) && ( tagPtr != IntPtr.Zero ) )
 											{
+												// The value is copied out at its type's size.
+												Marshal.Copy( dataPtr, data, 0, dataType <= MrSidRasterLib.MetadataDataType.LTI_METADATA_DATATYPE_SINT8 ? 1 :
+													dataType <= MrSidRasterLib.MetadataDataType.LTI_METADATA_DATATYPE_SINT16 ? 2 :
+													dataType <= MrSidRasterLib.MetadataDataType.LTI_METADATA_DATATYPE_SINT32 ? 4 : 8 );
 												MetadataRecord record = new MetadataRecord(
-													Marshal.PtrToStringAnsi( tagPtr ), dataType, dataPtr );
+													Marshal.PtrToStringAnsi( tagPtr ), dataType, data );
 												mRecords.Add( record );
 											}
 										}

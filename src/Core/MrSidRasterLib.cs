@@ -274,13 +274,13 @@ namespace WelvaZo.Core
     /// <param name="aTag">[out] The metadata record's tag.</param>
     /// <param name="aDataType">[out] The data type.</param>
     /// <param name="aNumDim">[out] The number of dimensions.</param>
-    /// <param name="aDims">[out] An array of UInt32's of length NumDim size describing the record's dimensions.</param>
-    /// <param name="aData">[out] A copy of the record's user-defined data.</param>
+    /// <param name="aDims">[out] The library's own array of UInt32's of length NumDim size describing the record's dimensions.</param>
+    /// <param name="aData">[out] The library's own copy of the record's user-defined data.</param>
     /// <returns>
     /// Returns a status code, StatusSuccess if the metadata record was retrieved.
     /// </returns>
     [DllImport(dllName, EntryPoint = "ltic_getMetadataRecord")]
-    public static extern UInt32 GetMetadataRecord(IntPtr aImageHandle, UInt32 aRecordNum, out IntPtr aTag, out UInt32 aDataType, out UInt32 aNumDim, out UInt32[] aDims, out byte[] aData);
+    public static extern UInt32 GetMetadataRecord(IntPtr aImageHandle, UInt32 aRecordNum, out IntPtr aTag, out UInt32 aDataType, out UInt32 aNumDim, out IntPtr aDims, out IntPtr aData);
 
     #endregion Embedded Metadata
     #region Declarations
