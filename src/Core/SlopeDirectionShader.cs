@@ -64,9 +64,11 @@ namespace WelvaZo.Core
             short slopeDir = GetSlopeDirection(aInfo);
 
             // The aspect is passed through the elevation field for the base shader, so the real
-            // elevation must be put back afterwards. That elevation is also lost to the water test
-            // inside base.Shade.
+            // elevation must be put back afterwards, and water is added only then, since its test
+            // reads the elevation.
             float origElev = aInfo.mElevMeter;
+            bool isWaterEnabled = aInfo.mIsWaterEnabled;
+            aInfo.mIsWaterEnabled = false;
 
             if (mOffset == 0.0f)
             {
@@ -82,6 +84,11 @@ namespace WelvaZo.Core
             base.Shade(aInfo);
 
             aInfo.mElevMeter = origElev;
+            aInfo.mIsWaterEnabled = isWaterEnabled;
+            if (isWaterEnabled)
+            {
+                AddWater(aInfo);
+            }
         }
 
         protected short GetSlopeDirection(ShaderInfo aInfo)

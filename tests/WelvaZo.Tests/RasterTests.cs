@@ -145,5 +145,21 @@ namespace WelvaZo.Tests
 				}
 			}
 		}
+
+		// Slope direction shading puts its water where the ground lies below the water level, whatever the aspect.
+		[Fact]
+		public void SlopeDirectionShadingTestsWaterByElevation()
+		{
+			ShaderInfo lInfo = new ShaderInfo();
+			lInfo.mNormal = new Vector(0, 1, 1);
+			lInfo.mElevMeter = 50;
+			new SlopeDirectionShader().Shade(lInfo);
+			Color lDry = lInfo.mPixelColor;
+			lInfo.mIsWaterEnabled = true;
+			lInfo.mWaterLevelMeter = 100;
+			new SlopeDirectionShader().Shade(lInfo);
+			Assert.NotEqual(lDry, lInfo.mPixelColor);
+			Assert.Equal(50, lInfo.mElevMeter);
+		}
 	}
 }
