@@ -757,10 +757,15 @@ namespace WelvaZo.Core
 		//=== SetPixel ===
 		public void SetPixel(int aRow, int aCol, Color aColor)
 		{
-            // Writes are ignored when the row or column is at or past the image size. Rows are not
-            // normalised here, unlike GetPixelRow and SetPixelRow.
+            // Writes are ignored when the row or column is at or past the image size. Rows are
+            // normalised here, as in GetPixel, GetPixelRow and SetPixelRow.
             if (aRow < Height() && aCol < Width())
             {
+                if (IsBottomUp())
+                {
+                    aRow = Height() - aRow - 1;
+                }
+
                 int lPos = Width() * aRow + aCol;
 
                 if (mInfoHeader.biBitCount == 32)

@@ -161,5 +161,24 @@ namespace WelvaZo.Tests
 			Assert.NotEqual(lDry, lInfo.mPixelColor);
 			Assert.Equal(50, lInfo.mElevMeter);
 		}
+
+		// A pixel set in a bottom-up BMP reads back at the same row.
+		[Fact]
+		public void BottomUpBmpPixelReadsBackWhereItWasSet()
+		{
+			using (AppSession lApp = new AppSession())
+			{
+				WelvaZo.Core.Bitmap lImage = new WelvaZo.Core.Bitmap();
+				Assert.True(lImage.Create(2, 2, 32));
+				string lFile = Path.Combine(lApp.DataDir, "up.bmp");
+				Assert.True(lImage.SaveAsBMP(lFile));
+				Assert.True(lImage.Load(lFile));
+				Assert.True(lImage.IsBottomUp());
+				Color lRed = new Color((byte)255, (byte)0, (byte)0);
+				lImage.SetPixel(0, 1, lRed);
+				Assert.True(lImage.GetPixel(0, 1, out Color lRead));
+				Assert.Equal(lRed, lRead);
+			}
+		}
 	}
 }
