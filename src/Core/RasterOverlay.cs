@@ -643,7 +643,13 @@ namespace WelvaZo.Core
         // ------------------------------------------------ GetPixelSizeMeters
         virtual public SpatialRes GetPixelSizeMeters ()
         {
-            return GetSpatialResolution (true);
+            // The native units per pixel are converted to meters, a degree of longitude at the
+            // latitude of the raster's centre.
+            SpatialRes res = GetSpatialResolution (true);
+            Projection proj = GetNativeProjection ();
+            return new SpatialRes (
+                CoordinateTransforms.ConvertDistance (res.ResX, proj.GetUnit (), Unit.METERS, true, GetNativeBoundingRect (), proj),
+                CoordinateTransforms.ConvertDistance (res.ResY, proj.GetUnit (), Unit.METERS, false, GetNativeBoundingRect (), proj));
         }
 
         // ------------------------------------------------ SetVerticalUnits

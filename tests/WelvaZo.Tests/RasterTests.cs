@@ -146,6 +146,18 @@ namespace WelvaZo.Tests
 			}
 		}
 
+		// A layer in latitude and longitude gives its pixel size in meters, as a package stores it.
+		[Fact]
+		public void GeographicLayerGivesItsPixelSizeInMeters()
+		{
+			using (AppSession lApp = TestMaps.OpenMap(false))
+			{
+				RasterOverlay.SpatialRes lSize = ((RasterOverlay)TestMaps.Overlays()[0]).GetPixelSizeMeters();
+				Assert.Equal(0.0015625 * CoordinateTransforms.DegreesToMeters, lSize.ResY, 3);
+				Assert.Equal(lSize.ResY * Math.Cos(50.05 * Math.PI / 180), lSize.ResX, 1);
+			}
+		}
+
 		// Slope direction shading puts its water where the ground lies below the water level, whatever the aspect.
 		[Fact]
 		public void SlopeDirectionShadingTestsWaterByElevation()
